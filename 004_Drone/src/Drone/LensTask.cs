@@ -1,0 +1,56 @@
+using UnityEngine;
+
+namespace Drone
+{
+    public class LensTask : SubTask
+    {
+        [SerializeField] private CameraInputController _cameraInputController;
+        
+        void Awake()
+        {
+            
+        }
+
+        void Start()
+        {
+        }
+
+        /// <summary>
+        /// Subscribes only when it has to find the controller itself. A controller set in the
+        /// inspector gets no handler here.
+        /// </summary>
+        public override void StartTask()
+        {
+            base.StartTask();
+            if (_cameraInputController == null)
+            {
+                _cameraInputController = FindObjectOfType<CameraInputController>();
+                _cameraInputController.ChangeFPSAngleEventx += OnRestartAction;
+            }
+        }
+
+        void OnDestroy()
+        {
+            if (_cameraInputController)
+            {
+                _cameraInputController.ChangeFPSAngleEventx -= OnRestartAction;
+            }
+        }
+
+        public override void OnReset()
+        {
+            base.OnReset();
+        }
+
+        /// <summary>
+        /// Completes on an FPS angle change when the camera offset is at least -20, e.g. -20 or 0
+        /// passes and -25 does not.
+        /// </summary>
+        private void OnRestartAction(float angle)
+        {
+            if (!IsOn || IsCompleted)
+                return;
+            IsCompleted = _cameraInputController.DroneCamera.CmaOffset >= -20;
+        }
+    }
+}
