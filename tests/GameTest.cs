@@ -36,6 +36,30 @@ namespace Tests
             return go;
         }
 
+        /// <summary>Sets a field as the scene would hold it (private [SerializeField] ones too).</summary>
+        protected static void Set(object target, string field, object value)
+        {
+            for (var t = target.GetType(); t != null; t = t.BaseType)
+            {
+                var f = t.GetField(field, System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic);
+                if (f == null) continue;
+                f.SetValue(target, value);
+                return;
+            }
+            throw new ArgumentException(field + " not found on " + target.GetType().Name);
+        }
+
+        /// <summary>Reads a field the way a test inspects the scene.</summary>
+        protected static T Get<T>(object target, string field)
+        {
+            for (var t = target.GetType(); t != null; t = t.BaseType)
+            {
+                var f = t.GetField(field, System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.Static | System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic);
+                if (f != null) return (T)f.GetValue(f.IsStatic ? null : target);
+            }
+            throw new ArgumentException(field + " not found on " + target.GetType().Name);
+        }
+
         /// <summary>Fails on any exception the game logged.</summary>
         protected static void NoExceptions() =>
             Assert.Empty(Stubs.Log.Of(LogType.Exception).Select(e => e.message + "\n" + e.stackTrace));

@@ -27,8 +27,8 @@ namespace JALSALOR.UIKit
                 if (_type != value)
                 {
                     _type = value;
-                    middleTransform.localEulerAngles = new Vector3(0, 0, 90);
-                    lineTransform.localEulerAngles = new Vector3(0, 0, -90);
+                    middleTransform.localEulerAngles = new Vector3(0, 0, value == Type.Vertical ? 90 : 0);
+                    lineTransform.localEulerAngles = new Vector3(0, 0, value == Type.Vertical ? -90 : 0);
                     RefreshAnchor();
                 }
             }

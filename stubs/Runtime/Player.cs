@@ -127,6 +127,7 @@ namespace Stubs
             _fixedAccumulator = 0;
             QuitRequested = false;
             FrameTime = 1f / 60f;
+            Devices.Reset();
         }
     }
 }

@@ -23,12 +23,12 @@ namespace UnityEngine
         public static event Action quitting;
 
         /// <summary>The platform the game believes it runs on; the stand-in acts as the Windows player.</summary>
-        public static RuntimePlatform platform { get; set; } = RuntimePlatform.WindowsPlayer;
-        public static bool isEditor { get; set; }
+        public static RuntimePlatform platform { get; internal set; } = RuntimePlatform.WindowsPlayer;
+        public static bool isEditor { get; internal set; }
         public static bool isPlaying => true;
         public static bool isMobilePlatform => platform == RuntimePlatform.Android || platform == RuntimePlatform.IPhonePlayer;
         public static bool isFocused => true;
-        public static string version { get; set; } = "1.0.0";
+        public static string version { get; internal set; } = "1.0.0";
         public static string productName { get; set; } = "Program";
         public static string companyName { get; set; } = "DefaultCompany";
         public static string identifier { get; set; } = "com.DefaultCompany.Program";
