@@ -20,11 +20,13 @@ namespace Tests
             Environment.SetEnvironmentVariable("UNITY_PERSISTENT_DATA_PATH", DataDir);
             Stubs.Player.Reset();
             Stubs.Log.Clear();
+            GameState.Reset();
         }
 
         public virtual void Dispose()
         {
             Stubs.Player.Reset();
+            GameState.Reset();
             try { Directory.Delete(DataDir, true); } catch (IOException) { }
         }
 

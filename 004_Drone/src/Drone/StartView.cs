@@ -2,7 +2,6 @@ using DG.Tweening;
 using UnityEngine;
 using UnityEngine.Playables;
 using JALSALOR.Foundation;
-using JALSALOR.InputFoundation;
 using JALSALOR.UIKit;
 
 namespace Drone

@@ -43,6 +43,11 @@ namespace UnityEngine
 
         public static void OpenURL(string url) => openedUrls.Add(url);
 
+        public static ThreadPriority backgroundLoadingPriority { get; set; } = ThreadPriority.BelowNormal;
+
+        /// <summary>True for a scene that has a registered builder.</summary>
+        public static bool CanStreamedLevelBeLoaded(string levelName) => SceneManagement.SceneManager.IndexOf(levelName) >= 0;
+
         private static string _root;
 
         /// <summary>The game's root folder: UNITY_DATA_PATH, else the folder above this program that holds Assembly-CSharp.csproj.</summary>

@@ -42,11 +42,11 @@ namespace UnityEngine
 
         public static int GetInt(string key) => GetInt(key, 0);
         public static int GetInt(string key, int defaultValue) =>
-            Values.TryGetValue(key, out var v) && v.Type == JTokenType.Integer ? (int)(long)v.Value : defaultValue;
+            Values.TryGetValue(key, out var v) && v.Type == JTokenType.Integer ? System.Convert.ToInt32(v.Value) : defaultValue;
 
         public static float GetFloat(string key) => GetFloat(key, 0f);
         public static float GetFloat(string key, float defaultValue) =>
-            Values.TryGetValue(key, out var v) && v.Type == JTokenType.Float ? (float)(double)v.Value : defaultValue;
+            Values.TryGetValue(key, out var v) && v.Type == JTokenType.Float ? System.Convert.ToSingle(v.Value) : defaultValue;
 
         public static string GetString(string key) => GetString(key, "");
         public static string GetString(string key, string defaultValue) =>

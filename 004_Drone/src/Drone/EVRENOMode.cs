@@ -1,0 +1,10 @@
+namespace Drone
+{
+    public enum EVRENOMode
+    {
+        Training,
+        Examination,
+        SegmentedExamination,
+        TrainingExamination
+    }
+}

@@ -1,0 +1,11 @@
+namespace Drone
+{
+    public enum GameMode
+    {
+        Single,
+        Training,
+        Competition,
+        EVRENO,
+        SoccerMatch
+    }
+}
