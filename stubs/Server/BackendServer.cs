@@ -59,8 +59,9 @@ namespace Server
                 probe.Stop();
             }
             Port = port;
-            AddAccountRoutes();
-            AddMapRoutes();
+            // Each area of the backend (a file of this partial class) adds its routes in a method named Add...Routes.
+            foreach (var m in typeof(BackendServer).GetMethods(System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic))
+                if (m.Name.StartsWith("Add") && m.Name.EndsWith("Routes") && m.GetParameters().Length == 0) m.Invoke(this, null);
             _listener.Prefixes.Add(Url);
             _listener.Start();
             Task.Run(Loop);
