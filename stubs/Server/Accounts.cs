@@ -10,7 +10,7 @@ namespace Server
         {
             public int userId;
             public string username, password, name, mail, region;
-            public bool active;
+            public bool active, admin;
         }
 
         private readonly Dictionary<string, Account> _accounts = new Dictionary<string, Account>();
@@ -20,13 +20,13 @@ namespace Server
         private int _nextUserId = 1;
 
         /// <summary>The test's own call: creates an account (active or not) as if it had been registered and activated.</summary>
-        public void SeedAccount(string username, string password, bool active, string region = "北京市")
+        public void SeedAccount(string username, string password, bool active, string region = "北京市", bool admin = false)
         {
             lock (_gate)
                 _accounts[username] = new Account
                 {
                     userId = _nextUserId++, username = username, password = password, name = username,
-                    mail = username, region = region, active = active
+                    mail = username, region = region, active = active, admin = admin
                 };
         }
 
@@ -38,7 +38,7 @@ namespace Server
 
         private static object UserInfo(Account a) => new
         {
-            a.userId, a.active, activeCode = "", activeCodeExpireTime = (string)null, authType = "EMAIL",
+            a.userId, a.active, activeCode = "", activeCodeExpireTime = (string)null, authType = a.admin ? "admin" : "EMAIL",
             activeFlag = a.active ? 1 : 0, a.name, a.mail, phone = (string)null, a.region
         };
 

@@ -48,6 +48,11 @@ namespace Server
             };
         }
 
+        private void Admin(Call c)
+        {
+            if (!Caller(c).admin) throw new Refusal(403, "没有权限");
+        }
+
         private Map MapOf(Call c) => Maps.FirstOrDefault(m => m.id == c.Int("mapId")) ?? throw new Refusal(2001, "地图不存在");
 
         private void AddMapRoutes()
@@ -56,13 +61,13 @@ namespace Server
             Route("GET map/all", c => Maps);
             Route("POST map/status", c =>
             {
-                Caller(c);
+                Admin(c);
                 MapOf(c).status = c.Int("status");
                 return null;
             });
             Route("POST map/clear-score", c =>
             {
-                Caller(c);
+                Admin(c);
                 var map = MapOf(c);
                 int userId = c.Int("userId");
                 _scores.RemoveAll(s => s.mapId == map.id && (userId == 0 || s.userId == userId));

@@ -6,7 +6,6 @@ using UnityEngine.PlayerLoop;
 using UnityEngine.UI;
 using JALSALOR.Foundation;
 using JALSALOR.UIKit;
-using JALSALOR.UIKit.MiniGUI;
 
 namespace Drone
 {

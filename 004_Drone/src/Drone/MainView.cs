@@ -5,7 +5,6 @@ using UnityEngine.Events;
 using UnityEngine.SceneManagement;
 using UnityEngine.UI;
 using JALSALOR.Foundation;
-using JALSALOR.Foundation.SharedType;
 using JALSALOR.UIKit;
 
 namespace Drone

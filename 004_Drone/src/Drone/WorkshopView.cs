@@ -5,9 +5,7 @@ using UnityEngine.Video;
 using JALSALOR.Foundation;
 using JALSALOR.UIKit;
 using JALSALOR.ToolKit;
-using DroneMap;
 using I2.Loc;
-using MapData = DroneMap.MapData;
 
 namespace Drone
 {
