@@ -17,6 +17,6 @@ public class HIDDeviceMgr :MonoSingleton<HIDDeviceMgr>
 
     public string FindDeviceManufacturer(string product = "startrc",int getLength = 30,int length = 32)
     {
-        return "";
+        return hIDDevice.FindDeviceManufacturer(product, length);
     }
 }
