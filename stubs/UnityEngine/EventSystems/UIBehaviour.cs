@@ -1,4 +1,4 @@
-// Stand-in for Unity's uGUI UIBehaviour: the MonoBehaviour base of the UI components, its messages as overridable virtuals.
+// Stand-in for Unity's uGUI UIBehaviour: the MonoBehaviour base of the UI components, its lifecycle messages overridable.
 namespace UnityEngine.EventSystems
 {
     public abstract class UIBehaviour : MonoBehaviour
@@ -8,17 +8,8 @@ namespace UnityEngine.EventSystems
         protected virtual void Start() { }
         protected virtual void OnDisable() { }
         protected virtual void OnDestroy() { }
-        protected virtual void OnValidate() { }
-        protected virtual void Reset() { }
-        protected virtual void OnRectTransformDimensionsChange() { }
-        protected virtual void OnBeforeTransformParentChanged() { }
-        protected virtual void OnTransformParentChanged() { }
-        protected virtual void OnDidApplyAnimationProperties() { }
-        protected virtual void OnCanvasGroupChanged() { }
-        protected virtual void OnCanvasHierarchyChanged() { }
 
+        /// <summary>True while the component is enabled on an active object.</summary>
         public virtual bool IsActive() => isActiveAndEnabled;
-
-        public bool IsDestroyed() => this == null;
     }
 }

@@ -3,14 +3,12 @@ using System.Linq;
 
 namespace UnityEngine
 {
-    public enum CameraClearFlags { Skybox = 1, Color = 2, SolidColor = 2, Depth = 3, Nothing = 4 }
+    public enum CameraClearFlags { SolidColor }
 
     public sealed class Camera : Behaviour
     {
+        /// <summary>The first enabled camera tagged MainCamera.</summary>
         public static Camera main => Object.FindAll(typeof(Camera), false).Cast<Camera>().FirstOrDefault(c => c.enabled && c.CompareTag("MainCamera"));
-        public static Camera current { get; internal set; }
-        public static Camera[] allCameras => Object.FindAll(typeof(Camera), false).Cast<Camera>().Where(c => c.enabled).ToArray();
-        public static int allCamerasCount => allCameras.Length;
 
         public float fieldOfView { get; set; } = 60f;
         public float nearClipPlane { get; set; } = 0.3f;
@@ -19,11 +17,9 @@ namespace UnityEngine
         public float orthographicSize { get; set; } = 5f;
         public float depth { get; set; }
         public int cullingMask { get; set; } = -1;
-        public CameraClearFlags clearFlags { get; set; } = CameraClearFlags.Skybox;
+        public CameraClearFlags clearFlags { get; set; }
         public Color backgroundColor { get; set; } = new Color(0.19f, 0.3f, 0.47f, 0f);
         public RenderTexture targetTexture { get; set; }
-        public int targetDisplay { get; set; }
-        public Rect rect { get; set; } = new Rect(0, 0, 1, 1);
         public bool allowHDR { get; set; } = true;
         public bool allowMSAA { get; set; } = true;
         public bool useOcclusionCulling { get; set; } = true;
@@ -31,73 +27,39 @@ namespace UnityEngine
         /// <summary>Nothing is drawn.</summary>
         public void Render() { }
 
-        public Rect pixelRect
-        {
-            get
-            {
-                float w = targetTexture != null ? targetTexture.width : Screen.width, h = targetTexture != null ? targetTexture.height : Screen.height;
-                return new Rect(rect.x * w, rect.y * h, rect.width * w, rect.height * h);
-            }
-            set
-            {
-                float w = Screen.width, h = Screen.height;
-                rect = new Rect(value.x / w, value.y / h, value.width / w, value.height / h);
-            }
-        }
+        /// <summary>The pixels the camera draws to: its target texture's, else the screen's.</summary>
+        private Vector2 PixelSize => targetTexture != null ? new Vector2(targetTexture.width, targetTexture.height) : new Vector2(Screen.width, Screen.height);
 
-        public int pixelWidth => Mathf.RoundToInt(pixelRect.width);
-        public int pixelHeight => Mathf.RoundToInt(pixelRect.height);
-        private float? _aspect;
-        public float aspect
-        {
-            get => _aspect ?? (pixelHeight > 0 ? (float)pixelWidth / pixelHeight : 1f);
-            set => _aspect = value;
-        }
-        public void ResetAspect() => _aspect = null;
-
+        /// <summary>Half the view's width and height at distance z (the same at every distance when orthographic).</summary>
         private Vector2 HalfExtents(float z)
         {
+            var pixels = PixelSize;
             float h = orthographic ? orthographicSize : Mathf.Tan(fieldOfView * 0.5f * Mathf.Deg2Rad) * z;
-            return new Vector2(h * aspect, h);
+            return new Vector2(h * (pixels.y > 0 ? pixels.x / pixels.y : 1f), h);
         }
 
-        public Vector3 WorldToViewportPoint(Vector3 position)
+        public Vector3 WorldToScreenPoint(Vector3 position)
         {
             var local = Quaternion.Inverse(transform.rotation) * (position - transform.position);
             var half = HalfExtents(local.z);
-            if (half.x == 0 || half.y == 0) return new Vector3(0.5f, 0.5f, local.z);
-            return new Vector3(0.5f + local.x / (2 * half.x), 0.5f + local.y / (2 * half.y), local.z);
+            var pixels = PixelSize;
+            if (half.x == 0 || half.y == 0) return new Vector3(pixels.x / 2, pixels.y / 2, local.z);
+            return new Vector3((0.5f + local.x / (2 * half.x)) * pixels.x, (0.5f + local.y / (2 * half.y)) * pixels.y, local.z);
         }
 
-        public Vector3 ViewportToWorldPoint(Vector3 position)
-        {
-            var half = HalfExtents(position.z);
-            var local = new Vector3((position.x - 0.5f) * 2 * half.x, (position.y - 0.5f) * 2 * half.y, position.z);
-            return transform.position + transform.rotation * local;
-        }
-
-        public Vector3 ViewportToScreenPoint(Vector3 position)
-        {
-            var r = pixelRect;
-            return new Vector3(r.x + position.x * r.width, r.y + position.y * r.height, position.z);
-        }
-
-        public Vector3 ScreenToViewportPoint(Vector3 position)
-        {
-            var r = pixelRect;
-            return new Vector3((position.x - r.x) / r.width, (position.y - r.y) / r.height, position.z);
-        }
-
-        public Vector3 WorldToScreenPoint(Vector3 position) => ViewportToScreenPoint(WorldToViewportPoint(position));
-        public Vector3 ScreenToWorldPoint(Vector3 position) => ViewportToWorldPoint(ScreenToViewportPoint(position));
-
+        /// <summary>The ray from the near plane through the viewport point (0..1 across the view).</summary>
         public Ray ViewportPointToRay(Vector3 position)
         {
-            var origin = ViewportToWorldPoint(new Vector3(position.x, position.y, nearClipPlane));
+            var half = HalfExtents(nearClipPlane);
+            var origin = transform.position + transform.rotation * new Vector3((position.x - 0.5f) * 2 * half.x, (position.y - 0.5f) * 2 * half.y, nearClipPlane);
             var dir = orthographic ? transform.forward : (origin - transform.position).normalized;
             return new Ray(origin, dir);
         }
 
-        public Ray ScreenPointToRay(Vector3 position) => ViewportPointToRay(ScreenToViewportPoint(position));
+        public Ray ScreenPointToRay(Vector3 position)
+        {
+            var pixels = PixelSize;
+            return ViewportPointToRay(new Vector3(position.x / pixels.x, position.y / pixels.y, position.z));
+        }
     }
 }

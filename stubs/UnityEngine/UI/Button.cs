@@ -1,6 +1,4 @@
-// Stand-in for Unity's uGUI Button: a left click or submit on an active, interactable button invokes onClick.
-using System;
-using System.Collections;
+// Stand-in for Unity's uGUI Button: a click or a submit on an active, interactable button invokes onClick.
 using UnityEngine.Events;
 using UnityEngine.EventSystems;
 
@@ -8,47 +6,17 @@ namespace UnityEngine.UI
 {
     public class Button : Selectable, IPointerClickHandler, ISubmitHandler
     {
-        [Serializable] public class ButtonClickedEvent : UnityEvent { }
+        [System.Serializable] public class ButtonClickedEvent : UnityEvent { }
 
-        [SerializeField] private ButtonClickedEvent m_OnClick = new ButtonClickedEvent();
+        public ButtonClickedEvent onClick { get; set; } = new ButtonClickedEvent();
 
-        protected Button() { }
+        public void OnPointerClick(PointerEventData eventData) => Press();
 
-        public ButtonClickedEvent onClick
-        {
-            get => m_OnClick;
-            set => m_OnClick = value;
-        }
+        public void OnSubmit(BaseEventData eventData) => Press();
 
         private void Press()
         {
-            if (!IsActive() || !IsInteractable()) return;
-            m_OnClick?.Invoke();
-        }
-
-        public virtual void OnPointerClick(PointerEventData eventData)
-        {
-            if (eventData.button != PointerEventData.InputButton.Left) return;
-            Press();
-        }
-
-        public virtual void OnSubmit(BaseEventData eventData)
-        {
-            Press();
-            if (!IsActive() || !IsInteractable()) return;
-            DoStateTransition(SelectionState.Pressed, false);
-            StartCoroutine(OnFinishSubmit());
-        }
-
-        private IEnumerator OnFinishSubmit()
-        {
-            float fadeTime = colors.fadeDuration, elapsed = 0f;
-            while (elapsed < fadeTime)
-            {
-                elapsed += Time.unscaledDeltaTime;
-                yield return null;
-            }
-            DoStateTransition(currentSelectionState, false);
+            if (Usable) onClick?.Invoke();
         }
     }
 }

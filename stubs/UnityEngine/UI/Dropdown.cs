@@ -1,153 +1,84 @@
-// Stand-in for Unity's uGUI Dropdown: options, a clamped value that notifies onValueChanged, the caption showing the chosen option; Show/Hide only keep a flag (no popup list is built).
-using System;
+// Stand-in for Unity's uGUI Dropdown: a list of options and the chosen index (onValueChanged when it changes), the caption label showing the chosen option; no popup list is built.
 using System.Collections.Generic;
 using UnityEngine.Events;
-using UnityEngine.EventSystems;
 
 namespace UnityEngine.UI
 {
-    public class Dropdown : Selectable, IPointerClickHandler, ISubmitHandler, ICancelHandler
+    public class Dropdown : Selectable
     {
-        [Serializable]
+        [System.Serializable]
         public class OptionData
         {
-            [SerializeField] private string m_Text;
-            [SerializeField] private Sprite m_Image;
-
             public OptionData() { }
-            public OptionData(string text) { m_Text = text; }
-            public OptionData(Sprite image) { m_Image = image; }
-            public OptionData(string text, Sprite image) { m_Text = text; m_Image = image; }
+            public OptionData(string text) { this.text = text; }
 
-            public string text { get => m_Text; set => m_Text = value; }
-            public Sprite image { get => m_Image; set => m_Image = value; }
+            public string text { get; set; }
         }
 
-        [Serializable]
-        public class OptionDataList
+        private int chosen;
+        private List<OptionData> list = new List<OptionData>();
+        private Text caption;
+
+        public UnityEvent<int> onValueChanged { get; } = new UnityEvent<int>();
+
+        /// <summary>The label that shows the chosen option's text.</summary>
+        public Text captionText
         {
-            [SerializeField] private List<OptionData> m_Options = new List<OptionData>();
-            public List<OptionData> options { get => m_Options; set => m_Options = value; }
+            get => caption;
+            set { caption = value; RefreshShownValue(); }
         }
-
-        [Serializable] public class DropdownEvent : UnityEvent<int> { }
-
-        [SerializeField] private RectTransform m_Template;
-        [SerializeField] private Text m_CaptionText;
-        [SerializeField] private Image m_CaptionImage;
-        [SerializeField] private Text m_ItemText;
-        [SerializeField] private Image m_ItemImage;
-        [SerializeField] private int m_Value;
-        [SerializeField] private OptionDataList m_Options = new OptionDataList();
-        [SerializeField] private DropdownEvent m_OnValueChanged = new DropdownEvent();
-        [SerializeField] private float m_AlphaFadeSpeed = 0.15f;
-        [NonSerialized] private bool m_Expanded;
-
-        protected Dropdown() { }
-
-        public RectTransform template { get => m_Template; set { m_Template = value; RefreshShownValue(); } }
-        public Text captionText { get => m_CaptionText; set { m_CaptionText = value; RefreshShownValue(); } }
-        public Image captionImage { get => m_CaptionImage; set { m_CaptionImage = value; RefreshShownValue(); } }
-        public Text itemText { get => m_ItemText; set { m_ItemText = value; RefreshShownValue(); } }
-        public Image itemImage { get => m_ItemImage; set { m_ItemImage = value; RefreshShownValue(); } }
-        public float alphaFadeSpeed { get => m_AlphaFadeSpeed; set => m_AlphaFadeSpeed = value; }
-        public DropdownEvent onValueChanged { get => m_OnValueChanged; set => m_OnValueChanged = value; }
 
         public List<OptionData> options
         {
-            get => m_Options.options;
-            set
-            {
-                m_Options.options = value;
-                RefreshShownValue();
-            }
+            get => list;
+            set { list = value ?? new List<OptionData>(); RefreshShownValue(); }
         }
 
+        /// <summary>The chosen index, kept within the options (unchanged while there are none).</summary>
         public int value
         {
-            get => m_Value;
-            set => Set(value);
+            get => chosen;
+            set => Set(value, true);
         }
 
         public void SetValueWithoutNotify(int input) => Set(input, false);
 
-        /// <summary>Whether Show was called and Hide not yet (a stand-in addition: no list is built).</summary>
-        public bool IsExpanded => m_Expanded;
-
-        private void Set(int value, bool sendCallback = true)
+        private void Set(int input, bool notify)
         {
-            if (value == m_Value || options.Count == 0) return;
-            m_Value = Mathf.Clamp(value, 0, options.Count - 1);
+            if (list.Count == 0) return;
+            input = Mathf.Clamp(input, 0, list.Count - 1);
+            if (input == chosen) return;
+            chosen = input;
             RefreshShownValue();
-            if (sendCallback) m_OnValueChanged?.Invoke(m_Value);
-        }
-
-        protected override void Awake()
-        {
-            base.Awake();
-            if (m_CaptionImage != null) m_CaptionImage.enabled = m_CaptionImage.sprite != null;
-            if (m_Template != null) m_Template.gameObject.SetActive(false);
-        }
-
-        protected override void Start()
-        {
-            base.Start();
-            RefreshShownValue();
-        }
-
-        protected override void OnDisable()
-        {
-            m_Expanded = false;
-            base.OnDisable();
-        }
-
-        /// <summary>The caption shows the chosen option's text and image.</summary>
-        public void RefreshShownValue()
-        {
-            var data = options.Count > 0 ? options[Mathf.Clamp(m_Value, 0, options.Count - 1)] : new OptionData();
-            if (m_CaptionText != null) m_CaptionText.text = data.text ?? "";
-            if (m_CaptionImage != null)
-            {
-                m_CaptionImage.sprite = data.image;
-                m_CaptionImage.enabled = m_CaptionImage.sprite != null;
-            }
+            if (notify) onValueChanged.Invoke(chosen);
         }
 
         public void AddOptions(List<OptionData> options)
         {
-            this.options.AddRange(options);
+            list.AddRange(options);
             RefreshShownValue();
         }
 
         public void AddOptions(List<string> options)
         {
-            foreach (var s in options) this.options.Add(new OptionData(s));
+            foreach (var s in options) list.Add(new OptionData(s));
             RefreshShownValue();
         }
 
-        public void AddOptions(List<Sprite> options)
-        {
-            foreach (var s in options) this.options.Add(new OptionData(s));
-            RefreshShownValue();
-        }
-
+        /// <summary>No options left: the value goes back to 0 and the caption is emptied.</summary>
         public void ClearOptions()
         {
-            options.Clear();
-            m_Value = 0;
+            list.Clear();
+            chosen = 0;
             RefreshShownValue();
         }
 
-        public void Show()
+        /// <summary>Shows the chosen option's text on the caption label.</summary>
+        public void RefreshShownValue()
         {
-            if (!IsActive() || !IsInteractable() || m_Expanded) return;
-            m_Expanded = true;
+            if (caption != null) caption.text = chosen < list.Count ? list[chosen].text : "";
         }
 
-        public void Hide() => m_Expanded = false;
-
-        public virtual void OnPointerClick(PointerEventData eventData) => Show();
-        public virtual void OnSubmit(BaseEventData eventData) => Show();
-        public virtual void OnCancel(BaseEventData eventData) => Hide();
+        protected override void Start() => RefreshShownValue();
     }
 }

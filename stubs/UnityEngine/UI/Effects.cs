@@ -1,164 +1,44 @@
-// Stand-in for Unity's uGUI mesh effects (BaseMeshEffect, Shadow, Outline, PositionAsUV1) and masks (Mask, RectMask2D): settings kept; the effects copy vertices like the engine, masks do not clip.
-using System.Collections.Generic;
+// Stand-in for Unity's uGUI Shadow and Outline: the effect values, and the copies of the graphic's mesh they add (one offset copy for a shadow, four for an outline).
 using UnityEngine.EventSystems;
 
 namespace UnityEngine.UI
 {
-
-    public abstract class BaseMeshEffect : UIBehaviour, IMeshModifier
+    public class Shadow : UIBehaviour
     {
-        private Graphic m_Graphic;
+        public Color effectColor { get; set; } = new Color(0f, 0f, 0f, 0.5f);
 
-        protected Graphic graphic => m_Graphic != null ? m_Graphic : (m_Graphic = GetComponent<Graphic>());
+        public Vector2 effectDistance { get; set; } = new Vector2(1f, -1f);
 
-        protected override void OnEnable()
+        /// <summary>Whether the copies take the graphic's alpha times the effect colour's.</summary>
+        public bool useGraphicAlpha { get; set; } = true;
+
+        internal virtual void ModifyMesh(VertexHelper vh) => AddCopy(vh, vh.currentVertCount, effectDistance);
+
+        /// <summary>Appends a copy of the first count vertices and their triangles, moved by offset and in the effect colour.</summary>
+        internal void AddCopy(VertexHelper vh, int count, Vector2 offset)
         {
-            base.OnEnable();
-            if (graphic != null) graphic.SetVerticesDirty();
-        }
-
-        protected override void OnDisable()
-        {
-            if (graphic != null) graphic.SetVerticesDirty();
-            base.OnDisable();
-        }
-
-        public abstract void ModifyMesh(VertexHelper vh);
-    }
-
-    public class Shadow : BaseMeshEffect
-    {
-        [SerializeField] private Color m_EffectColor = new Color(0f, 0f, 0f, 0.5f);
-        [SerializeField] private Vector2 m_EffectDistance = new Vector2(1f, -1f);
-        [SerializeField] private bool m_UseGraphicAlpha = true;
-
-        protected Shadow() { }
-
-        public Color effectColor { get => m_EffectColor; set { m_EffectColor = value; graphic?.SetVerticesDirty(); } }
-
-        public Vector2 effectDistance
-        {
-            get => m_EffectDistance;
-            set
+            int start = vh.currentVertCount, triangles = vh.indices.Count;
+            for (int i = 0; i < count; i++)
             {
-                const float max = 600f;
-                m_EffectDistance = new Vector2(Mathf.Clamp(value.x, -max, max), Mathf.Clamp(value.y, -max, max));
-                graphic?.SetVerticesDirty();
+                Color32 c = effectColor;
+                if (useGraphicAlpha) c.a = (byte)(c.a * vh.colors[i].a / 255);
+                vh.AddVert(vh.positions[i] + (Vector3)offset, c, vh.uvs[i]);
             }
-        }
-
-        public bool useGraphicAlpha { get => m_UseGraphicAlpha; set { m_UseGraphicAlpha = value; graphic?.SetVerticesDirty(); } }
-
-        /// <summary>Adds a copy of the vertices in the range, moved by (x, y) and tinted with the effect colour.</summary>
-        protected void ApplyShadow(List<UIVertex> verts, Color32 color, int start, int end, float x, float y)
-        {
-            for (int i = start; i < end; i++)
-            {
-                var v = verts[i];
-                verts.Add(v);
-                v.position = v.position + new Vector3(x, y, 0);
-                var c = color;
-                if (m_UseGraphicAlpha) c.a = (byte)(c.a * verts[i].color.a / 255);
-                v.color = c;
-                verts[i] = v;
-            }
-        }
-
-        public override void ModifyMesh(VertexHelper vh)
-        {
-            if (!IsActive()) return;
-            var stream = new List<UIVertex>();
-            vh.GetUIVertexStream(stream);
-            ApplyShadow(stream, effectColor, 0, stream.Count, effectDistance.x, effectDistance.y);
-            vh.Clear();
-            vh.AddUIVertexTriangleStream(stream);
+            for (int i = 0; i < triangles; i++)
+                if (vh.indices[i] < count) vh.indices.Add(vh.indices[i] + start);
         }
     }
 
     public class Outline : Shadow
     {
-        protected Outline() { }
-
-        public override void ModifyMesh(VertexHelper vh)
+        internal override void ModifyMesh(VertexHelper vh)
         {
-            if (!IsActive()) return;
-            var stream = new List<UIVertex>();
-            vh.GetUIVertexStream(stream);
-            int n = stream.Count;
+            int count = vh.currentVertCount;
             float x = effectDistance.x, y = effectDistance.y;
-            foreach (var (dx, dy) in new[] { (x, y), (x, -y), (-x, y), (-x, -y) })
-            {
-                int start = stream.Count - n;
-                ApplyShadow(stream, effectColor, start, stream.Count, dx, dy);
-            }
-            vh.Clear();
-            vh.AddUIVertexTriangleStream(stream);
+            AddCopy(vh, count, new Vector2(x, y));
+            AddCopy(vh, count, new Vector2(x, -y));
+            AddCopy(vh, count, new Vector2(-x, y));
+            AddCopy(vh, count, new Vector2(-x, -y));
         }
-    }
-
-    public class PositionAsUV1 : BaseMeshEffect
-    {
-        protected PositionAsUV1() { }
-
-        public override void ModifyMesh(VertexHelper vh)
-        {
-            var v = new UIVertex();
-            for (int i = 0; i < vh.currentVertCount; i++)
-            {
-                vh.PopulateUIVertex(ref v, i);
-                v.uv1 = new Vector2(v.position.x, v.position.y);
-                vh.SetUIVertex(v, i);
-            }
-        }
-    }
-
-    [RequireComponent(typeof(RectTransform)), DisallowMultipleComponent]
-    public class Mask : UIBehaviour, ICanvasRaycastFilter
-    {
-        [SerializeField] private bool m_ShowMaskGraphic = true;
-
-        protected Mask() { }
-
-        public RectTransform rectTransform => (RectTransform)transform;
-        public bool showMaskGraphic { get => m_ShowMaskGraphic; set => m_ShowMaskGraphic = value; }
-        public Graphic graphic => GetComponent<Graphic>();
-
-        public virtual bool MaskEnabled() => IsActive() && graphic != null;
-
-        /// <summary>Outside the mask's rect the children below it take no pointer.</summary>
-        public virtual bool IsRaycastLocationValid(Vector2 sp, Camera eventCamera) =>
-            !isActiveAndEnabled || RectTransformUtility.RectangleContainsScreenPoint(rectTransform, sp, eventCamera);
-
-        public virtual Material GetModifiedMaterial(Material baseMaterial) => baseMaterial;
-    }
-
-    [DisallowMultipleComponent]
-    public class RectMask2D : UIBehaviour, ICanvasRaycastFilter
-    {
-        [SerializeField] private Vector4 m_Padding;
-        [SerializeField] private Vector2Int m_Softness;
-
-        protected RectMask2D() { }
-
-        public Vector4 padding { get => m_Padding; set => m_Padding = value; }
-        public Vector2Int softness { get => m_Softness; set => m_Softness = value; }
-        public RectTransform rectTransform => (RectTransform)transform;
-        public Rect canvasRect => rectTransform.rect;
-
-        public virtual bool IsRaycastLocationValid(Vector2 sp, Camera eventCamera) =>
-            !isActiveAndEnabled || RectTransformUtility.RectangleContainsScreenPoint(rectTransform, sp, eventCamera, m_Padding);
-
-        public void PerformClipping() { }
-        public void AddClippable(IClippable clippable) { }
-        public void RemoveClippable(IClippable clippable) { }
-    }
-
-    public interface IClippable
-    {
-        GameObject gameObject { get; }
-        void RecalculateClipping();
-        RectTransform rectTransform { get; }
-        void Cull(Rect clipRect, bool validRect);
-        void SetClipRect(Rect value, bool validRect);
     }
 }

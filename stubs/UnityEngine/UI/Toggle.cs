@@ -1,7 +1,5 @@
-// Stand-in for Unity's uGUI Toggle and ToggleGroup: isOn notifies onValueChanged on change, a group keeps at most one toggle on, the check graphic's alpha follows isOn.
-using System;
+// Stand-in for Unity's uGUI Toggle and ToggleGroup: isOn notifies onValueChanged when it changes; in a group, turning one on turns the others off, and a group that may not be all off keeps one on.
 using System.Collections.Generic;
-using System.Linq;
 using UnityEngine.Events;
 using UnityEngine.EventSystems;
 
@@ -9,198 +7,100 @@ namespace UnityEngine.UI
 {
     public class Toggle : Selectable, IPointerClickHandler, ISubmitHandler
     {
-        public enum ToggleTransition { None = 0, Fade = 1 }
+        [System.Serializable] public class ToggleEvent : UnityEvent<bool> { }
 
-        [Serializable] public class ToggleEvent : UnityEvent<bool> { }
+        private bool on;
+        private ToggleGroup inGroup;
 
-        public ToggleTransition toggleTransition = ToggleTransition.Fade;
-        public Graphic graphic;
-        [SerializeField] private ToggleGroup m_Group;
-        public ToggleEvent onValueChanged = new ToggleEvent();
-        [SerializeField] private bool m_IsOn;
-
-        protected Toggle() { }
-
-        public ToggleGroup group
-        {
-            get => m_Group;
-            set
-            {
-                SetToggleGroup(value, true);
-                PlayEffect(true);
-            }
-        }
+        public ToggleEvent onValueChanged { get; set; } = new ToggleEvent();
 
         public bool isOn
         {
-            get => m_IsOn;
-            set => Set(value);
+            get => on;
+            set => Set(value, true);
         }
 
         public void SetIsOnWithoutNotify(bool value) => Set(value, false);
 
+        /// <summary>The check mark graphic (kept; nothing is drawn).</summary>
+        public Graphic graphic { get; set; }
+
+        /// <summary>Joining a group while on turns the group's other toggles off.</summary>
+        public ToggleGroup group
+        {
+            get => inGroup;
+            set
+            {
+                if (inGroup != null) inGroup.Leave(this);
+                inGroup = value;
+                if (inGroup == null || !IsActive()) return;
+                inGroup.Join(this);
+                if (on) inGroup.TurnOthersOff(this, true);
+            }
+        }
+
+        /// <summary>The group when both it and the toggle are active (only then does it rule).</summary>
+        private ToggleGroup ActiveGroup => inGroup != null && inGroup.IsActive() && IsActive() ? inGroup : null;
+
+        private void Set(bool value, bool notify)
+        {
+            if (on == value) return;
+            var g = ActiveGroup;
+            if (!value && g != null && !g.allowSwitchOff && !g.AnyOnBut(this)) return;
+            on = value;
+            if (value && g != null) g.TurnOthersOff(this, notify);
+            if (notify) onValueChanged?.Invoke(value);
+        }
+
+        public void OnPointerClick(PointerEventData eventData) => Flip();
+
+        public void OnSubmit(BaseEventData eventData) => Flip();
+
+        private void Flip()
+        {
+            if (Usable) isOn = !isOn;
+        }
+
         protected override void OnEnable()
         {
-            base.OnEnable();
-            SetToggleGroup(m_Group, false);
-            PlayEffect(true);
+            if (inGroup != null) inGroup.Join(this);
         }
 
         protected override void OnDisable()
         {
-            SetToggleGroup(null, false);
-            base.OnDisable();
+            if (inGroup != null) inGroup.Leave(this);
         }
-
-        protected override void OnDidApplyAnimationProperties()
-        {
-            if (graphic != null)
-            {
-                bool oldValue = !Mathf.Approximately(graphic.canvasRenderer.GetColor().a, 0);
-                if (m_IsOn != oldValue)
-                {
-                    m_IsOn = oldValue;
-                    Set(!oldValue);
-                }
-            }
-            base.OnDidApplyAnimationProperties();
-        }
-
-        private void SetToggleGroup(ToggleGroup newGroup, bool setMemberValue)
-        {
-            if (m_Group != null) m_Group.UnregisterToggle(this);
-            if (setMemberValue) m_Group = newGroup;
-            if (newGroup != null && IsActive()) newGroup.RegisterToggle(this);
-            if (newGroup != null && m_IsOn && IsActive()) newGroup.NotifyToggleOn(this);
-        }
-
-        /// <summary>In a group that may not be all off, turning the last toggle off keeps it on (and nothing is sent).</summary>
-        private void Set(bool value, bool sendCallback = true)
-        {
-            if (m_IsOn == value) return;
-            m_IsOn = value;
-            if (m_Group != null && m_Group.isActiveAndEnabled && IsActive())
-            {
-                if (m_IsOn || (!m_Group.AnyTogglesOn() && !m_Group.allowSwitchOff))
-                {
-                    bool refused = !m_IsOn;
-                    m_IsOn = true;
-                    if (refused) return;
-                    m_Group.NotifyToggleOn(this, sendCallback);
-                }
-            }
-            PlayEffect(toggleTransition == ToggleTransition.None);
-            if (sendCallback) onValueChanged?.Invoke(m_IsOn);
-        }
-
-        /// <summary>The check graphic shows (alpha 1) when on and hides (alpha 0) when off.</summary>
-        private void PlayEffect(bool instant)
-        {
-            if (graphic == null) return;
-            graphic.CrossFadeAlpha(m_IsOn ? 1f : 0f, instant ? 0f : 0.1f, true);
-        }
-
-        protected override void Start() => PlayEffect(true);
-
-        private void InternalToggle()
-        {
-            if (!IsActive() || !IsInteractable()) return;
-            isOn = !isOn;
-        }
-
-        public virtual void OnPointerClick(PointerEventData eventData)
-        {
-            if (eventData.button != PointerEventData.InputButton.Left) return;
-            InternalToggle();
-        }
-
-        public virtual void OnSubmit(BaseEventData eventData) => InternalToggle();
     }
 
-    [DisallowMultipleComponent]
     public class ToggleGroup : UIBehaviour
     {
-        [SerializeField] private bool m_AllowSwitchOff;
-        [NonSerialized] protected List<Toggle> m_Toggles = new List<Toggle>();
+        [System.NonSerialized] private readonly List<Toggle> members = new List<Toggle>();
 
-        protected ToggleGroup() { }
+        /// <summary>Whether every toggle of the group may be off; when not, the first one is turned on at start.</summary>
+        public bool allowSwitchOff { get; set; }
 
-        public bool allowSwitchOff
+        internal void Join(Toggle toggle)
         {
-            get => m_AllowSwitchOff;
-            set => m_AllowSwitchOff = value;
+            if (!members.Contains(toggle)) members.Add(toggle);
+        }
+
+        internal void Leave(Toggle toggle) => members.Remove(toggle);
+
+        internal bool AnyOnBut(Toggle toggle) => members.Exists(t => t != toggle && t.isOn);
+
+        internal void TurnOthersOff(Toggle toggle, bool notify)
+        {
+            foreach (var t in members.ToArray())
+                if (t != toggle)
+                {
+                    if (notify) t.isOn = false;
+                    else t.SetIsOnWithoutNotify(false);
+                }
         }
 
         protected override void Start()
         {
-            EnsureValidState();
-            base.Start();
-        }
-
-        protected override void OnEnable()
-        {
-            EnsureValidState();
-            base.OnEnable();
-        }
-
-        private void ValidateToggleIsInGroup(Toggle toggle)
-        {
-            if (toggle == null || !m_Toggles.Contains(toggle))
-                throw new ArgumentException(string.Format("Toggle {0} is not part of ToggleGroup {1}", toggle, this));
-        }
-
-        /// <summary>Turns every other toggle of the group off.</summary>
-        public void NotifyToggleOn(Toggle toggle, bool sendCallback = true)
-        {
-            ValidateToggleIsInGroup(toggle);
-            foreach (var t in m_Toggles.ToArray())
-            {
-                if (t == toggle) continue;
-                if (sendCallback) t.isOn = false;
-                else t.SetIsOnWithoutNotify(false);
-            }
-        }
-
-        public void UnregisterToggle(Toggle toggle) => m_Toggles.Remove(toggle);
-
-        public void RegisterToggle(Toggle toggle)
-        {
-            if (!m_Toggles.Contains(toggle)) m_Toggles.Add(toggle);
-        }
-
-        /// <summary>Turns the first toggle on when none may be off, and leaves only the first of several on.</summary>
-        public void EnsureValidState()
-        {
-            if (!allowSwitchOff && !AnyTogglesOn() && m_Toggles.Count != 0)
-            {
-                m_Toggles[0].isOn = true;
-                NotifyToggleOn(m_Toggles[0]);
-            }
-            var active = ActiveToggles().ToList();
-            if (active.Count > 1)
-            {
-                var first = GetFirstActiveToggle();
-                foreach (var t in active)
-                    if (t != first) t.isOn = false;
-            }
-        }
-
-        public bool AnyTogglesOn() => m_Toggles.Find(x => x.isOn) != null;
-
-        public IEnumerable<Toggle> ActiveToggles() => m_Toggles.Where(x => x.isOn);
-
-        public Toggle GetFirstActiveToggle() => ActiveToggles().FirstOrDefault();
-
-        public void SetAllTogglesOff(bool sendCallback = true)
-        {
-            bool old = m_AllowSwitchOff;
-            m_AllowSwitchOff = true;
-            foreach (var t in m_Toggles.ToArray())
-            {
-                if (sendCallback) t.isOn = false;
-                else t.SetIsOnWithoutNotify(false);
-            }
-            m_AllowSwitchOff = old;
+            if (!allowSwitchOff && members.Count > 0 && !members.Exists(t => t.isOn)) members[0].isOn = true;
         }
     }
 }

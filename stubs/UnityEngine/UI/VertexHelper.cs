@@ -1,99 +1,37 @@
-// Stand-in for Unity's uGUI VertexHelper and UIVertex: the vertex and index lists a Graphic builds in OnPopulateMesh (kept, never drawn).
-using System;
+// Stand-in for Unity's uGUI VertexHelper: the vertices and triangles a Graphic builds in OnPopulateMesh (kept, never drawn).
 using System.Collections.Generic;
-
-namespace UnityEngine
-{
-    public struct UIVertex
-    {
-        public Vector3 position;
-        public Vector3 normal;
-        public Vector4 tangent;
-        public Color32 color;
-        public Vector4 uv0;
-        public Vector4 uv1;
-        public Vector4 uv2;
-        public Vector4 uv3;
-
-        public static UIVertex simpleVert = new UIVertex
-        {
-            position = Vector3.zero, normal = Vector3.back, tangent = new Vector4(1, 0, 0, -1), color = new Color32(255, 255, 255, 255),
-            uv0 = Vector4.zero, uv1 = Vector4.zero, uv2 = Vector4.zero, uv3 = Vector4.zero
-        };
-    }
-}
 
 namespace UnityEngine.UI
 {
-    public class VertexHelper : IDisposable
+    public class VertexHelper
     {
-        private readonly List<UIVertex> m_Verts = new List<UIVertex>();
-        private readonly List<int> m_Indices = new List<int>();
+        internal readonly List<Vector3> positions = new List<Vector3>();
+        internal readonly List<Color32> colors = new List<Color32>();
+        internal readonly List<Vector4> uvs = new List<Vector4>();
+        internal readonly List<int> indices = new List<int>();
 
-        public VertexHelper() { }
-
-        public int currentVertCount => m_Verts.Count;
-        public int currentIndexCount => m_Indices.Count;
+        public int currentVertCount => positions.Count;
 
         public void Clear()
         {
-            m_Verts.Clear();
-            m_Indices.Clear();
+            positions.Clear();
+            colors.Clear();
+            uvs.Clear();
+            indices.Clear();
         }
 
-        public void Dispose() => Clear();
-
-        public void PopulateUIVertex(ref UIVertex vertex, int i) => vertex = m_Verts[i];
-        public void SetUIVertex(UIVertex vertex, int i) => m_Verts[i] = vertex;
-
-        public void AddVert(Vector3 position, Color32 color, Vector4 uv0, Vector4 uv1, Vector4 uv2, Vector4 uv3, Vector3 normal, Vector4 tangent) =>
-            m_Verts.Add(new UIVertex { position = position, color = color, uv0 = uv0, uv1 = uv1, uv2 = uv2, uv3 = uv3, normal = normal, tangent = tangent });
-
-        public void AddVert(Vector3 position, Color32 color, Vector4 uv0, Vector4 uv1, Vector3 normal, Vector4 tangent) =>
-            AddVert(position, color, uv0, uv1, Vector4.zero, Vector4.zero, normal, tangent);
-
-        public void AddVert(Vector3 position, Color32 color, Vector4 uv0) =>
-            AddVert(position, color, uv0, Vector4.zero, Vector3.back, new Vector4(1, 0, 0, -1));
-
-        public void AddVert(UIVertex v) => m_Verts.Add(v);
+        public void AddVert(Vector3 position, Color32 color, Vector4 uv0)
+        {
+            positions.Add(position);
+            colors.Add(color);
+            uvs.Add(uv0);
+        }
 
         public void AddTriangle(int idx0, int idx1, int idx2)
         {
-            m_Indices.Add(idx0);
-            m_Indices.Add(idx1);
-            m_Indices.Add(idx2);
+            indices.Add(idx0);
+            indices.Add(idx1);
+            indices.Add(idx2);
         }
-
-        public void AddUIVertexQuad(UIVertex[] verts)
-        {
-            int start = currentVertCount;
-            for (int i = 0; i < 4; i++) AddVert(verts[i]);
-            AddTriangle(start, start + 1, start + 2);
-            AddTriangle(start + 2, start + 3, start);
-        }
-
-        public void AddUIVertexStream(List<UIVertex> verts, List<int> indices)
-        {
-            if (verts != null) m_Verts.AddRange(verts);
-            if (indices != null) m_Indices.AddRange(indices);
-        }
-
-        public void AddUIVertexTriangleStream(List<UIVertex> verts)
-        {
-            if (verts == null) return;
-            int start = currentVertCount;
-            m_Verts.AddRange(verts);
-            for (int i = 0; i < verts.Count; i++) m_Indices.Add(start + i);
-        }
-
-        /// <summary>One vertex per index, three per triangle.</summary>
-        public void GetUIVertexStream(List<UIVertex> stream)
-        {
-            stream.Clear();
-            foreach (var i in m_Indices) stream.Add(m_Verts[i]);
-        }
-
-        /// <summary>The triangle indices (a stand-in addition for tests).</summary>
-        public IReadOnlyList<int> indices => m_Indices;
     }
 }
