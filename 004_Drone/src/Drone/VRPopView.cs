@@ -3,6 +3,7 @@ using UnityEngine.Events;
 using UnityEngine.UI;
 using JALSALOR.Foundation;
 using JALSALOR.UIKit;
+using VrModeController = PortableVR.PortableVRRig;
 
 namespace Drone
 {

@@ -179,8 +179,9 @@ namespace UnityEngine.Networking
             _op = new UnityWebRequestAsyncOperation { webRequest = this };
             _cts = new CancellationTokenSource();
             if (timeout > 0) _cts.CancelAfter(TimeSpan.FromSeconds(timeout));
-            var message = BuildMessage();
-            _task = Task.Run(() => Transfer(message));
+            bool file = url != null && url.StartsWith("file://", StringComparison.OrdinalIgnoreCase);
+            var message = file ? null : BuildMessage();
+            _task = Task.Run(() => file ? ReadFile() : Transfer(message));
             InFlight.Add(this);
             return _op;
         }
@@ -242,6 +243,24 @@ namespace UnityEngine.Networking
         }
 
         private volatile bool _aborted;
+
+        /// <summary>A file:// URL reads the local file, as the engine does.</summary>
+        private Task ReadFile()
+        {
+            try
+            {
+                var bytes = System.IO.File.ReadAllBytes(new Uri(url).LocalPath);
+                downloadHandler?.Receive(bytes, bytes.Length);
+                _pendingResult = Result.Success;
+            }
+            catch (Exception)
+            {
+                _pendingResult = Result.ConnectionError;
+                _pendingError = "Cannot connect to destination host";
+            }
+            _transferDone = true;
+            return Task.CompletedTask;
+        }
 
         /// <summary>
         /// Each frame boundary: waits (up to the timeout) until the transfer has news, shows what arrived, and once
