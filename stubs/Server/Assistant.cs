@@ -40,7 +40,7 @@ namespace Server
                             choices = new[] { new { index = 0, delta = new { role = "assistant", content = reply.Substring(i, Math.Min(4, reply.Length - i)) } } }
                         };
                         Line(response, "data: " + JsonConvert.SerializeObject(chunk) + "\n\n");
-                        Thread.Sleep(5);
+                        Thread.Sleep(10);
                     }
                     Line(response, "data: [DONE]\n\n");
                     response.Close();

@@ -77,8 +77,8 @@ namespace Drone
 
         /// <summary>
         /// Reads the buffered body every frame while the request runs. Whenever the line count
-        /// grows, the list is rebuilt from every "data: " line. A line holding [DONE] stops parsing
-        /// and fires both callbacks, and both fire again once the request is done. On a connection
+        /// grows, the list is rebuilt from every "data: " line. A line holding [DONE] fires both
+        /// callbacks once and ends the request; otherwise both fire when it is done. On a connection
         /// or protocol error, it logs and ends with no callback.
         /// </summary>
         public static IEnumerator SendAiModelQuestionDataIE(string url, string key, AiModel.AiModelSendData aiModelSendData, UnityAction<List<AiModel.AiModelReplyData>> callback, UnityAction<List<AiModel.AiModelReplyData>> onComplete)
@@ -120,7 +120,7 @@ namespace Drone
                                 {
                                     callback?.Invoke(dataList);
                                     onComplete?.Invoke(dataList);
-                                    break;
+                                    yield break;
                                 }
 
                                 var data = JsonUtility.FromJson<AiModel.AiModelReplyData>(json);

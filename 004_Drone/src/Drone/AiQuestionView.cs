@@ -109,6 +109,8 @@ namespace Drone
             }, (list) =>
             {
                 string replyContent = string.Join("", list.Select(response => response.choices[0].delta.content));
+                // Nothing arrived (the service could not be reached): there is no reply to keep.
+                if (list.Count > 0)
                 currentMessageList.Add(new Message()
                 {
                     role = list[0].choices[0].delta.role,
