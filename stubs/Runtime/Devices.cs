@@ -29,7 +29,12 @@ namespace Stubs
 
         public static void Touches(params Touch[] touches) => Input.SetTouches(touches);
 
-        public static void Gyroscope(Quaternion attitude) => Input.gyro.attitude = attitude;
+        /// <summary>Attaches the gyroscope (if it was not) with the given attitude.</summary>
+        public static void Gyroscope(Quaternion attitude)
+        {
+            Input.gyro.attitude = attitude;
+            Input.gyro.attached = true;
+        }
 
         public static void Screen(int width, int height) => UnityEngine.Screen.SetResolution(width, height, false);
 
@@ -51,6 +56,7 @@ namespace Stubs
             Application.openedUrls.Clear();
             ResetHid();
             UnityEngine.Screen.SetResolution(1920, 1080, false);
+            ResetScreen();
         }
     }
 }

@@ -175,7 +175,7 @@ namespace Stubs
         {
             foreach (var g in Walk(go).ToArray())
             {
-                if (g.destroyed || !g.activeSelf) continue;
+                if (g.destroyed || (g != go && !g.activeSelf)) continue;
                 foreach (var c in g.ComponentList().ToArray())
                 {
                     if (c is MonoBehaviour mb)

@@ -19,6 +19,7 @@ namespace UnityEngine
         public bool enabled { get; set; }
         public float updateInterval { get; set; } = 0.0167f;
         public Quaternion attitude { get; set; } = Quaternion.identity;
+        internal bool attached;
     }
 
     public static class Input
@@ -151,6 +152,7 @@ namespace UnityEngine
             _scrollFrame = -1;
             gyro.enabled = false;
             gyro.attitude = Quaternion.identity;
+            gyro.attached = false;
         }
     }
 }

@@ -15,7 +15,14 @@ namespace UnityEngine
         public static int width { get; internal set; } = 1920;
         public static int height { get; internal set; } = 1080;
         public static float dpi { get; internal set; } = 96f;
-        public static ScreenOrientation orientation { get; set; } = ScreenOrientation.LandscapeLeft;
+        private static ScreenOrientation _orientation = ScreenOrientation.LandscapeLeft;
+
+        /// <summary>The orientation the screen is in; setting AutoRotation lets the device turn and leaves it as it is.</summary>
+        public static ScreenOrientation orientation
+        {
+            get => _orientation;
+            set { if (value != ScreenOrientation.AutoRotation) _orientation = value; }
+        }
         public static int sleepTimeout { get; set; } = SleepTimeout.SystemSetting;
         public static bool autorotateToPortrait { get; set; } = true;
         public static bool autorotateToPortraitUpsideDown { get; set; } = true;

@@ -18,7 +18,7 @@ namespace UnityEngine
         }
 
         public static string deviceName => Environment.MachineName;
-        public static bool supportsGyroscope => false;
+        public static bool supportsGyroscope => Input.gyro.attached;
     }
 
     public class GUIUtility

@@ -24,6 +24,17 @@ namespace UnityEngine
         public bool allowMSAA { get; set; } = true;
         public bool useOcclusionCulling { get; set; } = true;
 
+        private Matrix4x4? customProjection;
+
+        /// <summary>A matrix set by the game, else the perspective of the field of view, clip planes and pixel aspect.</summary>
+        public Matrix4x4 projectionMatrix
+        {
+            get => customProjection ?? Matrix4x4.Perspective(fieldOfView, PixelSize.y > 0 ? PixelSize.x / PixelSize.y : 1f, nearClipPlane, farClipPlane);
+            set => customProjection = value;
+        }
+
+        public void ResetProjectionMatrix() => customProjection = null;
+
         /// <summary>Nothing is drawn.</summary>
         public void Render() { }
 

@@ -22,6 +22,11 @@ namespace UnityEngine
     {
         private readonly Dictionary<string, object> values = new Dictionary<string, object>();
 
+        public Material(Shader shader) { this.shader = shader; }
+
+        public Shader shader { get; set; }
+        public Texture mainTexture { get; set; }
+
         private T Get<T>(string name, T fallback) => values.TryGetValue(name, out var v) && v is T t ? t : fallback;
 
         public float GetFloat(string name) => Get(name, 0f);

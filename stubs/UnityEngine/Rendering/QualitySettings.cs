@@ -21,12 +21,12 @@ namespace UnityEngine.Rendering
 
     public static class GraphicsSettings
     {
-        /// <summary>The project's pipeline asset: the Universal pipeline, created on first use.</summary>
+        /// <summary>The project's pipeline asset: the Universal pipeline, created on first use (and again after an engine reset destroyed it).</summary>
         private static RenderPipelineAsset _current;
 
         public static RenderPipelineAsset currentRenderPipeline
         {
-            get => _current ??= ScriptableObject.CreateInstance<Universal.UniversalRenderPipelineAsset>();
+            get => _current != null ? _current : _current = ScriptableObject.CreateInstance<Universal.UniversalRenderPipelineAsset>();
             set => _current = value;
         }
     }

@@ -170,6 +170,7 @@ namespace UnityEngine
         public static RenderTexture active { get; set; }
         public int depth { get; set; }
         public RenderTextureFormat format { get; set; }
+        public int antiAliasing { get; set; } = 1;
 
         public RenderTexture(int width, int height, int depth)
         {

@@ -1,0 +1,147 @@
+using System.Linq;
+using PortableVR;
+using UnityEngine;
+using Xunit;
+
+namespace Tests.VR
+{
+    public class ViewerTests : ViewerTest
+    {
+        [Fact]
+        public void TheModeButtonTurnsTheStereoDisplayOnAndOffAgainRestoresTheScreen()
+        {
+            Stubs.Devices.Screen(1080, 2400);
+            Screen.orientation = ScreenOrientation.Portrait;
+            var v = Build();
+            Stubs.Player.Step();
+            Assert.True(v.ModeButton.activeInHierarchy);
+            Assert.Equal("开启 VR", v.ModeLabel.text);
+            Assert.False(v.ShowButton.activeSelf);
+
+            Assert.True(Stubs.UI.Click(v.ModeButton));
+            Assert.True(v.Rig.IsVRMode);
+            Assert.False(v.Source.enabled);
+            Assert.False(v.Hud.enabled);
+            Assert.True(v.Left.enabled && v.Right.enabled);
+            Assert.True(v.Head.activeSelf);
+            Assert.Equal(SleepTimeout.NeverSleep, Screen.sleepTimeout);
+            Assert.Equal(ScreenOrientation.LandscapeLeft, Screen.orientation);
+            Assert.False(Screen.autorotateToPortrait || Screen.autorotateToPortraitUpsideDown);
+            Assert.Equal("退出 VR", v.ModeLabel.text);
+            Assert.True(v.ShowButton.activeSelf);
+            // The player turns the phone; the overlay left the HUD, which is hidden in VR.
+            Stubs.Devices.Screen(2400, 1080);
+            Stubs.Player.Step();
+            Assert.Null(v.Overlay.transform.parent);
+
+            Assert.True(Stubs.UI.Click(v.ModeButton));
+            Stubs.Player.Step();
+            Assert.False(v.Rig.IsVRMode);
+            Assert.True(v.Source.enabled);
+            Assert.True(v.Hud.enabled);
+            Assert.False(v.Left.enabled || v.Right.enabled);
+            Assert.False(v.Head.activeSelf);
+            Assert.Equal(SleepTimeout.SystemSetting, Screen.sleepTimeout);
+            Assert.Equal(ScreenOrientation.Portrait, Screen.orientation);
+            Assert.True(Screen.autorotateToPortrait);
+            Assert.Null(v.Rig.transform.Find("PortableVR Output"));
+            Assert.Equal("开启 VR", v.ModeLabel.text);
+            NoExceptions();
+        }
+
+        [Fact]
+        public void EachFrameTheLensesFitTheEyesIntoTheSafeAreaWithTheSavedAdjustment()
+        {
+            Stubs.Devices.Screen(2400, 1080);
+            Stubs.Devices.SafeArea(new Rect(120, 0, 2280, 1080));
+            var v = Build();
+            Assert.True(v.Display.SetPhysicalScreenSizeMeters(0.15f, 0.07f));
+            Stubs.Player.Step();
+            v.Rig.EnterVR();
+            Stubs.Player.Step();
+
+            // The rig follows the drone's camera; each eye renders half the panel through its lens.
+            Assert.Equal(v.Source.transform.position, v.Rig.transform.position);
+            Assert.Equal(new Vector3(-0.03f, 0f, 0f), v.Left.transform.localPosition);
+            Assert.Equal(new Vector3(1200, 1080, 0), new Vector3(v.Left.targetTexture.width, v.Left.targetTexture.height));
+            var meters = new Vector2(0.15f, 0.07f);
+            Assert.Equal(CardboardV1Optics.CalculateEye(meters, false).Projection(0.05f, 500f), v.Left.projectionMatrix);
+            Assert.Equal(CardboardV1Optics.CalculateEye(meters, true).Projection(0.05f, 500f), v.Right.projectionMatrix);
+
+            var lenses = v.Rig.transform.Find("PortableVR Output").GetComponentsInChildren<MeshFilter>();
+            var materials = lenses.Select(l => l.GetComponent<MeshRenderer>().sharedMaterial).ToArray();
+            Assert.Equal(1600, lenses[0].sharedMesh.vertices.Length);
+            Assert.Same(v.Left.targetTexture, materials[0].mainTexture);
+            Assert.Equal("PortableVR/Distortion URP", materials[0].shader.name);
+            // The notch's strip (x < -0.9 in clip space) stays black.
+            Assert.All(lenses.SelectMany(l => l.sharedMesh.vertices), p => Assert.InRange(p.x, -0.9f - 1e-4f, 1f + 1e-4f));
+            Rect Image(int i)
+            {
+                var t = materials[i].GetVector("_EyeTransform");
+                var b = lenses[i].sharedMesh.bounds;
+                return Rect.MinMaxRect(b.min.x * t.x + t.y, b.min.y * t.x + t.z, b.max.x * t.x + t.y, b.max.y * t.x + t.z);
+            }
+            var left = Image(0);
+            var right = Image(1);
+            Assert.True(left.xMax <= right.xMin + 1e-4f);
+            Assert.Equal(1f, v.Display.AppliedImageScale, 4);
+
+            // Wider spacing moves each eye out by half of x times the safe width (1.9), a higher
+            // image moves both up by y times its height; a scale too large is cut to what fits.
+            v.Display.SetImageAdjustment(0.1f, 0.2f, 1.2f);
+            Stubs.Player.Step();
+            Assert.Equal(left.center.x - 0.095f, Image(0).center.x, 4);
+            Assert.Equal(right.center.x + 0.095f, Image(1).center.x, 4);
+            Assert.Equal(left.center.y + 0.4f, Image(0).center.y, 4);
+            Assert.InRange(v.Display.AppliedImageScale, 0.4f, 0.9f);
+            foreach (var image in new[] { Image(0), Image(1) })
+            {
+                Assert.InRange(image.xMin, -0.9f - 1e-4f, 1f);
+                Assert.InRange(image.xMax, -0.9f, 1f + 1e-4f);
+                Assert.InRange(image.yMin, -1f - 1e-4f, 1f);
+                Assert.InRange(image.yMax, -1f, 1f + 1e-4f);
+            }
+            NoExceptions();
+        }
+
+        /// <summary>A phone upright in landscape-left, turned right about the vertical by the given degrees.</summary>
+        private static Quaternion Upright(float turnRight = 0f) =>
+            Quaternion.AngleAxis(-turnRight, Vector3.forward) * Quaternion.AngleAxis(90f, Vector3.right) * Quaternion.AngleAxis(90f, Vector3.forward);
+
+        [Fact]
+        public void TheGyroscopeTurnsTheHeadFromItsStartPoseAboutTheNeck()
+        {
+            Stubs.Devices.Screen(2400, 1080);
+            Stubs.Devices.Gyroscope(Upright(10f));
+            var v = Build();
+            Stubs.Player.Step();
+            v.Rig.EnterVR();
+            Assert.True(Input.gyro.enabled);
+            Assert.False(Input.compensateSensors);
+            Stubs.Player.Step();
+            // The pose at start is forward; at rest the neck puts the eyes 8 cm ahead of the pivot.
+            Assert.True(v.Tracking.HasHeadTracking);
+            Assert.True(Quaternion.Angle(Quaternion.identity, v.Head.transform.localRotation) < 0.01f);
+            Assert.True(Vector3.Distance(new Vector3(0f, 0f, 0.08f), v.Head.transform.localPosition) < 1e-4f);
+            Assert.Equal("Head tracking active\nFPS: --", v.Status.text);
+
+            Stubs.Devices.Gyroscope(Upright(40f));
+            Stubs.Player.Step();
+            var turned = Quaternion.Euler(0f, 30f, 0f);
+            Assert.True(Quaternion.Angle(turned, v.Head.transform.localRotation) < 0.01f);
+            Assert.True(Vector3.Distance(turned * new Vector3(0f, 0.075f, 0.08f) - new Vector3(0f, 0.075f, 0f), v.Head.transform.localPosition) < 1e-4f);
+            // Looking down tilts the head forward about its right axis.
+            Stubs.Devices.Gyroscope(Quaternion.AngleAxis(-20f, Vector3.right) * Upright(10f));
+            Stubs.Player.Step();
+            Assert.True(Quaternion.Angle(Quaternion.Euler(20f, 0f, 0f), v.Head.transform.localRotation) < 0.01f);
+
+            Stubs.Player.Run(1f);
+            Assert.Equal("Head tracking active\nFPS: 60.0 | 16.7 ms/frame", v.Status.text);
+            v.Rig.ToggleVRMode();
+            Assert.False(Input.gyro.enabled);
+            Assert.True(Input.compensateSensors);
+            Assert.Equal(Vector3.zero, v.Head.transform.localPosition);
+            NoExceptions();
+        }
+    }
+}
