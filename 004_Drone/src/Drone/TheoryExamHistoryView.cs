@@ -4,7 +4,6 @@ using JALSALOR.Foundation;
 using UnityEngine.UI;
 using DroneUI.QuestionBank;
 using DroneUI.QuestionBank.UI;
-using DroneSoccerAI;
 using DG.Tweening;
 using UnityEngine.Events;
 
