@@ -42,8 +42,11 @@ namespace UnityEngine
             protected override JsonObjectContract CreateObjectContract(Type objectType)
             {
                 var c = base.CreateObjectContract(objectType);
+                // Like the engine, a type without a parameterless constructor is still created (its constructor not run).
                 if (c.DefaultCreator == null && !objectType.IsAbstract)
-                    c.DefaultCreator = () => Activator.CreateInstance(objectType, true);
+                    c.DefaultCreator = objectType.GetConstructor(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, null, Type.EmptyTypes, null) != null
+                        ? () => Activator.CreateInstance(objectType, true)
+                        : () => System.Runtime.CompilerServices.RuntimeHelpers.GetUninitializedObject(objectType);
                 return c;
             }
         }
@@ -71,7 +74,8 @@ namespace UnityEngine
         {
             if (string.IsNullOrEmpty(json)) return type.IsValueType ? Activator.CreateInstance(type) : null;
             if (typeof(Object).IsAssignableFrom(type)) throw new ArgumentException("Cannot deserialize JSON to new instances of type '" + type.Name + ".'");
-            return JsonConvert.DeserializeObject(json, type, Settings);
+            try { return JsonConvert.DeserializeObject(json, type, Settings); }
+            catch (JsonException e) { throw new ArgumentException("JSON parse error: " + e.Message, e); }
         }
 
         public static void FromJsonOverwrite(string json, object objectToOverwrite)
