@@ -251,8 +251,8 @@ namespace DroneUI.QuestionBank.UI
         private EvrenoBindingData CreateBinding(string activeCode, string machineCode, string deviceType, string deviceName,
             string serverBaseUrl)
         {
-            return new EvrenoBindingData(GetActiveCode(), GetMachineCode(), DeviceInfoUtility.DeviceName,
-                DeviceInfoUtility.PlatformName, GetServerBaseUrl());
+            return new EvrenoBindingData(GetActiveCode(), GetMachineCode(), DeviceInfoUtility.PlatformName,
+                DeviceInfoUtility.DeviceName, GetServerBaseUrl());
         }
     }
 }
