@@ -296,9 +296,20 @@ namespace Stubs
             }
         }
 
+        /// <summary>Scripts run in their DefaultExecutionOrder (0 without one), then in creation order.</summary>
+        private static int ExecutionOrder(MonoBehaviour mb)
+        {
+            var type = mb.GetType();
+            if (!Orders.TryGetValue(type, out var order))
+                Orders[type] = order = type.GetCustomAttribute<DefaultExecutionOrder>(true)?.order ?? 0;
+            return order;
+        }
+
+        private static readonly Dictionary<Type, int> Orders = new Dictionary<Type, int>();
+
         private static void CallAll(string name)
         {
-            foreach (var mb in behaviours.ToArray())
+            foreach (var mb in behaviours.OrderBy(ExecutionOrder).ToArray())
             {
                 if (!mb.started || !mb.isActiveAndEnabled) continue;
                 if (Messages.Find(mb.GetType(), name) == null) continue;
