@@ -16,13 +16,21 @@ namespace UnityEngine
         }
 
         internal static string NameOf(int id) => id > 0 && id <= Names.Count ? Names[id - 1] : "#" + id;
+
+        public static Shader Find(string name) => new Shader { name = name };
     }
 
     public class Material : Object
     {
         private readonly Dictionary<string, object> values = new Dictionary<string, object>();
 
-        public Material(Shader shader) { this.shader = shader; }
+        private Material() { }
+
+        public Material(Shader shader)
+        {
+            this.shader = shader;
+            name = shader != null ? shader.name : "";
+        }
 
         public Shader shader { get; set; }
         public Texture mainTexture { get; set; }
@@ -30,6 +38,20 @@ namespace UnityEngine
         private T Get<T>(string name, T fallback) => values.TryGetValue(name, out var v) && v is T t ? t : fallback;
 
         public float GetFloat(string name) => Get(name, 0f);
+
+        public float GetFloat(int id) => GetFloat(Shader.NameOf(id));
+
+        public void SetFloat(string name, float value) => values[name] = value;
+
+        public void SetFloat(int id, float value) => SetFloat(Shader.NameOf(id), value);
+
+        public void SetColor(string name, Color value) => values[name] = value;
+
+        public void SetColor(int id, Color value) => SetColor(Shader.NameOf(id), value);
+
+        public Color GetColor(string name) => Get(name, Color.white);
+
+        public Color GetColor(int id) => GetColor(Shader.NameOf(id));
 
         public void SetVector(string name, Vector4 value) => values[name] = value;
 
