@@ -260,6 +260,8 @@ namespace Stubs
                 {
                     if (c is MonoBehaviour mb)
                     {
+                        // One enabled again by another's OnDisable is disabled before it goes.
+                        Disable(mb);
                         if (mb.awoken) Messages.Send(mb, "OnDestroy");
                         behaviours.Remove(mb);
                     }

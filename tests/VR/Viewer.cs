@@ -95,6 +95,18 @@ namespace Tests.VR
             return v;
         }
 
+        /// <summary>The controller's sticks as its input sends them each frame: left stick (x, y) selects, right stick x adjusts.</summary>
+        protected static void Stick(Viewer v, float x, float y, float adjust, int frames = 1)
+        {
+            for (int i = 0; i < frames; i++)
+            {
+                v.Controller.SetSelectHorizontalAxis(x);
+                v.Controller.SetSelectAxis(y);
+                v.Controller.SetAdjustAxis(adjust);
+                Stubs.Player.Step();
+            }
+        }
+
         private static Camera Eye(string name, Transform head)
         {
             var eye = new GameObject(name).AddComponent<Camera>();

@@ -101,6 +101,12 @@ namespace Tests.VR
                 Assert.InRange(image.yMin, -1f - 1e-4f, 1f);
                 Assert.InRange(image.yMax, -1f, 1f + 1e-4f);
             }
+            // A new screen without a notch rebuilds the eye images, reaching further left.
+            Stubs.Devices.Screen(2000, 900);
+            Stubs.Devices.SafeArea(null);
+            Stubs.Player.Step();
+            Assert.Equal(1000, v.Left.targetTexture.width);
+            Assert.True(lenses[0].sharedMesh.bounds.min.x < left.xMin - 0.05f);
             NoExceptions();
         }
 
@@ -141,6 +147,117 @@ namespace Tests.VR
             Assert.False(Input.gyro.enabled);
             Assert.True(Input.compensateSensors);
             Assert.Equal(Vector3.zero, v.Head.transform.localPosition);
+            NoExceptions();
+        }
+
+        [Fact]
+        public void TheSettingsAdjustTheImageAndAreKeptForTheNextStart()
+        {
+            Stubs.Devices.Screen(2400, 1080);
+            var v = Build();
+            Stubs.Player.Step();
+            Stubs.UI.Click(v.ModeButton);
+            Assert.False(v.Panel.activeSelf);
+            Assert.True(v.FpsOverlay.activeSelf && v.FpsToggle.isOn);
+            Stubs.Player.Run(0.6f);
+            Assert.Equal("FPS: 60.0 | 16.7 ms", v.FpsLabel.text);
+            Stubs.UI.Click(v.ShowButton);
+            Assert.True(v.Adjust.AreSettingsVisible);
+            Assert.False(v.ShowButton.activeSelf);
+            Stubs.Player.Step();
+            Assert.Equal(new[] { "0%", "0%", "100%" }, v.Values.Select(t => t.text));
+
+            v.Sliders[0].value = 0.05f;
+            Stubs.UI.Click(v.IncreaseHeight);
+            Stubs.UI.Click(v.DecreaseScale);
+            Stubs.UI.Click(v.FpsToggle);
+            Assert.Equal(new[] { "+5%", "+2%", "95%" }, v.Values.Select(t => t.text));
+            Assert.Equal(0.02f, v.Sliders[1].value, 5);
+            Assert.Equal(new Vector3(0.05f, 0.02f, 0.95f), v.Display.ImageAdjustment);
+            Assert.False(v.FpsOverlay.activeSelf);
+            Stubs.UI.Click(v.Hide);
+            Assert.False(v.Panel.activeSelf);
+            Assert.True(v.ShowButton.activeSelf);
+            Stubs.Player.Run(1.1f);
+
+            // The next start reads them back.
+            Stubs.Player.Reset();
+            Stubs.Devices.Screen(2400, 1080);
+            v = Build();
+            Stubs.Player.Step();
+            v.Rig.EnterVR();
+            Stubs.Player.Step();
+            Assert.True(Stubs.UI.Click(v.ShowButton));
+            Assert.Equal(new[] { "+5%", "+2%", "95%" }, v.Values.Select(t => t.text));
+            Assert.False(v.FpsToggle.isOn);
+            Assert.False(v.FpsOverlay.activeSelf);
+            Stubs.UI.Click(v.Reset);
+            Assert.Equal(new[] { "0%", "0%", "100%" }, v.Values.Select(t => t.text));
+            Assert.Equal(1f, v.Sliders[2].value);
+            Assert.True(v.FpsToggle.isOn && v.FpsOverlay.activeSelf);
+
+            Stubs.Player.Reset();
+            v = Build();
+            Stubs.Player.Step();
+            Assert.Equal(new Vector3(0f, 0f, 1f), v.Display.ImageAdjustment);
+            NoExceptions();
+        }
+
+        [Fact]
+        public void TheSticksMoveTheSelectionByScreenDirectionAndAdjustTheSelectedControl()
+        {
+            Stubs.Devices.Screen(2400, 1080);
+            var v = Build();
+            Stubs.Player.Step();
+            Stubs.UI.Click(v.ModeButton);
+            Stubs.UI.Click(v.ShowButton);
+            Stubs.Player.Step();
+            Assert.Same(v.Sliders[0], v.Controller.SelectedControl);
+            Assert.Same(v.Sliders[0].gameObject, v.OverlayEvents.currentSelectedGameObject);
+
+            Stick(v, 0, 0, 0);
+            Stick(v, 0, -1, 0);
+            Assert.Same(v.Sliders[1], v.Controller.SelectedControl);
+            Stick(v, 1, 0, 0);
+            Assert.Same(v.IncreaseHeight, v.Controller.SelectedControl);
+            var image = v.IncreaseHeight.GetComponent<UnityEngine.UI.Image>();
+            Assert.Equal(new Color(0.08f, 0.48f, 0.56f, 0.85f), image.color);
+            // A button acts once per push to the right, however long it is held.
+            Stick(v, 0, 0, 0);
+            Stick(v, 0, 0, 1, 60);
+            Assert.Equal(0.02f, v.Display.ImageAdjustment.y, 5);
+
+            // Below the button, the scale slider is nearer sideways than its "-" button; held
+            // left, a slider steps at once and again after the repeat delay.
+            Stick(v, 0, 0, 0);
+            Stick(v, 0, -1, 0);
+            Assert.Same(v.Sliders[2], v.Controller.SelectedControl);
+            Assert.Equal(Color.white, image.color);
+            Stick(v, 0, 0, 0);
+            Stick(v, 0, 0, -1, 30);
+            Assert.Equal(0.9f, v.Display.ImageAdjustment.z, 4);
+            Assert.Equal("90%", v.Values[2].text);
+
+            // Left switches the toggle off, and again left leaves it off.
+            Stick(v, 0, 0, 0);
+            Stick(v, 0, -1, 0);
+            Assert.Same(v.FpsToggle, v.Controller.SelectedControl);
+            for (int push = 0; push < 2; push++)
+            {
+                Stick(v, 0, 0, 0);
+                Stick(v, 0, 0, -1);
+                Assert.False(v.FpsToggle.isOn);
+            }
+            Assert.False(v.FpsOverlay.activeSelf);
+
+            Stick(v, 0, 0, 0);
+            Stick(v, 0, -1, 0);
+            Stick(v, 1, 0, 0);
+            Assert.Same(v.Hide, v.Controller.SelectedControl);
+            Stick(v, 0, 0, 0);
+            Stick(v, 0, 0, 1);
+            Assert.False(v.Adjust.AreSettingsVisible);
+            Assert.Null(v.Controller.SelectedControl);
             NoExceptions();
         }
     }
