@@ -330,7 +330,7 @@ namespace DroneSoccerAI
                 string label = index == 0 ? "strike" : $"strikes[{index}]";
                 if (flightVolume != null && !flightVolume.Contains(
                         candidate.SpawnPoint.position,
-                        effectiveRadius: 0f))
+                        padding: 0f))
                 {
                     errors.Add(label + ".SpawnPoint must be inside the flight volume");
                 }

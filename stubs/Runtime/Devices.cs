@@ -4,7 +4,7 @@ using UnityEngine;
 
 namespace Stubs
 {
-    public static class Devices
+    public static partial class Devices
     {
         /// <summary>Holds a key (or mouse button: KeyCode.Mouse0..) down from the next frame on.</summary>
         public static void Press(KeyCode key) => Input.PressKey(key);

@@ -70,7 +70,14 @@ namespace UnityEngine
             if (_values == null) return;
             var obj = new JObject();
             foreach (var kv in _values) obj[kv.Key] = kv.Value;
-            File.WriteAllText(_file, obj.ToString(Formatting.Indented));
+            try { File.WriteAllText(_file, obj.ToString(Formatting.Indented)); }
+            catch (IOException e) { throw new PlayerPrefsException(e.Message); }
         }
+    }
+
+    /// <summary>Thrown when the preferences cannot be written.</summary>
+    public sealed class PlayerPrefsException : System.Exception
+    {
+        public PlayerPrefsException(string error) : base(error) { }
     }
 }

@@ -76,6 +76,21 @@ namespace UnityEngine
 
         public Material[] sharedMaterials { get => _materials; set => _materials = value ?? new Material[0]; }
         public Material[] materials { get => _materials; set => _materials = value ?? new Material[0]; }
+
+        private readonly Dictionary<string, object> _overrides = new Dictionary<string, object>();
+
+        /// <summary>Copies this renderer's overrides into the block.</summary>
+        public void GetPropertyBlock(MaterialPropertyBlock properties)
+        {
+            properties.Clear();
+            foreach (var p in _overrides) properties.values[p.Key] = p.Value;
+        }
+
+        public void SetPropertyBlock(MaterialPropertyBlock properties)
+        {
+            _overrides.Clear();
+            if (properties != null) foreach (var p in properties.values) _overrides[p.Key] = p.Value;
+        }
     }
 
     public class MeshRenderer : Renderer { }

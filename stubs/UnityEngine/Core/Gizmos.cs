@@ -1,0 +1,14 @@
+// Stand-in for the Unity engine's Gizmos: scene-view drawing for the editor, which draws nothing in a player.
+namespace UnityEngine
+{
+    public static class Gizmos
+    {
+        public static Color color { get; set; } = Color.white;
+
+        public static void DrawLine(Vector3 from, Vector3 to) { }
+
+        public static void DrawWireCube(Vector3 center, Vector3 size) { }
+
+        public static void DrawWireSphere(Vector3 center, float radius) { }
+    }
+}
