@@ -335,7 +335,7 @@ namespace Drone
         {
             // A config from the default asset takes priority. The hard-coded values below apply
             // only when the asset has none for this name.
-            var config = DefaultDroneConfigDatas.FindDroneConfig(name);
+            var config = DefaultDroneConfigDatas?.FindDroneConfig(name);
             if (config == null)
             {
                 config = new DroneConfig();

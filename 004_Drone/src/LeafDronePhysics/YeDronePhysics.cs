@@ -17,7 +17,7 @@ namespace LeafDronePhysics
         private const float AttitudeGain = 10f; // 1/s: turn rate asked per radian of attitude error
         private const float RateGain = 20f; // 1/s: how fast the turn rate follows what is asked
         private const float Centred = 0.05f;
-        private const float MaxAltitudeError = 2f;
+        private const float MaxAltitudeError = 0.5f;
         private const float NormalMaxAngularVelocity = 50f;
 
         public YeDronePhysicsConfiguration physicsConfig = new YeDronePhysicsConfiguration();
