@@ -96,6 +96,7 @@ namespace Drone
                 return;
             }
 
+            isReverse = !isReverse;
             InputBinding.isReverse = isReverse;
         }
 
