@@ -67,6 +67,32 @@ namespace Tests.Flight
             return go;
         }
 
+        /// <summary>The arcade (General) drone prefab's parts: body, collider, tilt points, a propeller, the controller.</summary>
+        public static GameObject ArcadeDrone(Vector3 position)
+        {
+            var go = new GameObject("General");
+            go.SetActive(false);
+            go.tag = "Player";
+            go.transform.position = position;
+            go.AddComponent<Rigidbody>();
+            go.AddComponent<BoxCollider>().size = new Vector3(0.4f, 0.1f, 0.4f);
+            var drone = go.AddComponent<DroneController>();
+            Transform Point(string name, Vector3 local)
+            {
+                var t = new GameObject(name).transform;
+                t.SetParent(go.transform, false);
+                t.localPosition = local;
+                return t;
+            }
+            drone.frontTilt = Point("Front", new Vector3(0, 0, 0.2f));
+            drone.backTilt = Point("Back", new Vector3(0, 0, -0.2f));
+            drone.rightTilt = Point("Right", new Vector3(0.2f, 0, 0));
+            drone.leftTilt = Point("Left", new Vector3(-0.2f, 0, 0));
+            drone.propellers = new System.Collections.Generic.List<GameObject> { Point("Prop", new Vector3(0.2f, 0.05f, 0.2f)).gameObject };
+            go.AddComponent<DroneInputController>();
+            return go;
+        }
+
         public static float Heading(Transform t) => Mathf.Repeat(t.eulerAngles.y + 180f, 360f) - 180f;
     }
 }
