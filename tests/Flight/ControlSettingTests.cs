@@ -86,6 +86,8 @@ namespace Tests.Flight
             Stubs.Player.Run(0.5f);
             Assert.False(view.IsShow);
             Assert.Equal(0f, view.canvasGroup.alpha);
+            FlightScene.RunRealtime(2.3f); // the saved label shows for 2 s
+            Assert.Equal("保存", view.saveBtn.GetComponentInChildren<UnityEngine.UI.Text>().text);
             NoExceptions();
         }
 

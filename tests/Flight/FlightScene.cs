@@ -93,6 +93,17 @@ namespace Tests.Flight
             return go;
         }
 
+        /// <summary>Steps frames while real time passes (the game's Task.Delay waits count real milliseconds).</summary>
+        public static void RunRealtime(float seconds)
+        {
+            var clock = System.Diagnostics.Stopwatch.StartNew();
+            while (clock.Elapsed.TotalSeconds < seconds)
+            {
+                Stubs.Player.Step();
+                System.Threading.Thread.Sleep(5);
+            }
+        }
+
         public static float Heading(Transform t) => Mathf.Repeat(t.eulerAngles.y + 180f, 360f) - 180f;
     }
 }

@@ -91,5 +91,54 @@ namespace Tests.Flight
             view.Show(false);
             return view;
         }
+
+        private static ParamsInputItem Param(GameObject parent, string name, bool withDropdown = false)
+        {
+            var item = Add<ParamsInputItem>(parent, name);
+            item.label = Add<Text>(item.gameObject, "Label");
+            item.inputField = Add<InputField>(item.gameObject, "Input");
+            item.inputField.textComponent = Add<Text>(item.inputField.gameObject, "Text");
+            item.resetBtn = Add<Button>(item.gameObject, "Reset");
+            if (withDropdown) item.dropdown = Dropdown(item.gameObject, "Modes", "Mode1", "Mode2", "Mode3", "Mode4");
+            return item;
+        }
+
+        /// <summary>The drone parameter screen: drones FPV5 and FPV, difficulties custom and three presets.</summary>
+        public static DroneSettingView DroneSettings()
+        {
+            var root = new GameObject("DroneSetting", typeof(RectTransform));
+            root.SetActive(false);
+            var view = root.AddComponent<DroneSettingView>();
+            view.canvasGroup = root.AddComponent<CanvasGroup>();
+            view.topTrans = Add<RectTransform>(root, "Top");
+            view.bottomTrans = Add<RectTransform>(root, "Bottom");
+            view.configDropdown = Dropdown(root, "Drone", "FPV5", "FPV");
+            view.operativeDifficultyDropdown = Dropdown(root, "Difficulty", "Custom", "Easy", "Normal", "Hard");
+            view.thrustInput = Param(root, "Thrust");
+            view.massInput = Param(root, "Mass");
+            view.dragInput = Param(root, "Drag");
+            view.angularDragInput = Param(root, "AngularDrag");
+            view.maxSpeedInput = Param(root, "MaxSpeed");
+            view.proportionalGainInput = Param(root, "P Gain");
+            view.exponentialGainInput = Param(root, "E Gain");
+            view.pInput = Param(root, "P");
+            view.iInput = Param(root, "I");
+            view.dInput = Param(root, "D");
+            view.operatorInput = Param(root, "Operator", withDropdown: true);
+            view.selfLevelingMaxAngleInput = Param(root, "MaxAngle");
+            view.cmaOffsetInput = Param(root, "CamOffset");
+            view.cmaFovInput = Param(root, "CamFov");
+            view.leftH = Add<Text>(root, "LeftH");
+            view.leftV = Add<Text>(root, "LeftV");
+            view.rightH = Add<Text>(root, "RightH");
+            view.rightV = Add<Text>(root, "RightV");
+            view.backBtn = LabelledButton(root, "Back");
+            view.resetBtn = LabelledButton(root, "Reset");
+            view.saveBtn = LabelledButton(root, "Save");
+            root.SetActive(true);
+            view.Init();
+            view.Show(false);
+            return view;
+        }
     }
 }
