@@ -367,8 +367,10 @@ namespace Stubs
         internal static void Clear()
         {
             PendingDestroy.Clear();
-            foreach (var go in objects.ToArray())
-                if (!go.destroyed && go.transform.parent == null) DestroyNow(go);
+            // An OnDestroy may create objects (a singleton asked for again): those go too.
+            for (int pass = 0; pass < 4 && objects.Any(g => !g.destroyed); pass++)
+                foreach (var go in objects.ToArray())
+                    if (!go.destroyed && go.transform.parent == null) DestroyNow(go);
             foreach (var so in scriptables.ToArray()) if (!so.destroyed) DestroyNow(so);
             objects.Clear();
             behaviours.Clear();

@@ -68,7 +68,7 @@ namespace Tests.Flight
         }
 
         /// <summary>The arcade (General) drone prefab's parts: body, collider, tilt points, a propeller, the controller.</summary>
-        public static GameObject ArcadeDrone(Vector3 position)
+        public static GameObject ArcadeDrone(Vector3 position, bool withInput = true)
         {
             var go = new GameObject("General");
             go.SetActive(false);
@@ -89,7 +89,7 @@ namespace Tests.Flight
             drone.rightTilt = Point("Right", new Vector3(0.2f, 0, 0));
             drone.leftTilt = Point("Left", new Vector3(-0.2f, 0, 0));
             drone.propellers = new System.Collections.Generic.List<GameObject> { Point("Prop", new Vector3(0.2f, 0.05f, 0.2f)).gameObject };
-            go.AddComponent<DroneInputController>();
+            if (withInput) go.AddComponent<DroneInputController>();
             return go;
         }
 
