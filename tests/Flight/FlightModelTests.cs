@@ -98,5 +98,36 @@ namespace Tests.Flight
             Assert.Equal(0.5f, input.thrust); // a locked throttle of 0 is the centred stick
             Assert.Equal(0.4f, input.rawPitch); // the stick itself still reads
         }
+
+        [Fact]
+        public void SpeedIsCappedAndOnlyHardImpactsThrowItOutOfControl()
+        {
+            var (go, input, physics) = Drone(20f);
+            var body = go.GetComponent<Rigidbody>();
+            physics.armed = true;
+            physics.physicsConfig.maxSpeed = 10f;
+            input.rawLeftVertical = 1f;
+            Stubs.Player.Run(2f);
+            Assert.InRange(body.velocity.magnitude, 9.5f, 10.01f);
+
+            input.rawLeftVertical = 0f; // ANGLE holds the height
+            physics.flightConfig = YeDronePhysicsFlightConfiguration.ANGLE;
+            Stubs.Player.Run(3f);
+            var wall = new GameObject("Wall");
+            wall.transform.position = go.transform.position + new Vector3(0, 0, 2);
+            wall.AddComponent<BoxCollider>().size = new Vector3(4, 4, 0.5f);
+            Stubs.Player.Step();
+            body.velocity = new Vector3(0, 0, 3); // a bump below CollisionMinSpeed
+            Stubs.Player.Run(1f);
+            Assert.InRange(wall.transform.position.z - go.transform.position.z, 0.35f, 0.45f); // against the wall
+            Assert.False(physics.IsCollision);
+            go.transform.position -= new Vector3(0, 0, 1.5f);
+            body.velocity = Vector3.zero;
+            Stubs.Player.Step(2);
+            body.velocity = new Vector3(0, 0, 8);
+            Assert.True(Stubs.Player.RunUntil(() => physics.IsCollision, 1f));
+            Assert.Equal(physics.MaxAngularSpeed, body.maxAngularVelocity);
+            NoExceptions();
+        }
     }
 }

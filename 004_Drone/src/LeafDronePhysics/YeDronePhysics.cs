@@ -124,9 +124,11 @@ namespace LeafDronePhysics
             appliedForce = transform.up * MotorForce(dt);
             _rb.AddForce(appliedForce, ForceMode.Force);
 
-            if (_rb.velocity.magnitude > MaxSpeed)
+            // The speed this step would reach is held to MaxSpeed.
+            var next = _rb.velocity + (appliedForce / _rb.mass + (_rb.useGravity ? Physics.gravity : Vector3.zero)) * dt;
+            if (next.magnitude > MaxSpeed)
             {
-                _rb.velocity = _rb.velocity.normalized * MaxSpeed;
+                _rb.AddForce(next.normalized * MaxSpeed - next, ForceMode.VelocityChange);
             }
         }
 
