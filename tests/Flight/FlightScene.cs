@@ -106,10 +106,7 @@ namespace Tests.Flight
 
         public static float Heading(Transform t) => Mathf.Repeat(t.eulerAngles.y + 180f, 360f) - 180f;
     }
-}
 
-namespace Tests.Flight
-{
     /// <summary>Also clears the game's static flight events, which outlive a scene.</summary>
     public abstract class FlightTest : GameTest
     {
