@@ -57,5 +57,7 @@ namespace UnityEngine
         public Vector4 GetVector(string name) => Get(name, Vector4.zero);
 
         public void SetTextureOffset(int nameID, Vector2 value) => values[Shader.NameOf(nameID) + "_ST_offset"] = value;
+
+        public Vector2 GetTextureOffset(int nameID) => Get(Shader.NameOf(nameID) + "_ST_offset", Vector2.zero);
     }
 }
