@@ -175,7 +175,7 @@ namespace Stubs
         {
             foreach (var g in Walk(go).ToArray())
             {
-                if (g.destroyed || !g.activeSelf) continue;
+                if (g.destroyed || (g != go && !g.activeSelf)) continue;
                 foreach (var c in g.ComponentList().ToArray())
                 {
                     if (c is MonoBehaviour mb)
@@ -260,6 +260,8 @@ namespace Stubs
                 {
                     if (c is MonoBehaviour mb)
                     {
+                        // One enabled again by another's OnDisable is disabled before it goes.
+                        Disable(mb);
                         if (mb.awoken) Messages.Send(mb, "OnDestroy");
                         behaviours.Remove(mb);
                     }

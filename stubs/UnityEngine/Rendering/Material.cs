@@ -33,6 +33,7 @@ namespace UnityEngine
         }
 
         public Shader shader { get; set; }
+        public Texture mainTexture { get; set; }
 
         private T Get<T>(string name, T fallback) => values.TryGetValue(name, out var v) && v is T t ? t : fallback;
 
