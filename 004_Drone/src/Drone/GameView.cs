@@ -192,7 +192,7 @@ namespace Drone
 
             if (_isShowHLine
              && !GameManager.JudgeDroneTypeIsGeneral()
-             && _cameraInput.DroneCamera.cameraMode == DroneCamera.CameraMode.ChaseCamera)
+             && _cameraInput.DroneCamera.cameraMode == DroneCameraMode.ThirdPerson)
             {
                 hLine.Show();
             }

@@ -35,12 +35,12 @@ namespace Drone
                 return;
             if (!_isLocked)
             {
-                _isLocked = operation == Operation.Lock;
+                _isLocked = operation == Operation.LockDrone;
             }
 
             if (!_isUnlocked)
             {
-                _isUnlocked = operation == Operation.Unlock;
+                _isUnlocked = operation == Operation.UnLockDrone;
             }
 
             IsCompleted = _isLocked && _isUnlocked;

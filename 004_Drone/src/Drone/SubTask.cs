@@ -1,5 +1,5 @@
 using DG.Tweening;
-using DroneSoccerAI.Runtime.Enums;
+using DroneSoccerAI;
 using I2.Loc;
 using TMPro;
 using UnityEngine;

@@ -51,7 +51,7 @@ namespace Drone
 
             // Forces first-person view and makes it the default. This requires a DroneCamera in
             // the scene.
-            FindAnyObjectByType<DroneCamera>().defaultCameraMode = DroneCameraMode.FirstPerson;
+            FindAnyObjectByType<DroneCamera>().defaultCameraMode = (int)DroneCameraMode.FirstPerson;
             FindAnyObjectByType<DroneCamera>().ChangeCameraMode(DroneCameraMode.FirstPerson);
             // Clears progress so a restarted step begins again from the upward hold.
             ResetState();

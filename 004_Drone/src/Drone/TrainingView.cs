@@ -305,7 +305,7 @@ namespace Drone
             // Hidden every frame, and shown only when the cached setting is on, the drone is not
             // general, and the camera mode is Inside.
             hLine.Hide();
-            if (_isShowHLine && !GameManager.JudgeDroneTypeIsGeneral() && _cameraInput.DroneCamera.cameraMode == DroneCamera.CameraMode.Inside)
+            if (_isShowHLine && !GameManager.JudgeDroneTypeIsGeneral() && _cameraInput.DroneCamera.cameraMode == DroneCameraMode.FirstPerson)
             {
                 hLine.Show();
             }
