@@ -474,7 +474,7 @@ namespace Drone
 
         private void MotorSwitch(float input)
         {
-            MotorSwitch(true);
+            MotorSwitch(input > -0.5f);
         }
 
         /// <summary>
@@ -543,8 +543,6 @@ namespace Drone
 
         private void MotorSwitch(bool isOn)
         {
-            // 解锁动作
-            isOn= true;
             if (IsMotorOn == isOn)
             {
                 return;
