@@ -365,6 +365,7 @@ namespace Stubs
         {
             CallAll("LateUpdate");
             LateUpdateHooks?.Invoke();
+            CallAll("OnGUI");
             ResumeCoroutines(Phase.EndOfFrame);
         }
 

@@ -148,6 +148,20 @@ namespace UnityEngine
             return result.ToArray();
         }
 
+        private static readonly Dictionary<string, Object> Builtin = new Dictionary<string, Object>();
+
+        /// <summary>The engine's built-in assets by file name (such as the font "LegacyRuntime.ttf"): one blank asset a name.</summary>
+        public static T GetBuiltinResource<T>(string path) where T : Object
+        {
+            if (!Builtin.TryGetValue(path, out var asset) || !Object.IsAlive(asset) || !(asset is T))
+            {
+                asset = (T)Activator.CreateInstance(typeof(T), true);
+                asset.name = Path.GetFileNameWithoutExtension(path);
+                Builtin[path] = asset;
+            }
+            return (T)asset;
+        }
+
         public static AsyncOperation UnloadUnusedAssets()
         {
             var op = new AsyncOperation();
