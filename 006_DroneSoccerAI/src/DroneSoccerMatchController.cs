@@ -64,6 +64,10 @@ namespace DroneSoccerAI
         {
             // autoStart defaults to true in the inspector, but both Configure overloads default it
             // to false.
+            // Scene-placed agents come in through the single-role fields only; the lineup arrays
+            // are filled from them as Configure does.
+            if (autoStart && strikes.Length + centers.Length + defenders.Length == 0)
+                Configure(config, flightVolume, goalSensor, attackGoalAnchor, strike, center, defender, true);
             if (autoStart)
                 TryStartMatch();
         }

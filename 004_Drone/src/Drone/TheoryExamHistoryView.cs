@@ -4,6 +4,7 @@ using JALSALOR.Foundation;
 using UnityEngine.UI;
 using DroneUI.QuestionBank;
 using DroneUI.QuestionBank.UI;
+using DroneSoccerAI;
 using DG.Tweening;
 using UnityEngine.Events;
 
