@@ -367,6 +367,7 @@ namespace Stubs
         {
             CallAll("LateUpdate");
             LateUpdateHooks?.Invoke();
+            CallAll("OnGUI");
             ResumeCoroutines(Phase.EndOfFrame);
         }
 

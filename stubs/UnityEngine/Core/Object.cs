@@ -19,10 +19,15 @@ namespace UnityEngine
         internal bool destroyed;
         internal bool destroyPending;
 
+        /// <summary>A component's name is its GameObject's name, as in the engine.</summary>
         public string name
         {
-            get => _name ?? "";
-            set => _name = value;
+            get => this is Component c && !ReferenceEquals(c._gameObject, null) ? c._gameObject.name : _name ?? "";
+            set
+            {
+                if (this is Component c && !ReferenceEquals(c._gameObject, null)) c._gameObject.name = value;
+                else _name = value;
+            }
         }
 
         public HideFlags hideFlags { get; set; }
