@@ -195,7 +195,7 @@ namespace Drone
                 errorAngle = figureEightTrainingController.errorAngle > normalAngle ? Mathf.Abs(figureEightTrainingController.errorAngle)- normalAngle : 0;
                 errorHeight = figureEightTrainingController.errorHeight;
                 // normalSpeed (0.3 to 3 by default) is passed as the allowed range.
-                errorSpeed = CircleTangentCalculator.CalculateRangeError(normalSpeed,PlayerVelocity);
+                errorSpeed = figureEightTrainingController.errorSpeed = CircleTangentCalculator.CalculateRangeError(normalSpeed,PlayerVelocity);
                 errorHorizontal = figureEightTrainingController.errorHorizontal;
             }
         }
