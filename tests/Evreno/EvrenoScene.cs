@@ -305,7 +305,7 @@ namespace Tests.Evreno
                 (box.isTrigger, box.size) = (true, new Vector3(1, 6, 6));
                 Eight.triggerEnterEventList.Add(gate.AddComponent<TriggerEnterEvent>());
             }
-            Scores(Eight, 60, ScoreItem.Height, ScoreItem.Horizontal, ScoreItem.Course, ScoreItem.Speed, ScoreItem.Time);
+            Scores(Eight, 70, ScoreItem.Height, ScoreItem.Horizontal, ScoreItem.Course, ScoreItem.Speed, ScoreItem.Time);
 
             // Segment 1 of the segmented exam: its own tasks, a spin each way, in place of the continuous ones.
             SegmentOne = Child(root, "SegmentOne");
@@ -377,7 +377,7 @@ namespace Tests.Evreno
                 (row.scoreText, row.maxErrorText, row.avgErrorText) = (Label("Score", row.transform), Label("Max", row.transform), Label("Avg", row.transform));
                 panel.scoreItemList.Add(row);
             }
-            view.itemPrefab = Asset(item).GetComponent<UIFlightDataItem>();
+            view.itemPrefab = Stubs.Assets.Prefab(item).GetComponent<UIFlightDataItem>(); // panels show through their tabs
             var tab = Ui("Tab");
             tab.SetActive(false);
             var toggle = tab.AddComponent<Toggle>();

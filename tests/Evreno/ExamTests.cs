@@ -218,12 +218,44 @@ namespace Tests.Evreno
                 if (d > 0) clockwise += d;
                 return Tasks.CurrIndex == 1;
             }
-            Assert.False(Spinning(1, () => Track() || net > 200, 10) && Tasks.CurrIndex == 1);
-            Assert.False(Spinning(-1, () => Track() || net < 100, 10) && Tasks.CurrIndex == 1);
+            Assert.True(Spinning(1, () => Track() || net > 200));
+            Assert.True(Spinning(-1, () => Track() || net < 100));
+            Assert.Equal(0, Tasks.CurrIndex);
             Assert.InRange(tool.totalRotation, 90, 115); // turning back is taken off
             Assert.True(Spinning(1, Track));
             Assert.InRange(net, 355, 380);
             Assert.True(clockwise > 450);
+            NoExceptions();
+        }
+
+        [Fact]
+        public void FigureEightBreachesShareOneAlertALineEachAndEachCostsAPointAFrameUntilTheTaskFails()
+        {
+            Manager(EVRENOMode.Examination);
+            LoadScene();
+            var view = View;
+            TakeOff(view);
+            Assert.True(ToCone(Spin));
+            Assert.True(RealtimeUntil(() => Spin.isRun));
+            Assert.True(Spinning(1, () => Tasks.CurrIndex == 1));
+            Assert.True(RealtimeUntil(() => Eight.isRun));
+            var scores = Eight.TaskScoreManager;
+
+            Assert.True(Turn(Body.transform, 45)); // over the cone, 45° off the circles' tangent
+            Assert.Equal("超出航向范围", view.currentErrData);
+            Assert.True(scores.GetItemScore(ScoreItem.Course) < 20);
+            Assert.Equal(20f, scores.GetItemScore(ScoreItem.Height));
+            Stick(Throttle, 0.5f);
+            Assert.True(Stubs.Player.RunUntil(() => Body.position.y > Eight.normalErrorlHeight.y + 0.1f, 3));
+            Stubs.Player.Step();
+            Assert.Equal("超出航向范围\n超出高度范围(过高)", view.currentErrData);
+            float height = scores.GetItemScore(ScoreItem.Height);
+            Stubs.Player.Step(5);
+            Assert.Equal(height - 5, scores.GetItemScore(ScoreItem.Height)); // a whole point each frame, however short
+            Assert.True(Stubs.Player.RunUntil(() => Eight.isFail, 2));
+            Stick(Throttle, 0);
+            Assert.True(scores.TotalScore < 70);
+            Assert.Contains("八字 不及格", Said);
             NoExceptions();
         }
     }

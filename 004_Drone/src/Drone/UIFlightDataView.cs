@@ -72,7 +72,7 @@ namespace Drone
                 
                 Toggle toggle = Instantiate(togglePrefab, toggleContainer);
                 toggle.gameObject.SetActive(true);
-                Text label = toggle.GetComponentInChildren<Text>();
+                Text label = toggle.GetComponentInChildren<Text>(true);
                 if (label != null) label.text = data.title;
                 toggles.Add(toggle);
                 
