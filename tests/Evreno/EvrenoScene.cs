@@ -9,7 +9,6 @@ using Tests.Flight;
 using Tests.Sessions;
 using UnityEngine;
 using UnityEngine.Audio;
-using UnityEngine.Events;
 using UnityEngine.UI;
 using static Tests.Menu.Menu;
 
@@ -168,7 +167,7 @@ namespace Tests.Evreno
         protected ExaminationManager Tasks;
         protected SpinningExamination Spin;
         protected FigureEightExamination Eight;
-        protected EVRENOSetting Setting;
+        protected EVRENOSetting Setting, ExamSetting;
         protected EVRENOWindController Wind;
         protected VoiceBroadcastController PracticeVoice, ExamVoice;
         protected Transform Cone;
@@ -237,15 +236,21 @@ namespace Tests.Evreno
             RandomWind.onValueChanged.AddListener(Wind.SetRandomAngleDegrees);
             Practice.uiPrefab = canvas;
 
-            var panel = Ui("Setting", canvas.transform);
-            Setting = panel.AddComponent<EVRENOSetting>();
-            Setting.Panel = Ui("Panel", panel.transform);
-            foreach (var name in new[] { "HeightY", "SpeedX", "SpeedY", "Width", "Angle", "Acceleration", "AccelerationY", "MoveSpeed", "TurnSensitivty", "DriftingSpeed", "DriftingMinSpeed" })
-                Set(Setting, name, Field(name, Setting.Panel.transform));
-            Setting.WindSpeed = Field("WindSpeed", Setting.Panel.transform, "0");
-            Setting.WindSpeedTog = Ui("WindSpeedTog", Setting.Panel.transform).AddComponent<Toggle>();
-            Btn("Apply", Setting.Panel.transform).onClick.AddListener(Setting.ApplySetting);
+            Setting = Tuning(canvas);
             return root;
+        }
+
+        /// <summary>The hidden tuning panel: its fields, the fixed-wind switch and an apply button.</summary>
+        private static EVRENOSetting Tuning(GameObject canvas)
+        {
+            var setting = Ui("Setting", canvas.transform).AddComponent<EVRENOSetting>();
+            setting.Panel = Ui("Panel", setting.transform);
+            foreach (var name in new[] { "HeightY", "SpeedX", "SpeedY", "Width", "Angle", "Acceleration", "AccelerationY", "MoveSpeed", "TurnSensitivty", "DriftingSpeed", "DriftingMinSpeed" })
+                Set(setting, name, Field(name, setting.Panel.transform));
+            setting.WindSpeed = Field("WindSpeed", setting.Panel.transform, "0");
+            setting.WindSpeedTog = Ui("WindSpeedTog", setting.Panel.transform).AddComponent<Toggle>();
+            Btn("Apply", setting.Panel.transform).onClick.AddListener(setting.ApplySetting);
+            return setting;
         }
 
         private static EVRENOTaskScoreManager Scores(SubExamination task, float threshold, params ScoreItem[] items)
@@ -265,7 +270,6 @@ namespace Tests.Evreno
             task.targetTrans = cone;
             task.startCheckStart = true;
             task.countDown = 1;
-            task.currentErrorHeight = 1;
             return task;
         }
 
@@ -292,11 +296,9 @@ namespace Tests.Evreno
             Tasks.voiceBroadcastController = ExamVoice;
             Spin = Task<SpinningExamination>(tasksGo, "自旋", Cone);
             Spin.taskTimer = 20;
-            Spin.normalErrorHorizontal = 1.5f;
             Scores(Spin, 50, ScoreItem.Height, ScoreItem.Horizontal, ScoreItem.Time);
             Eight = Task<FigureEightExamination>(tasksGo, "八字", Cone);
             Eight.taskTimer = 60;
-            (Eight.normalErrorHorizontal, Eight.normalErrorAngle, Eight.normalErrorSpeed) = (2.5f, 35, new Vector2(0.3f, 4));
             Eight.figureEightTrainingController = Exam.figureEightTrainingController = FigureEight(Eight.gameObject);
             foreach (var at in new[] { new Vector3(6, 2, -6), new Vector3(-6, 2, -6) })
             {
@@ -312,7 +314,6 @@ namespace Tests.Evreno
             SegmentOne.SetActive(false);
             SegmentOne.AddComponent<ExaminationManager>().voiceBroadcastController = ExamVoice;
             BothWays = Task<SpinDirectionExamination>(SegmentOne, "自旋", Cone);
-            BothWays.normalErrorHorizontal = 1.5f;
             BothWays.taskTimer = 30;
             Scores(BothWays, 50, ScoreItem.Height, ScoreItem.Horizontal, ScoreItem.Time);
             var segment = new ValueNotifiableEvent<EVRENOMode> { value = EVRENOMode.SegmentedExamination, value2 = 1 };
@@ -324,6 +325,8 @@ namespace Tests.Evreno
             var shot = track.AddComponent<ScreenshotCapture>();
             shot.targetCamera = Exam.trackCamera = track.AddComponent<Camera>();
             Exam.uiPrefab = ExamUi(shot);
+            ExamSetting = Tuning(Exam.uiPrefab); // the tasks' limits come from the panel
+            (ExamSetting.SE1, ExamSetting.SE2, ExamSetting.Examination1, ExamSetting.Examination2) = (Spin, BothWays, Eight, Eight);
             return root;
         }
 
@@ -380,7 +383,7 @@ namespace Tests.Evreno
             view.itemPrefab = Stubs.Assets.Prefab(item).GetComponent<UIFlightDataItem>(); // panels show through their tabs
             var tab = Ui("Tab");
             tab.SetActive(false);
-            var toggle = tab.AddComponent<Toggle>();
+            tab.AddComponent<Toggle>();
             Label("Title", tab.transform);
             view.togglePrefab = Asset(tab).GetComponent<Toggle>();
             return view;

@@ -2,6 +2,7 @@ using System.IO;
 using System.Linq;
 using Drone;
 using Newtonsoft.Json.Linq;
+using Tests.Flight;
 using UnityEngine;
 using UnityEngine.SceneManagement;
 using UnityEngine.UI;
@@ -54,12 +55,12 @@ namespace Tests.Evreno
             Assert.Contains("自旋及格/Chinese", Speaking(ExamVoice));
             var spinRecord = Exam.ReplayRecords.Single();
             Assert.Equal(("自旋", 1f / 30f), (spinRecord.title, spinRecord.recordInterval));
-            Assert.InRange(spinRecord.Duration, 2.5f, 5f);
+            Assert.InRange(spinRecord.Duration, 9f, 13f); // a turn at the panel's 0.6 rad/s
 
             Assert.True(Stubs.Player.RunUntil(() => Eight.isStart, 1)); // the spin leaves it facing ahead over the cone
             Assert.True(Eight.figureEightTrainingController.gameObject.activeSelf);
             Assert.True(RealtimeUntil(() => Eight.isRun));
-            Assert.Equal(("八字", "(0.6 - 4.0)m/s", "(< 30.0°)"), (view.subjectLabel.text, view.speedErrorLabel.text, view.angleErrorLabel.text));
+            Assert.Equal(("八字", "(0.3 - 4.0)m/s", "(< 30.0°)"), (view.subjectLabel.text, view.speedErrorLabel.text, view.angleErrorLabel.text));
             Assert.True(Circle(Dots[1].position, 6, true, 2, () => Eight.triggerEnterObjList.Count == 1 && Body.position.z > -0.3f));
             Assert.False(Eight.IsCompleted); // one gate still to pass
             Assert.True(Circle(Dots[0].position, 6, false, 2, () => view.failUI.activeSelf));
@@ -193,7 +194,7 @@ namespace Tests.Evreno
             LoadScene();
             TakeOff(View);
             var drone = Body.transform;
-            Assert.True(Turn(drone, 90));
+            Assert.True(Spinning(1, () => FlightScene.Heading(drone) >= 90));
             var body = Body;
             Assert.True(Stubs.Player.RunUntil(() => // sideways over the cone, facing east
             {
@@ -203,9 +204,11 @@ namespace Tests.Evreno
             Stick(Roll, 0);
             Stubs.Player.Step(5);
             Assert.False(Spin.isStart);
-            Assert.True(Turn(drone, 15));
+            Assert.True(Spinning(-1, () => FlightScene.Heading(drone) <= 30));
+            Assert.False(Spin.isStart);
+            Assert.True(Spinning(-1, () => FlightScene.Heading(drone) <= 15));
             Stubs.Player.Step();
-            Assert.True(Spin.isStart);
+            Assert.True(Spin.isStart); // within 20° of the cone's way
             Assert.True(RealtimeUntil(() => Spin.isRun));
 
             var tool = Spin.spinningJudgeTool;
@@ -241,19 +244,18 @@ namespace Tests.Evreno
             Assert.True(RealtimeUntil(() => Eight.isRun));
             var scores = Eight.TaskScoreManager;
 
-            Assert.True(Turn(Body.transform, 45)); // over the cone, 45° off the circles' tangent
-            Assert.Equal("超出航向范围", view.currentErrData);
-            Assert.True(scores.GetItemScore(ScoreItem.Course) < 20);
-            Assert.Equal(20f, scores.GetItemScore(ScoreItem.Height));
             Stick(Throttle, 0.5f);
             Assert.True(Stubs.Player.RunUntil(() => Body.position.y > Eight.normalErrorlHeight.y + 0.1f, 3));
+            Stick(Throttle, 0);
             Stubs.Player.Step();
-            Assert.Equal("超出航向范围\n超出高度范围(过高)", view.currentErrData);
+            Assert.Equal("超出高度范围(过高)", view.currentErrData);
             float height = scores.GetItemScore(ScoreItem.Height);
             Stubs.Player.Step(5);
             Assert.Equal(height - 5, scores.GetItemScore(ScoreItem.Height)); // a whole point each frame, however short
+            Assert.Equal(20f, scores.GetItemScore(ScoreItem.Course));
+            Assert.True(Spinning(1, () => view.currentErrData != "超出高度范围(过高)", 3)); // turning off the circles' tangent
+            Assert.Equal("超出航向范围\n超出高度范围(过高)", view.currentErrData);
             Assert.True(Stubs.Player.RunUntil(() => Eight.isFail, 2));
-            Stick(Throttle, 0);
             Assert.True(scores.TotalScore < 70);
             Assert.Contains("八字 不及格", Said);
             NoExceptions();

@@ -56,32 +56,39 @@ namespace Tests.Evreno
         }
 
         [Fact]
-        public void WindBvlosMotorAndRestartControlsActOnTheDrone()
+        public void MotorBvlosWindAndRestartControlsActOnTheDrone()
         {
             Manager(EVRENOMode.Training);
             LoadScene();
             var view = View;
             var drone = Body.GetComponent<DroneController>();
+            MotorSwitch(view);
+            Assert.True(drone.IsMotorOn);
+            Assert.Contains("已解锁/Chinese", Speaking(PracticeVoice));
+            Assert.True(ClimbTo(2f));
+
+            float stability = drone.stability;
+            Stubs.UI.Click(view.bvlosBtn);
+            Assert.Equal((true, 0.5f), (drone.isDrifting, drone.stability));
+            Stick(Pitch, 1);
+            Stubs.Player.Run(1f);
+            Stick(Pitch, 0);
+            Stubs.Player.Run(3f);
+            Assert.True(Body.velocity.magnitude > 0.19f, "beyond sight the drone drifts on"); // the panel's least drift is 0.2 m/s
+            Stubs.UI.Click(view.bvlosBtn);
+            Assert.Equal((false, stability), (drone.isDrifting, drone.stability));
+            Stubs.Player.Run(3f);
+            Assert.True(Body.velocity.magnitude < 0.05f);
+
             Stubs.UI.Click(view.windBtnList[2]);
             Assert.Equal(2, Wind.WindLevel);
             Assert.Equal((false, true, false), (view.windBtnList[0].isOn, view.windBtnList[0].interactable, view.windBtnList[2].interactable));
             Stubs.UI.Click(view.windBtnList[1]);
             Assert.Equal((1, false, true), (Wind.WindLevel, view.windBtnList[2].isOn, view.windBtnList[2].interactable));
-
             Stubs.UI.Click(RandomWind);
             Assert.Equal(0, Wind.AngleDegrees % 45);
             Assert.True(view.windToggleList[Wind.AngleDegrees / 45].isOn);
 
-            float stability = drone.stability;
-            Stubs.UI.Click(view.bvlosBtn);
-            Assert.Equal((true, 0.5f), (drone.isDrifting, drone.stability));
-            Stubs.UI.Click(view.bvlosBtn);
-            Assert.Equal((false, stability), (drone.isDrifting, drone.stability));
-
-            MotorSwitch(view);
-            Assert.True(drone.IsMotorOn);
-            Assert.Contains("已解锁/Chinese", Speaking(PracticeVoice));
-            Assert.True(ClimbTo(2f));
             Assert.True(FlyTo(Body, new Vector3(0, 2, 3), () => Body.position.z > 0));
             Stubs.UI.Click(view.restartBtn);
             Near(StartAt, Body.position, 0.01f);

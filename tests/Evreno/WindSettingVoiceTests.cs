@@ -54,7 +54,7 @@ namespace Tests.Evreno
         }
 
         [Fact]
-        public void TheHiddenPanelOpensWithLeftShiftUAndItsValuesApplyAndCarryToTheNextScene()
+        public void TheHiddenPanelOpensWithLeftShiftUAndItsValuesApplyToTheDroneAndCarryToTheExamsTasks()
         {
             Manager(EVRENOMode.Training);
             LoadScene();
@@ -78,6 +78,8 @@ namespace Tests.Evreno
             Stubs.UI.Type(Setting.MoveSpeed, "5");
             Stubs.UI.Type(Setting.TurnSensitivty, "1.2");
             Stubs.UI.Type(Setting.WindSpeed, "1.5");
+            Stubs.UI.Type(Setting.Width, "3");
+            Stubs.UI.Type(Setting.Angle, "40");
             Stubs.UI.Click(Setting.Panel.transform.Find("Apply").gameObject);
             Stubs.Player.Step(3);
             Assert.Equal((5f, 5f, 5f, 1.2f, 1.5f), (drone.forwardSpeed, drone.riseSpeed, drone.leftSpeed, drone.turnSensitivty, drone.windSpeed));
@@ -86,6 +88,12 @@ namespace Tests.Evreno
             LoadScene(); // the values stay for the next practice
             Stubs.Player.Step(2);
             Assert.Equal(("5", "1.2"), (Setting.MoveSpeed.text, Setting.TurnSensitivty.text));
+            Assert.Equal(5f, Body.GetComponent<DroneController>().forwardSpeed);
+
+            GameManager.Instance.evreNoMode = EVRENOMode.Examination; // and in the exam, every task takes the limits
+            LoadScene();
+            Stubs.Player.Step(2);
+            Assert.Equal((3f, 3f, 3f, 40f), (Spin.normalErrorHorizontal, BothWays.normalErrorHorizontal, Eight.normalErrorHorizontal, Eight.normalErrorAngle));
             Assert.Equal(5f, Body.GetComponent<DroneController>().forwardSpeed);
             NoExceptions();
         }
