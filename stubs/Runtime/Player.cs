@@ -75,13 +75,13 @@ namespace Stubs
         public static void RunUntilQuit(float limitSeconds = float.PositiveInfinity, bool realtime = true)
         {
             var clock = System.Diagnostics.Stopwatch.StartNew();
-            float end = Time.unscaledTime + limitSeconds;
+            float start = Time.unscaledTime, end = start + limitSeconds;
             while (!QuitRequested && Time.unscaledTime < end)
             {
                 Frame();
                 if (realtime)
                 {
-                    var ahead = Time.unscaledTime * 1000.0 - clock.Elapsed.TotalMilliseconds;
+                    var ahead = (Time.unscaledTime - start) * 1000.0 - clock.Elapsed.TotalMilliseconds;
                     if (ahead > 1) Thread.Sleep((int)ahead);
                 }
             }
