@@ -11,7 +11,11 @@ namespace UnityEngine
         private static uint s0, s1, s2, s3;
         private static int currentSeed;
 
-        static Random() { InitState(DefaultSeed); }
+        static Random()
+        {
+            InitState(DefaultSeed);
+            Stubs.Engine.ResetHooks += () => InitState(DefaultSeed);
+        }
 
         public static void InitState(int seed)
         {
