@@ -35,7 +35,7 @@ namespace Stubs
             var type = original.GetType();
             var copy = (Object)Activator.CreateInstance(type, true);
             var map = new Dictionary<Object, Object> { { original, copy } };
-            CopyFields(original, copy, map, true);
+            CopyFields(original, copy, map);
             copy.name = original.name + "(Clone)";
             if (copy is ScriptableObject so) Engine.RegisterScriptableObject(so);
             return copy;
@@ -79,7 +79,7 @@ namespace Stubs
                 {
                     var s = srcComps[i];
                     var d = (Component)map[s];
-                    CopyFields(s, d, map, s.GetType().Assembly == StubAssembly);
+                    CopyFields(s, d, map);
                     if (s is Behaviour sb) ((Behaviour)d).SetEnabledRaw(sb.enabled);
                 }
             }
@@ -130,7 +130,7 @@ namespace Stubs
                 if (t == typeof(string)) value = "";
                 else if (t.IsArray) value = Array.CreateInstance(t.GetElementType(), 0);
                 else if (typeof(Object).IsAssignableFrom(t) || t.IsValueType || t.IsAbstract) continue;
-                else if (t.GetConstructor(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, null, Type.EmptyTypes, null) != null)
+                else if (HasDefaultConstructor(t))
                 {
                     value = Activator.CreateInstance(t, true);
                     if (!(value is IList) && !(value is UnityEventBase)) InitSerializedFields(value, depth + 1);
@@ -138,6 +138,9 @@ namespace Stubs
                 if (value != null) f.SetValue(target, value);
             }
         }
+
+        internal static bool HasDefaultConstructor(Type t) =>
+            t.GetConstructor(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, null, Type.EmptyTypes, null) != null;
 
         private static FieldInfo[] Fields(Type type)
         {
@@ -148,6 +151,7 @@ namespace Stubs
                 if (t == typeof(Object) || t == typeof(Component) || t == typeof(Behaviour) || t == typeof(MonoBehaviour) ||
                     t == typeof(Transform) || t == typeof(RectTransform) || t == typeof(ScriptableObject))
                     continue;
+                // The engine's own components copy all their state; the game's only what the engine serializes.
                 bool stub = t.Assembly == StubAssembly;
                 foreach (var f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
                 {
@@ -173,29 +177,10 @@ namespace Stubs
             return t.IsSerializable || typeof(UnityEventBase).IsAssignableFrom(t);
         }
 
-        private static void CopyFields(object src, object dst, Dictionary<Object, Object> map, bool all, int depth = 0)
+        private static void CopyFields(object src, object dst, Dictionary<Object, Object> map, int depth = 0)
         {
-            foreach (var f in all ? AllFields(src.GetType()) : Fields(src.GetType()))
+            foreach (var f in Fields(src.GetType()))
                 f.SetValue(dst, CopyValue(f.GetValue(src), map, depth));
-        }
-
-        private static FieldInfo[] AllFields(Type type)
-        {
-            var list = new List<FieldInfo>();
-            for (var t = type; t != null && t != typeof(object); t = t.BaseType)
-            {
-                if (t == typeof(Object) || t == typeof(Component) || t == typeof(Behaviour) || t == typeof(MonoBehaviour) ||
-                    t == typeof(Transform) || t == typeof(RectTransform) || t == typeof(ScriptableObject))
-                    continue;
-                if (t.Assembly != StubAssembly)
-                {
-                    list.AddRange(Fields(t).Where(f => f.DeclaringType == t));
-                    continue;
-                }
-                list.AddRange(t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly)
-                    .Where(f => !f.IsNotSerialized));
-            }
-            return list.ToArray();
         }
 
         private static object CopyValue(object v, Dictionary<Object, Object> map, int depth)
@@ -208,7 +193,7 @@ namespace Stubs
             if (v is UnityEventBase)
             {
                 var et = t;
-                while (et.GetConstructor(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, null, Type.EmptyTypes, null) == null) et = et.BaseType;
+                while (!HasDefaultConstructor(et)) et = et.BaseType;
                 return Activator.CreateInstance(et, true);
             }
             if (v is Array a)
@@ -223,10 +208,10 @@ namespace Stubs
                 foreach (var item in (IList)v) list.Add(CopyValue(item, map, depth + 1));
                 return list;
             }
-            if (t.IsSerializable && !(v is Delegate) && t.GetConstructor(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, null, Type.EmptyTypes, null) != null)
+            if (t.IsSerializable && !(v is Delegate) && HasDefaultConstructor(t))
             {
                 var copy = Activator.CreateInstance(t, true);
-                CopyFields(v, copy, map, t.Assembly == StubAssembly, depth + 1);
+                CopyFields(v, copy, map, depth + 1);
                 return copy;
             }
             return v;

@@ -232,6 +232,13 @@ namespace Stubs
 
         private static void DestroyComponent(Component c)
         {
+            Teardown(c);
+            c.gameObject?.RemoveComponent(c);
+        }
+
+        /// <summary>A script is disabled (again, if another's OnDisable enabled it), stopped and sent OnDestroy; then the component is gone.</summary>
+        private static void Teardown(Component c)
+        {
             if (c is MonoBehaviour mb)
             {
                 Disable(mb);
@@ -239,9 +246,6 @@ namespace Stubs
                 if (mb.awoken) Messages.Send(mb, "OnDestroy");
                 behaviours.Remove(mb);
             }
-            else if (c is Behaviour b) ComponentHooks.Destroyed?.Invoke(b);
-            else ComponentHooks.ComponentDestroyed?.Invoke(c);
-            c.gameObject?.RemoveComponent(c);
             c.OnDestroyInternal();
         }
 
@@ -257,18 +261,7 @@ namespace Stubs
                     }
             foreach (var g in all)
                 foreach (var c in g.ComponentList().ToArray())
-                {
-                    if (c is MonoBehaviour mb)
-                    {
-                        // One enabled again by another's OnDisable is disabled before it goes.
-                        Disable(mb);
-                        if (mb.awoken) Messages.Send(mb, "OnDestroy");
-                        behaviours.Remove(mb);
-                    }
-                    else if (c is Behaviour b) ComponentHooks.Destroyed?.Invoke(b);
-                    else ComponentHooks.ComponentDestroyed?.Invoke(c);
-                    c.OnDestroyInternal();
-                }
+                    Teardown(c);
             var t = go.transform;
             if (t.m_Parent != null) t.m_Parent.m_Children.Remove(t);
             foreach (var g in all)
@@ -400,7 +393,5 @@ namespace Stubs
     {
         public static Action<Behaviour> Added;
         public static Action<Behaviour, bool> ActiveChanged;
-        public static Action<Behaviour> Destroyed;
-        public static Action<Component> ComponentDestroyed;
     }
 }

@@ -147,7 +147,7 @@ namespace UnityEngine
             return component != null;
         }
 
-        public T[] GetComponents<T>() => _components.Where(c => !c.destroyed && c is T).Cast<T>().ToArray();
+        public T[] GetComponents<T>() => GetComponents(typeof(T)).Cast<T>().ToArray();
 
         public void GetComponents<T>(List<T> results)
         {
@@ -176,16 +176,7 @@ namespace UnityEngine
 
         public T[] GetComponentsInChildren<T>() => GetComponentsInChildren<T>(false);
 
-        public T[] GetComponentsInChildren<T>(bool includeInactive)
-        {
-            var list = new List<T>();
-            foreach (var go in Stubs.Engine.Walk(this))
-            {
-                if (!includeInactive && !go.activeInHierarchy) continue;
-                list.AddRange(go.GetComponents<T>());
-            }
-            return list.ToArray();
-        }
+        public T[] GetComponentsInChildren<T>(bool includeInactive) => GetComponentsInChildren(typeof(T), includeInactive).Cast<T>().ToArray();
 
         public void GetComponentsInChildren<T>(bool includeInactive, List<T> result)
         {

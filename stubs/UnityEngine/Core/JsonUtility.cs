@@ -44,7 +44,7 @@ namespace UnityEngine
                 var c = base.CreateObjectContract(objectType);
                 // Like the engine, a type without a parameterless constructor is still created (its constructor not run).
                 if (c.DefaultCreator == null && !objectType.IsAbstract)
-                    c.DefaultCreator = objectType.GetConstructor(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, null, Type.EmptyTypes, null) != null
+                    c.DefaultCreator = Stubs.Cloner.HasDefaultConstructor(objectType)
                         ? () => Activator.CreateInstance(objectType, true)
                         : () => System.Runtime.CompilerServices.RuntimeHelpers.GetUninitializedObject(objectType);
                 return c;
