@@ -37,11 +37,17 @@ namespace UnityEngine
 
         internal static void Register(string path, Object asset) => Registered[path] = asset;
 
-        /// <summary>Every folder named Resources under the game's root.</summary>
+        private static string _foldersRoot;
+        private static List<string> _folders;
+
+        /// <summary>Every folder named Resources under the game's root, looked up once per root.</summary>
         internal static IEnumerable<string> Folders()
         {
             var root = Application.dataPath;
-            if (!Directory.Exists(root)) yield break;
+            if (_folders != null && _foldersRoot == root) return _folders;
+            _foldersRoot = root;
+            _folders = new List<string>();
+            if (!Directory.Exists(root)) return _folders;
             var stack = new Stack<string>();
             stack.Push(root);
             while (stack.Count > 0)
@@ -51,10 +57,11 @@ namespace UnityEngine
                 {
                     var n = Path.GetFileName(sub);
                     if (n == "bin" || n == "obj" || n.StartsWith(".") || n == "tests" || n == "stubs") continue;
-                    if (n == "Resources") yield return sub;
+                    if (n == "Resources") _folders.Add(sub);
                     stack.Push(sub);
                 }
             }
+            return _folders;
         }
 
         private static string FindFile(string path, IEnumerable<string> extensions)
