@@ -33,6 +33,30 @@ namespace Tests.Menu
             Set(view, "startBtn", start);
         }
 
+        private static MainView MainMenu()
+        {
+            var root = Ui("MainView");
+            root.SetActive(false);
+            var v = root.AddComponent<MainView>();
+            v.leftMenu = (RectTransform)Ui("LeftMenu", root.transform).transform;
+            v.canvasGroup = root.AddComponent<CanvasGroup>();
+            v.infoBtn = Btn("Info", root.transform);
+            v.infoBtnLabel = Label("InfoLabel", root.transform);
+            v.versionLabel = Label("Version", root.transform);
+            v.subViews = new List<UIView>();
+            v.menuBtns = new List<CustomButton>();
+            for (int i = 0; i < 5; i++)
+            {
+                v.subViews.Add(Ui("Sub" + i, root.transform).AddComponent<UIView>());
+                v.menuBtns.Add(Custom("Menu" + i, root.transform, i));
+            }
+            v.exitBtn = Custom("Exit", root.transform);
+            v.toastView = Toast(root.transform);
+            root.SetActive(true);
+            Stubs.Player.Step(2);
+            return v;
+        }
+
         [Fact]
         public void MainMenuShowsTheUserAndSwitchesSubViews()
         {
@@ -40,31 +64,7 @@ namespace Tests.Menu
             gm.subViewIndex = 2;
             CacheManager.SetLastUsername("amy");
             Stubs.Devices.Version("2.3.4");
-            MainView Build()
-            {
-                var root = Ui("MainView");
-                root.SetActive(false);
-                var v = root.AddComponent<MainView>();
-                v.leftMenu = (RectTransform)Ui("LeftMenu", root.transform).transform;
-                v.canvasGroup = root.AddComponent<CanvasGroup>();
-                v.infoBtn = Btn("Info", root.transform);
-                v.infoBtnLabel = Label("InfoLabel", root.transform);
-                v.versionLabel = Label("Version", root.transform);
-                v.subViews = new List<UIView>();
-                v.menuBtns = new List<CustomButton>();
-                for (int i = 0; i < 5; i++)
-                {
-                    v.subViews.Add(Ui("Sub" + i, root.transform).AddComponent<UIView>());
-                    v.menuBtns.Add(Custom("Menu" + i, root.transform, i));
-                }
-                v.exitBtn = Custom("Exit", root.transform);
-                v.toastView = Toast(root.transform);
-                root.SetActive(true);
-                Stubs.Player.Step(2);
-                return v;
-            }
-
-            var view = Build();
+            var view = MainMenu();
             Assert.Equal("amy", view.infoBtnLabel.text);
             Assert.Equal("v 2.3.4", view.versionLabel.text);
             Assert.False(view.menuBtns[4].gameObject.activeSelf);
@@ -79,7 +79,7 @@ namespace Tests.Menu
 
             Object.Destroy(view.gameObject);
             Stubs.Player.Step();
-            view = Build();
+            view = MainMenu();
             Assert.True(view.subViews[1].gameObject.activeSelf);
             Assert.False(view.subViews[0].gameObject.activeSelf);
 
@@ -99,20 +99,7 @@ namespace Tests.Menu
             bool done = false;
             UserCenter.Instance.Login("ace@x.com", "pw", () => done = true, (c, m) => { });
             Assert.True(Stubs.Player.RunUntil(() => done, 5));
-            var root = Ui("MainView");
-            root.SetActive(false);
-            var v = root.AddComponent<MainView>();
-            v.leftMenu = (RectTransform)Ui("LeftMenu", root.transform).transform;
-            v.canvasGroup = root.AddComponent<CanvasGroup>();
-            v.infoBtn = Btn("Info", root.transform);
-            v.infoBtnLabel = Label("InfoLabel", root.transform);
-            v.versionLabel = Label("Version", root.transform);
-            v.subViews = new List<UIView>();
-            v.menuBtns = new List<CustomButton>();
-            for (int i = 0; i < 5; i++) v.menuBtns.Add(Custom("Menu" + i, root.transform, i));
-            v.exitBtn = Custom("Exit", root.transform);
-            root.SetActive(true);
-            Stubs.Player.Step(2);
+            var v = MainMenu();
             Assert.Equal("ace@x.com", v.infoBtnLabel.text);
             Assert.True(v.menuBtns[4].gameObject.activeSelf);
         }
