@@ -19,6 +19,9 @@ namespace Host
                 UnityEngine.Application.Quit();
             };
             StartScene.Load(useNetwork);
+            Console.WriteLine(useNetwork
+                ? "Start scene up, online: server " + Drone.RequestConfig.GetBaseUrl() + "; Ctrl+C quits"
+                : "Start scene up, offline; Ctrl+C quits");
             Stubs.Player.RunUntilQuit();
         }
     }

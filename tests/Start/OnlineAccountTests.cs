@@ -1,6 +1,7 @@
 using System.Linq;
 using Drone;
 using Host;
+using UnityEngine;
 using UnityEngine.SceneManagement;
 using Xunit;
 
@@ -33,6 +34,28 @@ namespace Tests.Start
             Stubs.UI.Type(s.loginView.passwordIF, password);
             Stubs.UI.Click(s.loginView.loginButton);
         }
+
+        [Fact]
+        public void HostSaysOnceTheStartSceneIsUp()
+        {
+            var output = new System.IO.StringWriter();
+            var console = System.Console.Out;
+            System.Console.SetOut(output);
+            SceneManager.sceneLoaded += QuitOnLoad;
+            try
+            {
+                Program.Main(new string[0]);
+            }
+            finally
+            {
+                SceneManager.sceneLoaded -= QuitOnLoad;
+                System.Console.SetOut(console);
+                Stubs.Log.Echo = false;
+            }
+            Assert.Contains("Start scene up, online: server " + _backend.Server.Url.TrimEnd('/') + "/; Ctrl+C quits", output.ToString());
+        }
+
+        private static void QuitOnLoad(Scene scene, LoadSceneMode mode) => Application.Quit();
 
         [Fact]
         public void LoginRoutesEachAccountState()

@@ -118,6 +118,31 @@ namespace Tests.Start
         }
 
         [Fact]
+        public void OfflineRegisterFromTheButtonStoresTheDialogsAccount()
+        {
+            var s = StartScene.Load(false);
+            Stubs.Player.Step();
+            Stubs.UI.Click(s.loginView.registerButton);
+            Stubs.Player.Step();
+            var register = s.registerView;
+            Stubs.UI.Type(register.usernameIF, "swift.falcon");
+            Stubs.UI.Type(register.passwordIF, "wing-span9");
+            Stubs.UI.Type(register.verificationCodeIF, "784512");
+            Stubs.UI.Click(register.confirmBtn);
+            Assert.True(Stubs.Player.RunUntil(MainLoaded, 4f));
+            NoExceptions();
+
+            Stubs.Player.Reset();
+            GameState.Reset();
+            s = StartScene.Load(false);
+            Stubs.Player.Step();
+            Assert.Equal("swift.falcon", s.loginView.usernameIF.text);
+            Stubs.UI.Type(s.loginView.passwordIF, "wing-span9");
+            Stubs.UI.Click(s.loginView.loginButton);
+            Assert.True(GameManager.HasLogin);
+        }
+
+        [Fact]
         public void ExitAsksFirstThenQuits()
         {
             var s = StartScene.Load(false);

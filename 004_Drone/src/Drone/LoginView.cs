@@ -119,7 +119,13 @@ namespace Drone
         /// </summary>
         private void ShowRegister()
         {
-            registerView.Show(_username, _password, LoginSuccess);
+            registerView.Show(_username, _password, () =>
+            {
+                // 注册成功后使用注册界面中填写的账号和密码
+                _username = registerView.usernameIF.text;
+                _password = registerView.passwordIF.text;
+                LoginSuccess();
+            });
         }
 
         private void ShowResetPwd()

@@ -67,7 +67,7 @@ namespace UnityEngine
 
         public static void Save()
         {
-            if (_values == null) return;
+            if (_values == null || _file != FilePath) return;
             var obj = new JObject();
             foreach (var kv in _values) obj[kv.Key] = kv.Value;
             try { File.WriteAllText(_file, obj.ToString(Formatting.Indented)); }
