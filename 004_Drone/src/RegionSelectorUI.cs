@@ -56,8 +56,9 @@ public class RegionSelectorUI : MonoBehaviour
         provinceDropdown.onValueChanged.AddListener(OnProvinceChanged);
         cityDropdown.onValueChanged.AddListener(OnCityChanged);
         
-        // 默认选中第一个省份
-        provinceDropdown.value = 0;
+        // 默认选中第一个省份（值已为0时不触发事件，故直接填充其城市）
+        provinceDropdown.SetValueWithoutNotify(0);
+        OnProvinceChanged(0);
     }
 
     /// <summary>

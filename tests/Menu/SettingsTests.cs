@@ -92,23 +92,21 @@ namespace Tests.Menu
             LocalizationManager.CurrentLanguage = "Chinese";
         }
 
-        [Fact]
-        public void UserSettingsChangeNameAndRegionThroughTheServer()
+        /// <summary>Logs the account in and builds the user-settings view as the menu scene holds it.</summary>
+        private static UserSettingView UserSettings(string user, out RegionSelectorUI selector, out Text error)
         {
-            using var backend = new Backend(DataDir);
-            backend.Server.SeedAccount("ace@x.com", "pw", true, region: "广东省深圳市");
             Manager(true);
             bool done = false;
-            UserCenter.Instance.Login("ace@x.com", "pw", () => done = true, (c, m) => { });
+            UserCenter.Instance.Login(user, "pw", () => done = true, (c, m) => { });
             Assert.True(Stubs.Player.RunUntil(() => done, 5));
 
             var root = Ui("UserSettingView");
             root.SetActive(false);
             var view = root.AddComponent<UserSettingView>();
             view.canvasGroup = root.AddComponent<CanvasGroup>();
-            var error = Label("Error", root.transform);
+            error = Label("Error", root.transform);
             Set(view, "errorText", error);
-            var selector = Ui("Region", root.transform).AddComponent<RegionSelectorUI>();
+            selector = Ui("Region", root.transform).AddComponent<RegionSelectorUI>();
             selector.regionData = Resources.Load<RegionDataSO>("RegionData");
             selector.provinceDropdown = Drop("Province", selector.transform);
             selector.cityDropdown = Drop("City", selector.transform);
@@ -116,10 +114,19 @@ namespace Tests.Menu
             view.userNameInput = Ui("Name", root.transform).AddComponent<InputField>();
             view.saveBtn = Btn("Save", root.transform);
             view.closeBtn = Btn("Close", root.transform);
-            var saved = new List<string>();
-            view.OnSaveEvent.AddListener(saved.Add);
             root.SetActive(true);
             Stubs.Player.Step();
+            return view;
+        }
+
+        [Fact]
+        public void UserSettingsChangeNameAndRegionThroughTheServer()
+        {
+            using var backend = new Backend(DataDir);
+            backend.Server.SeedAccount("ace@x.com", "pw", true, region: "广东省深圳市");
+            var view = UserSettings("ace@x.com", out var selector, out var error);
+            var saved = new List<string>();
+            view.OnSaveEvent.AddListener(saved.Add);
             Assert.Equal("其他", selector.provinceDropdown.options.Last().text);
 
             view.ShowView();
@@ -147,6 +154,20 @@ namespace Tests.Menu
             Stubs.UI.Click(view.saveBtn);
             Assert.True(Stubs.Player.RunUntil(() => error.gameObject.activeSelf, 5));
             Assert.Equal("浙江省杭州市", UserCenter.Instance.UserInfo.region);
+        }
+
+        [Fact]
+        public void UserSettingsSaveForAnAccountInTheFirstProvince()
+        {
+            using var backend = new Backend(DataDir);
+            backend.Server.SeedAccount("crane@x.com", "pw", true);
+            var view = UserSettings("crane@x.com", out _, out _);
+            view.ShowView();
+            Stubs.UI.Type(view.userNameInput, "Crane");
+            Stubs.UI.Click(view.saveBtn);
+            Assert.True(Stubs.Player.RunUntil(() => UserCenter.Instance.UserInfo.name == "Crane", 5));
+            Assert.Equal("北京市", UserCenter.Instance.UserInfo.region);
+            NoExceptions();
         }
 
         [Fact]
