@@ -169,9 +169,13 @@ namespace Tests.Sessions
             Reached(9);
 
             Assert.True(Locked(true, true, true, false));
-            Hold(Roll, 0.5f, 2.1f);
-            Assert.Contains(("操控横滚杆向右", AlertInfoType.General), _alerts);
-            Hold(Roll, -0.5f, 2.1f);
+            for (int i = 0; i < 2; i++) // each hold the way the prompt on screen says
+            {
+                Stubs.Player.Step();
+                var prompt = _alerts.Last(a => a.type == AlertInfoType.General).text;
+                Assert.Equal(i == 0 ? "操控横滚杆向右" : "操控横滚杆向左", prompt);
+                Hold(Roll, prompt == "操控横滚杆向右" ? 0.5f : -0.5f, 2.1f);
+            }
             Assert.True(_tasks.CurrTask.IsCompleted);
             Assert.Contains(("恭喜你已经完成全部教程", AlertInfoType.General), _alerts);
             Assert.True(Locked(true, true, true, true), $"{Sticks.EnableThrust} {Sticks.EnableYaw} {Sticks.EnablePitch} {Sticks.EnableRoll}");

@@ -137,9 +137,9 @@ namespace Drone
 
             if (!hasPositive)
             {
-                // The positive hold is paired with this prompt key and the negative hold with the
-                // next, so what the trainee reads comes from the key text.
-                GameManager.onAlertInfo?.Invoke(LocalizationManager.GetTranslation("操控横滚杆向左"), AlertInfoType.General);
+                // The positive hold (a roll to the right) is paired with this prompt key and the
+                // negative hold with the next, so what the trainee reads comes from the key text.
+                GameManager.onAlertInfo?.Invoke(LocalizationManager.GetTranslation("操控横滚杆向右"), AlertInfoType.General);
                 // With requiredDuration 2 and 0.7 s held, this shows "1.3s". The empty Warning
                 // clears it while the stick is idle.
                 if (positiveTimer > 0f)
@@ -149,7 +149,7 @@ namespace Drone
             }
             else
             {
-                GameManager.onAlertInfo?.Invoke(LocalizationManager.GetTranslation("操控横滚杆向右"), AlertInfoType.General);
+                GameManager.onAlertInfo?.Invoke(LocalizationManager.GetTranslation("操控横滚杆向左"), AlertInfoType.General);
                 if (negativeTimer > 0f)
                     GameManager.onAlertInfo?.Invoke(LocalizationManager.GetTranslation("倒计时") + ": " + (requiredDuration - negativeTimer).ToString("0.0") + "s", AlertInfoType.Warning);
                 else
