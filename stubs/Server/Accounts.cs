@@ -1,4 +1,4 @@
-// Stand-in for the game's backend: accounts, verification codes and activation. Every activation code is refused; an active account exists only when a test seeds one.
+// Stand-in for the game's backend: accounts, verification codes and activation. Every activation code is refused; an active account, or one with VR bound, exists only when a test seeds one.
 using System;
 using System.Collections.Generic;
 
@@ -10,7 +10,7 @@ namespace Server
         {
             public int userId;
             public string username, password, name, mail, region;
-            public bool active, admin;
+            public bool active, admin, vrBound;
         }
 
         private readonly Dictionary<string, Account> _accounts = new Dictionary<string, Account>();
@@ -28,6 +28,12 @@ namespace Server
                     userId = _nextUserId++, username = username, password = password, name = username,
                     mail = username, region = region, active = active, admin = admin
                 };
+        }
+
+        /// <summary>The test's own call: marks the account's VR as bound and in force, as if a VR code had been activated for it.</summary>
+        public void SeedVrBinding(string username)
+        {
+            lock (_gate) _accounts[username].vrBound = true;
         }
 
         /// <summary>The test's own call: the last verification code sent to the address for the purpose.</summary>
@@ -127,10 +133,14 @@ namespace Server
                 Caller(c);
                 throw CodeRefused();
             });
-            Route("POST vr/binding-status", c => new
+            Route("POST vr/binding-status", c =>
             {
-                userId = (long)Caller(c).userId, activeCode = "", isBound = false, active = false, status = "NOT_BOUND",
-                period = (string)null, activeTime = (string)null, expireTime = (string)null
+                var a = Caller(c);
+                return new
+                {
+                    userId = (long)a.userId, activeCode = "", isBound = a.vrBound, active = a.vrBound, status = a.vrBound ? "BOUND" : "NOT_BOUND",
+                    period = (string)null, activeTime = (string)null, expireTime = (string)null
+                };
             });
         }
     }

@@ -59,6 +59,22 @@ namespace Tests.Menu
             return list;
         }
 
+        /// <summary>The VR popup: the code panel, the open panel with its button, close and the error line.</summary>
+        public static VRPopView VrPopup(Transform parent, PortableVR.PortableVRRig rig = null)
+        {
+            var go = Ui("VRPopView", parent);
+            var view = go.AddComponent<VRPopView>();
+            view.inputPanel = Ui("Input", go.transform);
+            view.openPanel = Ui("Open", go.transform);
+            view.activeCodeIF = Ui("Code", view.inputPanel.transform).AddComponent<InputField>();
+            view.activateBtn = Btn("Activate", view.inputPanel.transform);
+            view.openVrBtn = Btn("OpenVr", view.openPanel.transform);
+            view.closeBtn = Btn("Close", go.transform);
+            view.errorText = Label("Error", go.transform);
+            view.vrModeController = rig;
+            return view;
+        }
+
         /// <summary>The DontDestroyOnLoad GameManager the Start scene leaves behind.</summary>
         public static GameManager Manager(bool useNetwork)
         {

@@ -98,27 +98,14 @@ namespace Tests.Shop
         }
 
         [Fact]
-        public void VrUnlockIsRefusedByTheServerAndTheSwitchItselfEntersVr()
+        public void VrUnlockIsRefusedByTheServer()
         {
             using var backend = new Backend(DataDir);
             backend.Server.SeedAccount("pilot@example.com", "secret", true);
             var root = Ui("Canvas");
             root.SetActive(false);
-            var go = Ui("VRPopView", root.transform);
-            var view = go.AddComponent<VRPopView>();
-            view.inputPanel = Ui("Input", go.transform);
-            view.openPanel = Ui("Open", go.transform);
-            view.activeCodeIF = Ui("Code", view.inputPanel.transform).AddComponent<InputField>();
-            view.activateBtn = Btn("Activate", view.inputPanel.transform);
-            view.openVrBtn = Btn("OpenVr", view.openPanel.transform);
-            view.closeBtn = Btn("Close", go.transform);
-            view.errorText = Label("Error", go.transform);
+            var view = VrPopup(root.transform);
             view.pauseGameOnShow = true;
-            var eyes = Ui("Eyes", root.transform).AddComponent<Camera>();
-            eyes.enabled = false;
-            var rig = Ui("VRRig", root.transform).AddComponent<PortableVRRig>();
-            Set(rig, "vrComponents", new Behaviour[] { eyes });
-            view.vrModeController = rig;
             root.SetActive(true);
             Stubs.Player.Step();
 
@@ -148,14 +135,6 @@ namespace Tests.Shop
             Assert.Equal("VR-CODE-0001", view.activeCodeIF.text);
             Stubs.UI.Click(view.closeBtn);
             Assert.False(TimeScaleManager.Instance.IsPaused);
-
-            // Behind the check (the open button stays out of reach), the VR switch itself changes the mode.
-            rig.EnterVR();
-            Assert.True(rig.IsVRMode);
-            Assert.True(eyes.enabled);
-            rig.ToggleVRMode();
-            Assert.False(rig.IsVRMode);
-            Assert.False(eyes.enabled);
             NoExceptions();
         }
     }

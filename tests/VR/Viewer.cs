@@ -11,7 +11,7 @@ namespace Tests.VR
 {
     /// <summary>
     /// Tests of the phone VR viewer, built as the drone scene holds it: the game's camera and HUD canvas, the rig
-    /// (switch, stereo display, head pivot with tracking and the two eyes) and the adjustment
+    /// (switch opted in, stereo display, head pivot with tracking and the two eyes) and the adjustment
     /// overlay nested in the HUD, its buttons wired to the adjustment UI as the inspector wires them.
     /// </summary>
     public abstract class ViewerTest : GameTest
@@ -43,7 +43,7 @@ namespace Tests.VR
                 if (!f.IsLiteral) f.SetValue(null, f.FieldType.IsValueType ? System.Activator.CreateInstance(f.FieldType) : null);
         };
 
-        protected static Viewer Build(Vector3? adjustment = null)
+        protected static Viewer Build(Vector3? adjustment = null, bool optInSwitch = true)
         {
             var v = new Viewer();
             var world = new GameObject("World");
@@ -90,6 +90,7 @@ namespace Tests.VR
             Set(v.Rig, "display", v.Display);
             Set(v.Rig, "headTracking", v.Tracking);
             Set(v.Rig, "screenElements", new Behaviour[] { v.Hud });
+            if (optInSwitch) Set(v.Rig, "allowModeSwitchUI", true);
             BuildOverlay(v, rigGo);
             world.SetActive(true);
             return v;

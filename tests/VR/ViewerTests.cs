@@ -1,7 +1,9 @@
 using System.Linq;
+using Drone;
 using PortableVR;
 using UnityEngine;
 using Xunit;
+using static Tests.Menu.Menu;
 
 namespace Tests.VR
 {
@@ -46,6 +48,37 @@ namespace Tests.VR
             Assert.True(Screen.autorotateToPortrait);
             Assert.Null(v.Rig.transform.Find("PortableVR Output"));
             Assert.Equal("开启 VR", v.ModeLabel.text);
+            NoExceptions();
+        }
+
+        [Fact]
+        public void ThePopupEntersVrOnlyForAnAccountWhoseVrIsBound()
+        {
+            using var backend = new Backend(DataDir);
+            backend.Server.SeedAccount("pilot@example.com", "secret", true);
+            backend.Server.SeedAccount("vr@example.com", "secret", true);
+            backend.Server.SeedVrBinding("vr@example.com");
+            var v = Build(optInSwitch: false);
+            var popupGo = Ui("Popups");
+            popupGo.SetActive(false);
+            var popup = VrPopup(popupGo.transform, v.Rig);
+            popupGo.SetActive(true);
+            Stubs.Player.Step();
+            Assert.False(v.ModeButton.activeInHierarchy); // a scene that does not opt in offers no switch
+
+            foreach (var (user, bound) in new[] { ("pilot@example.com", false), ("vr@example.com", true) })
+            {
+                bool signedIn = false;
+                UserCenter.Instance.Login(user, "secret", () => signedIn = true, null);
+                Assert.True(Stubs.Player.RunUntil(() => signedIn, 5));
+                popup.Show(true);
+                Assert.True(Stubs.Player.RunUntil(() => !popup.isRequesting, 5));
+                Assert.Equal(bound, popup.isActivated);
+                Assert.Equal(bound, popup.openPanel.activeSelf);
+                Assert.Equal(bound, Stubs.UI.Click(popup.openVrBtn));
+                Assert.Equal(bound, v.Rig.IsVRMode);
+                Assert.Equal(bound, v.Display.enabled && v.Tracking.enabled && v.Left.enabled && v.Right.enabled);
+            }
             NoExceptions();
         }
 

@@ -10,7 +10,7 @@ namespace PortableVR
         [Tooltip("VR 模式下启用、普通模式下关闭的组件（分屏显示、头部追踪）。")]
         [SerializeField] private Behaviour[] vrComponents = new Behaviour[0];
         [Tooltip("是否在屏幕上显示开启/退出 VR 的按钮。")]
-        [SerializeField] private bool allowModeSwitchUI = true;
+        [SerializeField] private bool allowModeSwitchUI;
         [SerializeField] private PortableVRDisplay display;
         [SerializeField] private PortableVRHeadTracking headTracking;
         [SerializeField] private PortableVRAdjustmentUI adjustmentUI;
