@@ -232,6 +232,14 @@ namespace Tests.Menu
             Stubs.Player.Run(0.5f);
             Assert.Equal(15, controller.videoPlayer.frame);
 
+            // Back in the library, the second recording plays from its start with its own length.
+            root.SetActive(true);
+            Stubs.UI.Click(library.currentItems[1].playButton);
+            controller.TogglePlayPause(true);
+            Stubs.Player.Run(0.25f);
+            Assert.Equal(30ul, controller.videoPlayer.frameCount);
+            Assert.InRange(controller.progressSlider.value, 0.2f, 0.3f);
+
             root.SetActive(true);
             Stubs.Player.Step();
             var target = Path.Combine(DataDir, "export.mp4");

@@ -13,7 +13,22 @@ namespace UnityEngine.Video
 
         public event EventHandler prepareCompleted;
 
-        public string url { get; set; }
+        private string _url;
+
+        /// <summary>A new url stops playback and drops the preparation, so the next Play or Prepare reads the new file.</summary>
+        public string url
+        {
+            get => _url;
+            set
+            {
+                if (_url == value) return;
+                _url = value;
+                Stop();
+                _preparing = false;
+                isPrepared = false;
+                frameCount = 0;
+            }
+        }
         public double frameRate { get; private set; } = 30;
         public ulong frameCount { get; private set; }
         public bool isPrepared { get; private set; }
