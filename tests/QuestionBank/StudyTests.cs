@@ -69,6 +69,7 @@ namespace Tests.QuestionBank
             Answer(true);
             Assert.Equal("回答正确", Feedback.text);
             Assert.Equal("正确答案：true\n第4题解析", Explanation.text);
+            Assert.Equal(new[] { DroneQuestionOptionState.Correct, DroneQuestionOptionState.Default }, OptionViews.Select(o => o.State));
             Stubs.UI.Click(Next);
             Stubs.Player.Step();
             Answer(false);
@@ -89,6 +90,25 @@ namespace Tests.QuestionBank
             Assert.Equal("6 / 6", Progress.text);
             Stubs.Player.Step();
             NoExceptions();
+        }
+
+        [Fact]
+        public void AWrongJudgementAnswerIsMarkedIncorrectBesideTheRightOne()
+        {
+            Build();
+            Activate();
+            OpenStudy();
+            Stubs.UI.Click(Chapter(2));
+            for (int i = 0; i < 3; i++)
+            {
+                Answer(true);
+                Stubs.UI.Click(Next);
+                Stubs.Player.Step();
+            }
+            Assert.Equal("判断题", TypeLabel.text);
+            Answer(false);
+            Assert.Equal("回答错误", Feedback.text);
+            Assert.Equal(new[] { DroneQuestionOptionState.Correct, DroneQuestionOptionState.Incorrect }, OptionViews.Select(o => o.State));
         }
 
         [Fact]

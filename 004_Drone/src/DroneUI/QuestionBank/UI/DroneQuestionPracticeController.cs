@@ -1347,10 +1347,9 @@ namespace DroneUI.QuestionBank.UI
                 return;
             }
 
-            // Ids are compared case-insensitively, and a null correct-answer list counts as empty.
-            HashSet<string> correctIds = new HashSet<string>(
-                question.CorrectOptionIds ?? Array.Empty<string>(),
-                StringComparer.OrdinalIgnoreCase);
+            // Ids are compared case-insensitively; a judgement question's right id is its
+            // "true"/"false" option, as in the review page and the answer check.
+            HashSet<string> correctIds = GetCorrectOptionIds(question);
             foreach (DroneQuestionOptionView optionView in optionViews)
             {
                 if (optionView == null)
