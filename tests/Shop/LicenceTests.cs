@@ -1,6 +1,5 @@
 using System.Linq;
 using Drone;
-using PortableVR;
 using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
