@@ -18,7 +18,7 @@ namespace Tests.QuestionBank
         protected DroneQuestionPracticeController Bank;
         protected EvrenoExamHistoryCoordinator Coordinator;
         protected GameObject Menu, Entry, Root, ChapterPage, ExamEntry, Practice, ResultPage, HistoryPanel;
-        protected Button StudyEntry, ExamEntryButton, ExamStart, ExamHistory, ExamBack, Back, Next, Previous, HandIn,
+        protected Button StudyEntry, ExamEntryButton, ExamStart, ExamHistory, ExamBack, Back, Submit, Next, Previous, HandIn,
             Restart, ResultBack, ReviewPrevious, ReviewNext, ReviewBack, HistoryClose, HistoryRefresh;
         protected Transform ChapterButtons, Options, ResultItems, HistoryItems;
         protected Text Progress, TypeLabel, Question, Feedback, Explanation, Status, ResultText, HistoryStatistics, HistoryStatus;
@@ -101,6 +101,8 @@ namespace Tests.QuestionBank
             TextAnswer = inputGo.AddComponent<InputField>();
             TextAnswer.textComponent = Label("Text", inputGo.transform);
             TextAnswer.onEndEdit.AddListener(_ => Bank.SubmitCurrentAnswer());
+            Submit = Btn("Submit", Practice.transform, "提交");
+            Submit.onClick.AddListener(Bank.SubmitCurrentAnswer);
             Next = Btn("Next", Practice.transform, "下一题");
             Previous = Btn("Previous", Practice.transform, "上一题");
             HandIn = Btn("HandIn", Practice.transform, "交卷");
@@ -217,7 +219,7 @@ namespace Tests.QuestionBank
         protected static Button ButtonIn(Transform root, string name) =>
             root.GetComponentsInChildren<Button>(true).First(b => b.name == name);
 
-        /// <summary>Answers the current question as a player would: the right option (or text), or a wrong one.</summary>
+        /// <summary>Answers the current question as a player would: the right options (or text), or a wrong one; a multiple choice then 提交.</summary>
         protected void Answer(bool right)
         {
             var q = Bank.Session.CurrentQuestion;
@@ -230,8 +232,9 @@ namespace Tests.QuestionBank
                     Stubs.UI.Click(Option(q.JudgementAnswer == right ? "true" : "false"));
                     break;
                 default:
-                    var id = right ? q.CorrectOptionIds[0] : q.Options.First(o => !q.CorrectOptionIds.Contains(o.Id)).Id;
-                    Stubs.UI.Click(Option(id));
+                    var ids = right ? q.CorrectOptionIds.ToList() : new() { q.Options.First(o => !q.CorrectOptionIds.Contains(o.Id)).Id };
+                    foreach (var id in ids) Stubs.UI.Click(Option(id));
+                    if (q.Type == QuestionType.MultipleChoice) Stubs.UI.Click(Submit);
                     break;
             }
         }

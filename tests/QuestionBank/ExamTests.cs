@@ -73,11 +73,12 @@ namespace Tests.QuestionBank
                 var type = Bank.Session.CurrentQuestion.Type;
                 multiple += type == QuestionType.MultipleChoice ? 1 : 0;
                 free += type == QuestionType.FreeText ? 1 : 0;
-                Answer(true);
+                Answer(type != QuestionType.MultipleChoice || multiple > 1);
                 Assert.True(Stubs.Player.RunUntil(() => i == 100 ? ResultPage.activeSelf : Progress.text == $"{i + 1} / 100", 2f));
             }
             var r = Bank.CompletedResult;
-            Assert.Equal((100, 100 - multiple - free, multiple, free, true), (r.Answered, r.Correct, r.Incorrect, r.ManualReview, r.Passed));
+            Assert.True(multiple > 1);
+            Assert.Equal((100, 99 - free, 1, free, true), (r.Answered, r.Correct, r.Incorrect, r.ManualReview, r.Passed));
             Assert.Contains($"得分 {r.Correct} / {100 - free}（{r.ScorePercent}%）", ResultText.text);
             Assert.EndsWith("\n通过", ResultText.text);
             Assert.True(Restart.gameObject.activeSelf);
@@ -93,8 +94,9 @@ namespace Tests.QuestionBank
             Assert.Equal($"{wrong + 1} / 100", Progress.text);
             Assert.Equal(new[] { "A", "C" }, OptionViews.Where(o => o.State == DroneQuestionOptionState.Correct).Select(o => o.OptionId));
             Assert.All(OptionViews, o => Assert.False(o.Toggle.interactable));
-            Stubs.UI.Click(OptionViews[1].Toggle);
-            Assert.False(OptionViews[1].Toggle.isOn);
+            var unpicked = OptionViews.First(o => !o.Toggle.isOn).Toggle;
+            Stubs.UI.Click(unpicked);
+            Assert.False(unpicked.isOn);
             Assert.False(HandIn.gameObject.activeSelf);
             int step = wrong == 99 ? -1 : 1;
             Stubs.UI.Click(step < 0 ? ReviewPrevious : ReviewNext);

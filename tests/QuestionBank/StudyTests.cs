@@ -13,6 +13,21 @@ namespace Tests.QuestionBank
             Stubs.Player.Step();
         }
 
+        /// <summary>Opens chapter practice and answers its first questions right.</summary>
+        private void OpenChapterAfterRightAnswers(int chapter, int answered)
+        {
+            Build();
+            Activate();
+            OpenStudy();
+            Stubs.UI.Click(Chapter(chapter));
+            for (int i = 0; i < answered; i++)
+            {
+                Answer(true);
+                Stubs.UI.Click(Next);
+                Stubs.Player.Step();
+            }
+        }
+
         private Button Chapter(int i) => ButtonIn(ChapterButtons, $"ChapterButton{i:00}");
 
         [Fact]
@@ -93,18 +108,24 @@ namespace Tests.QuestionBank
         }
 
         [Fact]
+        public void AMultipleChoiceAnswerIsPickedThenSubmitted()
+        {
+            OpenChapterAfterRightAnswers(1, 2);
+            Assert.Equal("多选题", TypeLabel.text);
+            Stubs.UI.Click(Submit);
+            Assert.Equal(("请选择或填写答案后再提交", "", false), (Status.text, Feedback.text, Next.interactable));
+            Stubs.UI.Click(Option("A"));
+            Stubs.UI.Click(Option("C"));
+            Assert.Equal(("", true), (Feedback.text, Option("B").interactable));
+            Stubs.UI.Click(Submit);
+            Assert.Equal("回答正确", Feedback.text);
+            Assert.Equal(new[] { "A", "C" }, OptionViews.Where(o => o.State == DroneQuestionOptionState.Correct).Select(o => o.OptionId));
+        }
+
+        [Fact]
         public void AWrongJudgementAnswerIsMarkedIncorrectBesideTheRightOne()
         {
-            Build();
-            Activate();
-            OpenStudy();
-            Stubs.UI.Click(Chapter(2));
-            for (int i = 0; i < 3; i++)
-            {
-                Answer(true);
-                Stubs.UI.Click(Next);
-                Stubs.Player.Step();
-            }
+            OpenChapterAfterRightAnswers(2, 3);
             Assert.Equal("判断题", TypeLabel.text);
             Answer(false);
             Assert.Equal("回答错误", Feedback.text);

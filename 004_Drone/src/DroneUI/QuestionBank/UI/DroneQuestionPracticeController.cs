@@ -1324,12 +1324,13 @@ namespace DroneUI.QuestionBank.UI
             optionView.Bind(id, labelText, allowMultiple ? null : optionsGroup);
             if (!isReviewMode)
             {
-                // Turning an option on submits the answer immediately; there is no separate
-                // confirm step. Views built for read-only review get no listener, so rendering a
-                // review cannot submit anything.
+                // Turning a single-choice or judgement option on submits the answer immediately;
+                // multiple-choice options only select, and the scene's submit control sends them.
+                // Views built for read-only review get no listener, so rendering a review cannot
+                // submit anything.
                 optionView.Toggle.onValueChanged.AddListener(isOn =>
                 {
-                    if (isOn)
+                    if (isOn && !allowMultiple)
                     {
                         SubmitCurrentAnswer();
                     }
