@@ -61,6 +61,25 @@ namespace Tests.QuestionBank
         }
 
         [Fact]
+        public void TheStatusLineCountsTheExamDownThenShowsTheNextLicencesSummary()
+        {
+            OpenExam();
+            Stubs.UI.Click(Licence(2));
+            Stubs.UI.Click(ExamStart);
+            Stubs.Player.Run(5.5f);
+            Assert.Equal(("视距内驾驶员　剩余时间 01:59:55", true, Color.white), (Status.text, Status.gameObject.activeSelf, Status.color));
+            Stubs.Player.Run(60f);
+            Assert.Equal("视距内驾驶员　剩余时间 01:58:55", Status.text);
+
+            Stubs.UI.Click(HandIn);
+            Stubs.UI.Click(ResultBack);
+            Stubs.UI.Click(ExamEntryButton);
+            Stubs.Player.Step();
+            Stubs.UI.Click(Licence(0));
+            Assert.Equal(("教员：40 题 / 60 分钟 / 80 分合格", true), (Status.text, Status.gameObject.activeInHierarchy));
+        }
+
+        [Fact]
         public void TheLastAnswerEndsTheExamThenEachQuestionOpensReadOnly()
         {
             OpenExam();

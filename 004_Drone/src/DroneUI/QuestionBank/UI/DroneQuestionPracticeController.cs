@@ -2428,11 +2428,11 @@ namespace DroneUI.QuestionBank.UI
                 return;
             }
 
-            // Text is shown only for errors with a non-blank message. Any non-error call clears
-            // and hides the label, and the colour is always the error colour.
-            bool visible = error && !string.IsNullOrWhiteSpace(message);
+            // Any non-blank message is shown, errors in the error colour and the rest (licence
+            // summary, exam countdown) in white. A blank message clears and hides the label.
+            bool visible = !string.IsNullOrWhiteSpace(message);
             statusLabel.text = visible ? message : string.Empty;
-            statusLabel.color = new Color(1f, 0.45f, 0.35f);
+            statusLabel.color = error ? new Color(1f, 0.45f, 0.35f) : Color.white;
             statusLabel.gameObject.SetActive(visible);
         }
 
