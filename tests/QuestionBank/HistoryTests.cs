@@ -42,10 +42,10 @@ namespace Tests.QuestionBank
             var saved = JObject.Parse(File.ReadAllText(file));
             Assert.Equal(1, (int)saved["schemaVersion"]);
             var attempt = (JObject)saved["attempts"][0];
-            Assert.Equal(("EVR-TEST-0001", Machine, 40, 1, (int)EvrenoExamSyncState.Synced),
-                ((string)attempt["activeCode"], (string)attempt["machineCode"], ((JArray)attempt["questions"]).Count, (int)attempt["answeredCount"], (int)attempt["syncState"]));
+            Assert.Equal(("EVR-TEST-0001", Machine, 40, 1, (int)EvrenoExamSyncState.Synced, 80),
+                ((string)attempt["activeCode"], (string)attempt["machineCode"], ((JArray)attempt["questions"]).Count, (int)attempt["answeredCount"], (int)attempt["syncState"], (int)attempt["passingScorePercent"]));
             var remote = Backend.Server.ExamAttempts(Machine).Single();
-            Assert.Equal((string)attempt["attemptId"], (string)remote["attemptId"]);
+            Assert.Equal(((string)attempt["attemptId"], 80), ((string)remote["attemptId"], (int)remote["passingScorePercent"]));
             Assert.Equal(40, ((JArray)remote["questions"]).Count);
 
             OpenHistory();

@@ -464,7 +464,7 @@ namespace DroneUI.QuestionBank
                 correctCount = result.Correct,
                 incorrectCount = result.Incorrect,
                 unansweredCount = result.Unanswered,
-                passingScorePercent = result.HasPassThreshold ? repository.Asset.PassingScorePercent : 0,
+                passingScorePercent = result.HasPassThreshold ? TheoryLicenseProfiles.Get(result.AssessmentLicense).PassingScorePercent : 0,
                 scorePercent = result.ScorePercent,
                 passed = result.Passed,
                 syncState = EvrenoExamSyncState.Pending,
