@@ -130,11 +130,12 @@ namespace Tests.Menu
         }
 
         [Fact]
-        public void AdminClosesAndReopensAMapAndClearsItsScores()
+        public void AdminBrowsingLeavesAClosedMapsScoresAndTheToggleClosesAndReopensAMap()
         {
             _backend.Server.SeedAccount("boss", "pw", true, admin: true);
             _backend.Server.SeedAccount("pilot", "pw", true);
             _backend.Server.SeedScore("pilot", 10, 30f);
+            _backend.Server.SeedScore("pilot", 11, 30f);
             LogIn("boss");
             var (race, _, admin) = Build();
             race.Show(true);
@@ -142,6 +143,14 @@ namespace Tests.Menu
             Stubs.Player.Run(0.5f);
             Assert.True(admin.raceToggle.isOn);
             Assert.True(admin.raceToggle.interactable);
+
+            Stubs.UI.ChooseOption(admin.sceneDropdown, 1);
+            Stubs.Player.Run(0.5f);
+            Assert.False(admin.raceToggle.isOn);
+            Assert.Equal("pilot", admin.rankingView.container.GetComponentInChildren<RankingItem>().usernameLabel.text);
+            Stubs.UI.ChooseOption(admin.sceneDropdown, 0);
+            Assert.True(admin.raceToggle.isOn);
+            Assert.Equal(new[] { 0, 1 }, _backend.Server.Maps.Where(m => m.id is 10 or 11).Select(m => m.status));
 
             Stubs.UI.Click(admin.raceToggle);
             Assert.False(admin.raceToggle.interactable);

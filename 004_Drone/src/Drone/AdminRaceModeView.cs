@@ -95,9 +95,9 @@ namespace Drone
         MapData mapData = allMapDatas.Find(v => v.name == sceneDropdown.options[index].text);
 
         selectedMapData = mapData;
-        // Setting isOn fires the toggle listener above whenever the value changes, which sends a
-        // status request for this map.
-        raceToggle.isOn = mapData.status == 0;
+        // Browsing only shows the map's state: the toggle is set without notifying, so only the
+        // admin's own click on it sends a status request or clears scores.
+        raceToggle.SetIsOnWithoutNotify(mapData.status == 0);
 
         UpdateDroneDropdown();
 
