@@ -66,6 +66,7 @@ namespace Tests.Evreno
             Assert.True(Circle(Dots[0].position, 6, false, 2, () => view.failUI.activeSelf));
 
             Assert.Equal("考核通过", view.failLabel.text);
+            Assert.Equal(view.screenshotCapture.captureTextureList.Take(3).Cast<Texture>(), view.captureRawList.Select(r => r.texture));
             Assert.Contains("考核通过", Said);
             Assert.Contains("恭喜你 已完成所有的考核/Chinese", Speaking(ExamVoice));
             Assert.Equal(2, Exam.ReplayRecords.Count);
@@ -182,6 +183,7 @@ namespace Tests.Evreno
             Assert.False(Spinning(1, () => BothWays.IsCompleted, 4)); // the same way again does not count
             Assert.True(Spinning(-1, () => view.failUI.activeSelf));
             Assert.Equal("考核通过", view.failLabel.text);
+            Assert.Equal(new[] { true, true, false }, view.captureRawList.Select(r => r.texture != null));
             var stats = FlightDataStorage.GetModeStatistics(EVRENOMode.SegmentedExamination);
             Assert.Equal((1, 1, 100f), (stats.totalCount, stats.passCount, stats.passRate));
             NoExceptions();

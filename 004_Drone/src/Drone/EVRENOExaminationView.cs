@@ -295,6 +295,11 @@ namespace Drone
 
         private void OnAllTasksCompleted()
         {
+            // A segmented pass may hold fewer than three captures, so only those are shown.
+            for (int i = 0; i < 3 && i < screenshotCapture.captureTextureList.Count; i++)
+            {
+                captureRawList[i].texture = screenshotCapture.captureTextureList[i];
+            }
             failLabel.text = LocalizationManager.GetTranslation("考核通过");
             ShowResultUI(true);
         }
