@@ -718,7 +718,7 @@ namespace JALSALOR.UIKit.Collection
       CollectionViewSection section = _sections[sIndex];
       cellOffset += section.headerHeight;
       int cIndex = Mathf.Clamp( cellIndex, 0, section.numberOfCellsInSection - 1 );
-      Rect cellRect = section.cellRects[cIndex];
+      Rect cellRect = section.numberOfCellsInSection > 0 ? section.cellRects[cIndex] : Rect.zero;
       cellOffset += cellRect.y;
 
       //获取最大偏移
