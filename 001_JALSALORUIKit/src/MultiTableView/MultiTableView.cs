@@ -975,11 +975,11 @@ namespace JALSALOR.UIKit.MultiTableView
         /// </summary>
         public void SetScrollOffset (Vector2 offset)
         {
-            var scrollRectWidth = _contentTransform.rect.width - this._scrollRectTransform.rect.width;
+            var scrollRectWidth = Mathf.Max (0, _contentTransform.rect.width - this._scrollRectTransform.rect.width);
 
             offset.x = Mathf.Clamp (offset.x, -scrollRectWidth, 0);
 
-            var scrollRectHeight = _contentTransform.rect.height - this._scrollRectTransform.rect.height;
+            var scrollRectHeight = Mathf.Max (0, _contentTransform.rect.height - this._scrollRectTransform.rect.height);
 
             offset.y = Mathf.Clamp (offset.y, 0, scrollRectHeight);
 
