@@ -82,6 +82,10 @@ namespace JALSALOR.UIKit
             if (belowTrans != null)
             {
                 index = belowTrans.GetSiblingIndex() + 1;
+                if (trans.GetSiblingIndex() < index)
+                {
+                    index--;
+                }
             }
             trans.SetSiblingIndex(index);
         }
@@ -94,9 +98,13 @@ namespace JALSALOR.UIKit
 
             if (aboveTrans != null)
             {
-                // This view takes aboveTrans's slot and pushes it up by one, so aboveTrans draws
+                // This view lands just before aboveTrans, so aboveTrans draws
                 // over this view.
                 index = aboveTrans.GetSiblingIndex();
+                if (trans.GetSiblingIndex() < index)
+                {
+                    index--;
+                }
             }
             trans.SetSiblingIndex(index);
         }
