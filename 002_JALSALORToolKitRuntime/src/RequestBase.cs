@@ -156,7 +156,21 @@ namespace JALSALOR.ToolKit.Runtime
             // There is nothing to stop when the request was never sent or has already finished.
             if (_requestCoroutine == null) return;
             _sender.StopCoroutine(_requestCoroutine);
-
+            _requestCoroutine = null;
+            // The stopped coroutine never sets Response, so set it here to end the MoveNext wait.
+            Response = new();
+            try
+            {
+                if (www != null) Response.SetResult(www.result, www.downloadHandler);
+            }
+            catch (Exception e)
+            {
+                Debug.LogError(e);
+            }
+            finally
+            {
+                _onComplete?.Invoke(Response);
+            }
         }
 
         public void Dispose()
