@@ -21,8 +21,19 @@ namespace DroneUI.ThermalVision
         /// </summary>
         public void Configure(Toggle targetToggle, Text targetStateLabel)
         {
+            if (toggle != null)
+            {
+                toggle.onValueChanged.RemoveListener(SetEnabled);
+            }
+
             toggle = targetToggle;
             stateLabel = targetStateLabel;
+            if (toggle != null)
+            {
+                toggle.onValueChanged.AddListener(SetEnabled);
+            }
+
+            SetEnabled(IsEnabled);
         }
 
         private void Awake()
@@ -34,9 +45,10 @@ namespace DroneUI.ThermalVision
 
             if (toggle != null)
             {
-                // Set without notify, since the listener is not attached yet and the state is
-                // applied once below.
+                // Set without notify; the state is applied once below. Configure may already have
+                // attached the listener, so it is removed first to keep a single one.
                 toggle.SetIsOnWithoutNotify(startEnabled);
+                toggle.onValueChanged.RemoveListener(SetEnabled);
                 toggle.onValueChanged.AddListener(SetEnabled);
             }
 
