@@ -11,6 +11,7 @@ public class AiDialogUI : MonoBehaviour
     public Image bgImage;
     public string fullText; // 完整文本
     public Text dialogText;
+    private Coroutine typingRoutine;
 
     public void SetBGColor(Color color)
     {
@@ -32,8 +33,12 @@ public class AiDialogUI : MonoBehaviour
 
     public void ChangeText(string newText, Action updateCallback = null, Action callback = null)
     {
+        if (typingRoutine != null)
+        {
+            StopCoroutine(typingRoutine);
+        }
         fullText = newText;
-        StartCoroutine(ShowText(updateCallback, callback));
+        typingRoutine = StartCoroutine(ShowText(updateCallback, callback));
     }
 
     public void SetDialog(string text, bool isTypewriter = false, Action updateCallback = null, Action callback = null)
@@ -47,6 +52,10 @@ public class AiDialogUI : MonoBehaviour
         }
         else
         {
+            if (typingRoutine != null)
+            {
+                StopCoroutine(typingRoutine);
+            }
             this.dialogText.text = text;
         }
     }
