@@ -35,8 +35,8 @@ namespace Drone
                 .Post<WebResponse<AiModel.AiModelReplyData>>(url)
                 .AddHeader("Authorization", key)
                 .AddHeader("Content-Type", "application/json")
-                .AddField("model ", "Qwen/Qwen2-7B-Instruct")
-                .AddField("messages ", messageList)
+                .AddField("model", "Qwen/Qwen2-7B-Instruct")
+                .AddField("messages", messageList)
                 .AddField("stream", false)
                 .AddField("max_tokens", 4096)
                 .AddField("enable_thinking", false)
@@ -79,7 +79,7 @@ namespace Drone
         /// Reads the buffered body every frame while the request runs. Whenever the line count
         /// grows, the list is rebuilt from every "data: " line. A line holding [DONE] fires both
         /// callbacks once and ends the request; otherwise both fire when it is done. On a connection
-        /// or protocol error, it logs and ends with no callback.
+        /// or protocol error, it logs and both get the lines parsed so far (none if nothing came).
         /// </summary>
         public static IEnumerator SendAiModelQuestionDataIE(string url, string key, AiModel.AiModelSendData aiModelSendData, UnityAction<List<AiModel.AiModelReplyData>> callback, UnityAction<List<AiModel.AiModelReplyData>> onComplete)
         {
@@ -109,7 +109,8 @@ namespace Drone
                     else
                     {
                         // Blank lines between chunks are dropped before counting.
-                        var lines = request.downloadHandler.text.Split('\n').Where(line => line != "").ToArray();
+                        var text = request.downloadHandler.text;
+                        var lines = text.Substring(0, text.LastIndexOf('\n') + 1).Split('\n').Where(line => line != "").ToArray();
                         if (lines.Length > dataList.Count)//如果有新数据
                         {
                             dataList.Clear();
@@ -133,12 +134,34 @@ namespace Drone
                     yield return null;
                 }
 
-                Debug.Log("AI响应: " + request.downloadHandler.text);
+                if (request.result == UnityWebRequest.Result.ConnectionError || request.result == UnityWebRequest.Result.ProtocolError)
+                {
+                    Debug.LogError("请求失败: " + request.error);
+                }
+                else
+                {
+                    Debug.Log("AI响应: " + request.downloadHandler.text);
+                    ParseStreamLines(request.downloadHandler.text.Split('\n').Where(line => line != "").ToArray(), dataList);
+                }
                 callback?.Invoke(dataList);
                 onComplete?.Invoke(dataList);
             }
         }
 
+
+        private static void ParseStreamLines(string[] lines, List<AiModel.AiModelReplyData> dataList)
+        {
+            dataList.Clear();
+            foreach (var line in lines)
+            {
+                var json = line.Replace("data: ", "");
+                if (json.Contains("[DONE]"))
+                {
+                    break;
+                }
+                dataList.Add(JsonUtility.FromJson<AiModel.AiModelReplyData>(json));
+            }
+        }
 
         /// <summary>
         /// The body is built by JsonUtility, so only fields it serializes from AiModelSendData are
