@@ -204,9 +204,9 @@ namespace Drone
                 canvasGroup.DOFade(0, 0.3f).SetUpdate(true).OnComplete(() => { canvasGroup.Show(false); });
             }
         }
-        private void FixedUpdate()
+        private void Update()
         {
-            // GetKey is true on every step while Escape is held. The repeated OnBack calls do
+            // GetKey is true on every frame while Escape is held. The repeated OnBack calls do
             // nothing because of the IsShow guard.
             if (Input.GetKey(KeyCode.Escape))
             {
