@@ -286,7 +286,9 @@ namespace Drone
             DroneConfig config = null;
             if (json.IsNullOrEmpty())
             {
-                config = DefaultDroneConfig(SelectDroneConfigKey.GetDroneOrDifficultySetName());
+                config = DefaultDroneConfig(GameManager.Instance.gameMode == GameMode.Competition
+                    ? SelectDroneConfigKey.GetDroneOrDifficultySetName(3)
+                    : SelectDroneConfigKey.GetDroneOrDifficultySetName());
             }
             else
             {
