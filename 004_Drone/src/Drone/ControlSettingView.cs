@@ -399,6 +399,10 @@ namespace Drone
 
         private void OnActiveDeviceChanged(InputDevice inputDevice)
         {
+            if (InputManager.Devices != null && deviceDropdown.options.Count == InputManager.Devices.Count)
+            {
+                return;
+            }
             OnDeviceChange();
         }
 
