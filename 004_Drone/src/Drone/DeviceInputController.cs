@@ -282,6 +282,7 @@ namespace Drone
             ResetKeyPosInput = InputDeviceUtils.ReadValue(_currDevice, _deviceConfig.resetKeyPos);
             CameraUpInput = InputDeviceUtils.ReadValue(_currDevice, _deviceConfig.cameraUp);
             CameraDownInput = InputDeviceUtils.ReadValue(_currDevice, _deviceConfig.cameraDown);
+            ScreenCaptureKeyInput = InputDeviceUtils.ReadValue(_currDevice, _deviceConfig.screenCaptureKey);
 
             // Update Dynamic Controls
             if (_currDevice != null)
