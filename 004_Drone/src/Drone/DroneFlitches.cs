@@ -84,6 +84,7 @@ namespace Drone
         {
             if (other.transform.GetComponentInParent<DroneInputController>(true) != null)
             {
+                StopAllCoroutines();
                 StartCoroutine(SetFlitches());
             }
         }
