@@ -522,13 +522,14 @@ namespace Drone
             GameManager.onAlertInfo?.Invoke(LocalizationManager.GetTranslation(
                 $"已解锁"), AlertInfoType.Error);
             // Arming waits until the sticks leave the gesture, polling every 200 ms, so the drone
-            // does not arm while the sticks are still held in it. The loop re-reads LeftJoystickX
-            // and RightJoystickX directly.
+            // does not arm while the sticks are still held in it. The loop re-reads the X axes
+            // with the same transmitter mode remap as above.
             while (!IsMotorOn && (leftY > 0.1f && rightY < -0.1f))
             {
                 await Task.Delay(200);
-                leftY = _deviceInput.LeftJoystickX;
-                rightY = _deviceInput.RightJoystickX;
+                bool swapX = CacheManager.GetTransmitterMode() == 2;
+                leftY = swapX ? _deviceInput.RightJoystickX : _deviceInput.LeftJoystickX;
+                rightY = swapX ? _deviceInput.LeftJoystickX : _deviceInput.RightJoystickX;
             }
             if (!IsMotorOn)
             {
