@@ -56,6 +56,8 @@ namespace Drone
 
         public Tween StartPointHitTween; // 起始点碰撞检测计时器
 
+        private int _startVersion; // 开始倒计时版本号
+
         public SubExamination[] Tasks { get; private set; }
         public virtual void Init(Transform player)
         {
@@ -157,9 +159,12 @@ namespace Drone
         /// </summary>
         private async void OnCheckStartEnd(SubExamination task)
         {
+            int version = _startVersion;
             int countDown = CurrTask.countDown;
             if (countDown > 0)
                 await Task.Delay(countDown * 1000);
+            if (this == null || version != _startVersion || task.isFail)
+                return;
 
             GameManager.onAlertInfo?.Invoke($"{task.Title} {I2.Loc.LocalizationManager.GetTranslation("开始")}", AlertInfoType.General);
             PlayAudio($"{task.DefaultTitle}开始");
@@ -218,6 +223,7 @@ namespace Drone
             }
             currentTaskFail--;
             isFirstTaskStarted = true;
+            _startVersion++;
             foreach (var oper in Tasks)
             {
                 oper.OnReset();
@@ -252,6 +258,7 @@ namespace Drone
                 oper.OnReset();
             }
             CurrIndex = 0;
+            _startVersion++;
 
         }
 
@@ -266,6 +273,7 @@ namespace Drone
                 oper.OnReset();
             }
             CurrIndex = index;
+            _startVersion++;
         }
 
         private void OnDestroy()
