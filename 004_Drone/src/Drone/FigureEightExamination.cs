@@ -38,7 +38,7 @@ namespace Drone
                     // Only colliders whose rigidbody object is tagged Player count.
                     if (v.attachedRigidbody.gameObject.CompareTag("Player"))
                     {
-                        if (!triggerEnterObjList.Contains(v.gameObject))
+                        if (!triggerEnterObjList.Contains(item.gameObject))
                         {
                             if (triggerEnterObjList.Count == 0)
                             {
