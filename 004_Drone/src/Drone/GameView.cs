@@ -212,6 +212,8 @@ namespace Drone
             modelLabel.text = GameController.CurrentYeDrone == null ? null
                                   : GameController.CurrentYeDrone.flightConfig.ToString();
 
+            if (GameController.CurrentYeDrone == null) return;
+
             hLine.UpdateRollAngle(GameController.CurrentYeDrone.transform.eulerAngles.z);
             hLine.UpdatePitchAngle(GameController.CurrentYeDrone.transform.eulerAngles.x,
                 GameController.CurrentYeDrone.transform.up);
