@@ -16,8 +16,7 @@ namespace Drone
         }
 
         /// <summary>
-        /// Subscribes only when it has to find the controller itself. A controller set in the
-        /// inspector gets no handler here.
+        /// Subscribes to the controller, finding it first when none is set in the inspector.
         /// </summary>
         public override void StartTask()
         {
@@ -25,8 +24,9 @@ namespace Drone
             if (_cameraInputController == null)
             {
                 _cameraInputController = FindObjectOfType<CameraInputController>();
-                _cameraInputController.ChangeFPSAngleEventx += OnRestartAction;
             }
+            _cameraInputController.ChangeFPSAngleEventx -= OnRestartAction;
+            _cameraInputController.ChangeFPSAngleEventx += OnRestartAction;
         }
 
         void OnDestroy()
