@@ -106,6 +106,7 @@ namespace Drone
         
         private void UpdateItems(List<ScoreData> scores)
         {
+            ClearItems();
             // A null list counts as zero scores. At least ten rows are always built: 4 scores give
             // 4 filled rows and 6 blank ones, and 15 scores give 15 rows.
             int count = scores?.Count ?? 0;
@@ -130,12 +131,12 @@ namespace Drone
                         // Names of 9 or more characters are masked, and shorter ones are shown
                         // unchanged. With an '@', masking starts 4 characters before it and covers
                         // 4: an '@' at index 8 gives start 4, count 4. If the '@' is at index 0 to
-                        // 2, masking starts at 0 and covers everything before it.
+                        // 3, masking starts at 0 and covers everything before it.
                         if (data.username.Contains("@"))
                         {
                             int d1 = StringUtility.FindFirstCharIndex(data.username, '@');
                             item1.usernameLabel.text = 
-                                StringUtility.ReplaceFromPosition(data.username, d1 < 3 ? 0 : d1 - 4, d1 < 3 ? d1 : 4, '*');
+                                StringUtility.ReplaceFromPosition(data.username, d1 < 4 ? 0 : d1 - 4, d1 < 4 ? d1 : 4, '*');
                         }
                         else
                         {
