@@ -72,6 +72,11 @@ namespace Drone
             _password = password;
             _onSuccess = onSuccess;
             gameObject.SetActive(true);
+            // A cooldown cut short by hiding the dialog picks up where it left off.
+            if (!sendBtn.interactable)
+            {
+                StartCoroutine(CooldownSendTime());
+            }
             HideRegisterError();
             verificationCodeIF.text = null;
             activeCodeIF.text = null;
@@ -179,7 +184,11 @@ namespace Drone
 
         private IEnumerator CooldownSendTime()
         {
-            _time = Time.time;
+            // A new cooldown starts from now; a resumed one keeps its original start time.
+            if (sendBtn.interactable)
+            {
+                _time = Time.time;
+            }
             // The button is re-disabled each pass. For example, 12.3 s after the start, t is 47.7
             // and the label reads "48 s".
             while (Time.time - _time < Cooldown)
