@@ -45,7 +45,12 @@ namespace Drone
             _username = username;
             _password = password;
             _onSuccess = onSuccess;
+            bool resumeCooldown = !gameObject.activeInHierarchy && !sendBtn.interactable;
             gameObject.SetActive(true);
+            if (resumeCooldown && gameObject.activeInHierarchy)
+            {
+                StartCoroutine(CooldownSendTime());
+            }
             HideRegisterError();
             verificationCodeIF.text = null;
             passwordCodeIF.text = null;
@@ -132,7 +137,10 @@ namespace Drone
         /// </summary>
         private IEnumerator CooldownSendTime()
         {
-            _time = Time.time;
+            if (sendBtn.interactable)
+            {
+                _time = Time.time;
+            }
             while (Time.time - _time < Cooldown)
             {
                 sendBtn.interactable = false;
