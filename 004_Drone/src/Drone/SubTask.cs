@@ -30,9 +30,9 @@ namespace Drone
 		    protected set
 			{
 				_isOn = value;
-				// The base setter activates startTrans even when switching off; the gate tasks
+				// The base setter shows startTrans only while the step is on; the gate tasks
 				// override this to hide it.
-				startTrans.gameObject.SetActive(true);
+				startTrans.gameObject.SetActive(value);
 			}
 		}
         
