@@ -115,6 +115,7 @@ namespace Drone
                 canvasGroup.DOFade(1, duration).SetUpdate(true).OnComplete(() =>
                 {
                     canvasGroup.Show();
+                    finished?.Invoke();
                 });
             }
             else
@@ -122,6 +123,7 @@ namespace Drone
                 canvasGroup.DOFade(0, duration).SetUpdate(true).OnComplete(() =>
                 {
                     canvasGroup.Show(false);
+                    finished?.Invoke();
                 });
             }
         }
