@@ -117,6 +117,13 @@ namespace DG.Tweening
             onKill?.Invoke();
         }
 
+        internal static int KillTarget(Object target, bool complete)
+        {
+            var tweens = Active.FindAll(t => t.target == target);
+            foreach (var t in tweens) t.Kill(complete);
+            return tweens.Count;
+        }
+
         public void Complete() => Kill(true);
         public void Play() => playing = true;
         public void Pause() => playing = false;
@@ -214,6 +221,8 @@ namespace DG.Tweening
     /// <summary>The shortcut extensions on engine components.</summary>
     public static class ShortcutExtensions
     {
+        public static int DOKill(this Component target, bool complete = false) => Tween.KillTarget(target, complete);
+
         public static Tweener DOFade(this CanvasGroup target, float endValue, float duration) =>
             new Tweener(target, () => target.alpha, (_, v) => target.alpha = v, endValue, duration);
 

@@ -51,6 +51,11 @@ namespace Drone
 
         public void Show(UnityAction confirmAction, UnityAction cancelAction = null)
         {
+            if (!_isShow)
+            {
+                canvasGroup.DOKill(true);
+                content.DOKill(true);
+            }
             // Callbacks are replaced even while the popup is open. A second Show swaps the actions
             // without replaying the animation.
             _confirmAction = confirmAction;
