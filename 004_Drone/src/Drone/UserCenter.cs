@@ -124,14 +124,18 @@ namespace Drone
         }
 
         /// <summary>
-        /// Keeps at most one entry per map by removing the old one before adding; Scores must
-        /// already be loaded.
+        /// Keeps at most one entry per map by removing the old one before adding; Scores is
+        /// created empty if it has not been loaded yet.
         /// </summary>
         private void UpdateScore(ScoreData scoreData)
         {
             if (TryGetScore(scoreData.mapId, out var oldScore))
             {
                 Scores.Remove(oldScore);
+            }
+            if (Scores == null)
+            {
+                Scores = new List<ScoreData>();
             }
             Scores.Add(scoreData);
         }
