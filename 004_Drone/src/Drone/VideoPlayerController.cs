@@ -45,7 +45,7 @@ namespace Drone
         void Update()
         {
             // 更新进度条，只有当用户不是在拖动滑块时更新
-            if (videoPlayer.isPlaying && !isDragging && videoPlayer.frameCount > 0)
+            if (progressSlider != null && videoPlayer.isPlaying && !isDragging && videoPlayer.frameCount > 0)
             {
                 // Fraction from 0 to 1, e.g. frame 150 of 300 gives 0.5.
                 float progress = (float)videoPlayer.frame / videoPlayer.frameCount;
