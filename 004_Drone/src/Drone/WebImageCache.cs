@@ -127,7 +127,7 @@ namespace Drone
             // A joiner's token only abandons that caller's wait. The shared read keeps running for
             // the caller that started it.
             if (_inFlightReads.TryGetValue(url, out var inflight))
-                return await inflight.AsUniTask().AttachExternalCancellation(ct);
+                return CopyForCaller(await inflight.AsUniTask().AttachExternalCancellation(ct));
 
             CacheEntry entry;
             using (MarkerFindEntry.Auto())
@@ -145,10 +145,30 @@ namespace Drone
             {
                 return await loadTask.AsUniTask().AttachExternalCancellation(ct);
             }
+            catch (OperationCanceledException)
+            {
+                DestroyWhenLoaded(loadTask).Forget();
+                throw;
+            }
             finally
             {
                 _inFlightReads.Remove(url);
             }
+        }
+
+        private static Texture2D CopyForCaller(Texture2D shared)
+        {
+            if (shared == null) return null;
+            var copy = UnityEngine.Object.Instantiate(shared);
+            copy.hideFlags = HideFlags.HideAndDontSave;
+            copy.wrapMode = TextureWrapMode.Clamp;
+            return copy;
+        }
+
+        private static async UniTaskVoid DestroyWhenLoaded(Task<Texture2D> loadTask)
+        {
+            var tex = await loadTask;
+            if (tex != null) UnityEngine.Object.Destroy(tex);
         }
 
         private static async UniTask<Texture2D> LoadCoreAsync(string url, CacheEntry entry)
