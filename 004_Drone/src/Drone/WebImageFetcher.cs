@@ -18,8 +18,8 @@ namespace Drone
         public string imageUrl;
         public Sprite defaultSprite;
         /// <summary>
-        /// Turned on when each load starts and turned off only in ApplySprite, once a sprite is
-        /// applied.
+        /// Turned on when each load starts and turned off in ApplySprite or SetDefaultImage, once
+        /// the load ends.
         /// </summary>
         public GameObject LoadObject;
         public UnityEvent<Sprite> loadSpriteEvent;
@@ -111,6 +111,7 @@ namespace Drone
                 // started.
                 bool saveSuccess = await WebImageCache.SaveAsync(url, bytes);
                 if (this == null) return;
+                ct.ThrowIfCancellationRequested();
 
                 // 3. 保存成功后重新从缓存读取 Texture
                 if (saveSuccess)
@@ -287,6 +288,8 @@ namespace Drone
 
         private void SetDefaultImage()
         {
+            // 加载结束，关闭进度条
+            LoadObject.SetActive(false);
             // With no defaultSprite set, the current sprite stays as it is.
             if (defaultSprite != null)
                 _targetImage.sprite = defaultSprite;
