@@ -93,7 +93,7 @@ namespace DroneUI.QuestionBank
 
         private IEnumerator Get<T>(string path, Action<T> success, Action<string> failure)
         {
-            using (var request = UnityWebRequest.Get(RequestConfig.GetUrl(path)))
+            using (var request = UnityWebRequest.Get(baseUrl + "/" + path))
             {
                 // The timeout is in seconds. A request still unfinished after 20 s ends without
                 // Success and takes the failure path.
@@ -154,7 +154,7 @@ namespace DroneUI.QuestionBank
 
         private UnityWebRequest JsonRequest(string method, string path, string json)
         {
-            var request = new UnityWebRequest(RequestConfig.GetUrl(path), method)
+            var request = new UnityWebRequest(baseUrl + "/" + path, method)
             {
                 uploadHandler = new UploadHandlerRaw(Encoding.UTF8.GetBytes(json)),
                 downloadHandler = new DownloadHandlerBuffer()
