@@ -112,6 +112,14 @@ namespace DroneUI.QuestionBank
             }
         }
 
+        private void OnDisable()
+        {
+            // Unity stops this component's coroutines when its GameObject is deactivated (not when
+            // only the component is disabled), so the handle is dropped to let a later enable start
+            // a new sync.
+            if (!gameObject.activeInHierarchy) syncCoroutine = null;
+        }
+
         /// <summary>设置本次考核使用的 EVRENO 绑定信息。</summary>
         public void ConfigureBinding(string newActiveCode, string newMachineCode, string newDeviceType, string newDeviceName)
         {
