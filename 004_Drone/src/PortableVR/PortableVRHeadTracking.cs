@@ -203,7 +203,7 @@ namespace PortableVR
             focused = value; ResetFps();
             // Keeping the current rotation as the base lets resumed tracking continue from the
             // last view, not from the original rest pose.
-            if (!value) { initial = transform.localRotation; StopGyroscope(); SetStatus(enableHeadTracking ? "Tracking paused" : "Head tracking off", false); }
+            if (!value) { initial = transform.localRotation; yaw = pitch = 0f; hasReference = false; StopGyroscope(); SetStatus(enableHeadTracking ? "Tracking paused" : "Head tracking off", false); }
             else StartGyroscope();
         }
         private void OnDisable() { StopGyroscope(); transform.localPosition = initialPosition; HasHeadTracking = false; }
