@@ -61,6 +61,6 @@ public class SliderValueDisplayUtil : MonoBehaviour
     {
         if (slider == null) slider = GetComponent<Slider>();
         slider.value = value;
-        valueText.text = value.ToString();
+        if (valueText) valueText.text = value.ToString();
     }
 }
