@@ -46,6 +46,7 @@ public class ViewGroupInitializerUtil : UIView
             // 0.
             canvasGroup.DOFade(1f, animationDuration).SetUpdate(true).OnComplete(() => {
                canvasGroup.Show(true);
+               finished?.Invoke();
             });
 
         }
@@ -53,6 +54,7 @@ public class ViewGroupInitializerUtil : UIView
         {
             canvasGroup.DOFade(0f, animationDuration).SetUpdate(true).OnComplete(() => {
                 canvasGroup.Show(false);
+                finished?.Invoke();
             });
         }
     }
