@@ -71,7 +71,7 @@ namespace JALSALOR.Foundation
             _backActionDict[lastAction].Invoke();
         }
 
-        private void FixedUpdate()
+        private void Update()
         {
             // The back key is checked only on Android, so other platforms never run these actions.
             if (_platform == RuntimePlatform.Android)
