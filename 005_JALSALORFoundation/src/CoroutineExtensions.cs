@@ -15,7 +15,14 @@ namespace JALSALOR.Foundation
         {
             // Calls action once per element in order, waiting gap seconds of unscaled time after
             // each call.
-            return m.StartCoroutine(ExecuteForIE(array, action, gap));
+            return m.StartCoroutine(ExecuteForThenFinishIE(array, action, gap, finish));
+        }
+
+        private static IEnumerator ExecuteForThenFinishIE<T>(T[] array, UnityAction<T> action, float gap,
+            Action finish)
+        {
+            yield return ExecuteForIE(array, action, gap);
+            finish?.Invoke();
         }
 
         public static IEnumerator ExecuteForIE<T>(T[] array, UnityAction<T> action, float gap)
