@@ -13,9 +13,9 @@ namespace JALSALOR.Foundation
 
             textGenerator.Populate(str, generationSettings);
 
-            // Number of characters the generator produced for str within size, using the label's
+            // Number of characters of str visible within size, using the label's
             // own settings.
-            return textGenerator.characterCount;
+            return textGenerator.characterCountVisible;
         }
 
         public static void SetTextWithEllipsis(this Text label, string text)

@@ -31,7 +31,7 @@ namespace UnityEngine
     public sealed class TextGenerator
     {
         /// <summary>Characters on the lines that fit in the extents at the last Populate (all of them when the text may overflow).</summary>
-        public int characterCount { get; private set; }
+        public int characterCountVisible { get; private set; }
 
         public bool Populate(string str, TextGenerationSettings settings)
         {
@@ -42,8 +42,8 @@ namespace UnityEngine
             float lineHeight = LineHeight(settings);
             if (settings.verticalOverflow == VerticalWrapMode.Truncate && lineHeight > 0)
                 fit = Mathf.Min(fit, Mathf.FloorToInt(ext.y / lineHeight + 1e-4f));
-            characterCount = 0;
-            for (int i = 0; i < fit; i++) characterCount += lines[i].Length;
+            characterCountVisible = 0;
+            for (int i = 0; i < fit; i++) characterCountVisible += lines[i].Length;
             return true;
         }
 
