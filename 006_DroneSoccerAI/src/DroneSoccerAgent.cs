@@ -121,6 +121,14 @@ namespace DroneSoccerAI
             this.spawnPoint = home;
             this.navigation = navigationAgent;
             this.disableWhileAIControls = behavioursToDisable;
+            if (behavioursToDisable != null)
+            {
+                for (int index = 0; index < behavioursToDisable.Length; ++index)
+                {
+                    if ((UnityEngine.Object)behavioursToDisable[index] != (UnityEngine.Object)null)
+                        behavioursToDisable[index].enabled = this.isHumanControlled;
+                }
+            }
             this.UpdateRoleMarker();
         }
 
