@@ -135,6 +135,9 @@ namespace DroneSoccerAI
         /// </summary>
         public bool TryStartMatch()
         {
+            if (strikes.Length == 0 && strike != null) strikes = new[] { strike };
+            if (centers.Length == 0 && center != null) centers = new[] { center };
+            if (defenders.Length == 0 && defender != null) defenders = new[] { defender };
             List<string> errors = ValidateConfiguration();
             if (errors.Count > 0)
             {
