@@ -490,11 +490,11 @@ namespace Drone
             rightJoystick.MoveJoystickHandle(Vector2.zero);
         }
 
-        void FixedUpdate()
+        void Update()
         {
             if (Input.GetKey(KeyCode.Escape))
             {
-                // Holding Escape calls this on every physics step; Show's guard turns the repeats
+                // Holding Escape calls this on every frame; Show's guard turns the repeats
                 // into no-ops.
                 OnBack();
             }
