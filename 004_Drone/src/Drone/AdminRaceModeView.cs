@@ -171,7 +171,10 @@ namespace Drone
 
       raceDropdown.options = options;
       raceDropdown.value   = 0;
-      raceDropdown.onValueChanged?.Invoke(0);
+      if (raceMapDatas.Count > 0)
+      {
+        raceDropdown.onValueChanged?.Invoke(0);
+      }
     }
 
 
