@@ -103,6 +103,8 @@ namespace Drone
 
         public void Show()
         {
+            canvasGroup.DOKill(true);
+            content.DOKill(true);
             // Each Show is matched by a Hide that calls ReleasePause.
             MonoSingleton<TimeScaleManager>.Instance.RequestPause();
             _isAnimating = true;
