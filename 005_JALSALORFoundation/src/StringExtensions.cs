@@ -25,9 +25,7 @@ namespace JALSALOR.Foundation {
 
         public static string MD5(this string input) {
             using (var md5 = System.Security.Cryptography.MD5.Create()) {
-                // Encoding.ASCII turns every non-ASCII character into '?' before hashing, so such
-                // strings can share a hash.
-                var inputBytes = Encoding.ASCII.GetBytes(input);
+                var inputBytes = Encoding.UTF8.GetBytes(input);
                 var hash = md5.ComputeHash(inputBytes);
 
                 var sb = new StringBuilder();
