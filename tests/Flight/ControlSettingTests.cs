@@ -1,5 +1,6 @@
 using Drone;
 using InControl;
+using JALSALOR.Foundation;
 using UnityEngine;
 using Xunit;
 
@@ -88,6 +89,12 @@ namespace Tests.Flight
             Assert.Equal(0f, view.canvasGroup.alpha);
             FlightScene.RunRealtime(2.3f); // the saved label shows for 2 s
             Assert.Equal("保存", view.saveBtn.GetComponentInChildren<UnityEngine.UI.Text>().text);
+
+            view.Show(); // Escape closes it while the pause menu holds the game at zero time scale
+            MonoSingleton<TimeScaleManager>.Instance.RequestPause();
+            Stubs.Devices.Tap(KeyCode.Escape);
+            Assert.False(view.IsShow);
+            MonoSingleton<TimeScaleManager>.Instance.ReleasePause();
             NoExceptions();
         }
 

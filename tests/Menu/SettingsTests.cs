@@ -89,6 +89,11 @@ namespace Tests.Menu
             Stubs.UI.Click(app.backBtn);
             Assert.False(app.IsShow);
             Stubs.Devices.Tap(KeyCode.Escape);
+            Stubs.UI.Click(setting.buttons[0]); // Escape closes it while the pause menu holds the game at zero time scale
+            JALSALOR.Foundation.MonoSingleton<TimeScaleManager>.Instance.RequestPause();
+            Stubs.Devices.Tap(KeyCode.Escape);
+            Assert.False(app.IsShow);
+            JALSALOR.Foundation.MonoSingleton<TimeScaleManager>.Instance.ReleasePause();
             LocalizationManager.CurrentLanguage = "Chinese";
         }
 
