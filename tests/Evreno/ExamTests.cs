@@ -211,7 +211,13 @@ namespace Tests.Evreno
             Assert.True(Spinning(-1, () => FlightScene.Heading(drone) <= 15));
             Stubs.Player.Step();
             Assert.True(Spin.isStart); // within 20° of the cone's way
+            var clock = System.Diagnostics.Stopwatch.StartNew();
+            Assert.True(RealtimeUntil(() => clock.Elapsed.TotalSeconds > 0.5));
+            Assert.False(Spin.isRun);
+            Stubs.Devices.Tap(KeyCode.K); // a restart halfway through the countdown counts down afresh
+            clock.Restart();
             Assert.True(RealtimeUntil(() => Spin.isRun));
+            Assert.True(clock.Elapsed.TotalSeconds > 0.9);
 
             var tool = Spin.spinningJudgeTool;
             float net = 0, clockwise = 0, last = drone.eulerAngles.y;
