@@ -279,6 +279,12 @@ namespace Tests.Sessions
             Stubs.UI.Click(Object.FindFirstObjectByType<GameView>().backBtn);
             Assert.True(pause.IsPaused);
             Stubs.Player.Run(0.5f);
+            Stubs.UI.Click(menu.hideBtn);
+            Stubs.Player.Run(0.1f);
+            Stubs.UI.Click(Object.FindFirstObjectByType<GameView>().backBtn); // reopened while it is still closing
+            Stubs.Player.Run(0.5f);
+            Assert.Equal(1f, menu.canvasGroup.alpha);
+            Assert.True(pause.IsPaused);
             Stubs.UI.Click(menu.backBtn);
             Assert.Equal(1f, Time.timeScale);
             Assert.True(Stubs.Player.RunUntil(() => SceneManager.GetActiveScene().name == "Main", 5));

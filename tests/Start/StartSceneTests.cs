@@ -143,6 +143,29 @@ namespace Tests.Start
         }
 
         [Fact]
+        public void OfflineSendCooldownEndsAfterTheDialogIsClosedAndReopened()
+        {
+            var s = StartScene.Load(false);
+            Stubs.Player.Step();
+            foreach (var (open, send, cancel) in new[] {
+                (s.loginView.registerButton, s.registerView.sendBtn, s.registerView.cancelButton),
+                (s.loginView.ResetButton, s.resetPwdView.sendBtn, s.resetPwdView.cancelButton) })
+            {
+                Stubs.UI.Click(open);
+                Stubs.Player.Step();
+                Stubs.UI.Click(send);
+                Stubs.Player.Run(1f);
+                Stubs.UI.Click(cancel);
+                Stubs.UI.Click(open);
+                Stubs.Player.Run(61f);
+                Assert.True(send.interactable);
+                Stubs.UI.Click(cancel);
+            }
+            Assert.Equal("发送验证码", s.registerView.sendBtnLabel.text);
+            Assert.Equal("发送验证码", s.resetPwdView.sendBtnLabel.text);
+        }
+
+        [Fact]
         public void ExitAsksFirstThenQuits()
         {
             var s = StartScene.Load(false);
@@ -154,6 +177,15 @@ namespace Tests.Start
             Stubs.Player.Run(0.5f);
             Assert.False(s.toastView.gameObject.activeSelf);
             Assert.False(Stubs.Player.QuitRequested);
+
+            Stubs.UI.Click(s.loginView.exitBtn);
+            Stubs.Player.Run(0.5f);
+            Stubs.UI.Click(s.toastView.cancelButton);
+            Stubs.Player.Run(0.1f);
+            Stubs.UI.Click(s.loginView.exitBtn); // reopened while it is still closing
+            Stubs.Player.Run(0.5f);
+            Assert.True(s.toastView.gameObject.activeSelf);
+            Assert.Equal(1f, s.toastView.canvasGroup.alpha);
 
             Stubs.UI.Click(s.loginView.exitBtn);
             Stubs.Player.Run(0.5f);
