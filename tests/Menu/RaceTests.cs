@@ -97,6 +97,8 @@ namespace Tests.Menu
                 _backend.Server.SeedAccount(user, "pw", true);
                 _backend.Server.SeedScore(user, 10, time);
             }
+            _backend.Server.SeedAccount("abc@x.com", "pw", true);
+            _backend.Server.SeedScore("abc@x.com", 12, 60f);
             Stubs.Scenes.Register("WinterRace", () => { });
             LogIn("pilot@x.com");
             var (race, normal, _) = Build();
@@ -122,11 +124,28 @@ namespace Tests.Menu
             Assert.False(normal.startBtn.interactable);
             Stubs.UI.ChooseOption(normal.raceDropdown, 1);
             Assert.True(normal.startBtn.interactable);
+            Stubs.Player.Run(1f);
+            items = rows.GetComponentsInChildren<RankingItem>();
+            Assert.Equal(10, items.Length);
+            Assert.Equal("***@x.com", items[0].usernameLabel.text);
             Stubs.UI.Click(normal.startBtn);
             var gm = GameManager.Instance;
             Assert.Equal((DroneType.FPV, FlightStyle.Speed, GameMode.Single, 12, "冬季赛一"),
                 (gm.droneType, gm.flightStyle, gm.gameMode, gm.sceneIndex, gm.sceneName));
             Assert.True(Stubs.Player.RunUntil(() => SceneManager.GetActiveScene().name == "WinterRace", 3));
+        }
+
+        [Fact]
+        public void RaceViewsInitWithNoRaceMapsAndShowAnEmptyRaceList()
+        {
+            _backend.Server.SeedAccount("pilot", "pw", true);
+            _backend.Server.Maps.RemoveAll(m => m.id >= 10);
+            LogIn("pilot");
+            var (race, normal, _) = Build();
+            race.Show(true);
+            Assert.True(normal.IsShow);
+            Assert.Empty(normal.raceDropdown.options);
+            NoExceptions();
         }
 
         [Fact]
