@@ -128,6 +128,17 @@ namespace Tests.Flight
             Sticks(0, 0, 0, 0);
             Assert.True(_go.transform.position.x > x + 1f, "headless drives along the compass");
             Assert.InRange(_go.transform.position.z, z - 0.5f, z + 0.5f);
+
+            GameManager.onRestart(); // transmitter mode 2 mirrors the gesture and arms only once the sticks leave it
+            CacheManager.SetTransmitterMode(2);
+            Sticks(-1, -1, 1, -1);
+            Stubs.Player.Step(3);
+            Assert.True(_input.IsGeneralMotorOn);
+            Stubs.Player.RunUntilQuit(0.5f);
+            Assert.False(_drone.IsMotorOn);
+            Sticks(0, 0, 0, 0);
+            Stubs.Player.RunUntilQuit(0.5f);
+            Assert.True(_drone.IsMotorOn);
             NoExceptions();
         }
     }

@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using Drone;
+using JALSALOR.Foundation;
 using LeafDronePhysics;
 using UnityEngine;
 using UnityEngine.UI;
@@ -75,6 +76,10 @@ namespace Tests.Flight
             preset.ProfileName = "FPV_1";
             preset.physicsConfig.thrust = 22;
             presets.droneConfigList.Add(preset);
+            var race = ConfigsManager.DefaultDroneConfig("FPV5_3");
+            race.ProfileName = "FPV5_3";
+            race.physicsConfig.thrust = 26;
+            presets.droneConfigList.Add(race);
             Stubs.Assets.Register("DefaultDroneConfigDatas", presets);
             var view = SettingViews.DroneSettings();
             view.Show();
@@ -82,6 +87,10 @@ namespace Tests.Flight
             Assert.Equal("22.000", view.thrustInput.inputField.text);
             Stubs.UI.Click(view.resetBtn); // the custom slot has no preset: the code's own defaults
             Assert.Equal("15.000", view.thrustInput.inputField.text);
+
+            MonoSingleton<GameManager>.Instance.gameMode = GameMode.Competition; // competition flies slot 3's preset
+            ConfigsManager.SelectDroneConfigKey = "FPV5";
+            Assert.Equal(26f, ConfigsManager.LoadSelectDroneConfig().physicsConfig.thrust);
             NoExceptions();
         }
     }

@@ -76,6 +76,24 @@ namespace Tests.Start
         }
 
         [Fact]
+        public void AScoreSetBeforeTheListLoadsIsKept()
+        {
+            using var backend = new Backend(DataDir);
+            backend.Server.SeedAccount("ace@x.com", "pw", true);
+            Manager();
+            var user = UserCenter.Instance;
+            bool done = false;
+            user.Login("ace@x.com", "pw", () => done = true, (c, m) => { });
+            Assert.True(Stubs.Player.RunUntil(() => done, 5));
+            ScoreData got = null;
+            user.UpdateScore(2, 38.5f, s => got = s, () => { });
+            Assert.True(Stubs.Player.RunUntil(() => got != null, 5));
+            Assert.True(user.TryGetScore(2, out var record));
+            Assert.Equal(38.5f, record.score);
+            NoExceptions();
+        }
+
+        [Fact]
         public void CachedValuesAndTheProFlagPersist()
         {
             CacheManager.SetHLineDisplay(false);
