@@ -36,6 +36,10 @@ namespace Tests.QuestionBank
         {
             OpenExam();
             HandInExam();
+            // The menu closed and opened again mid-sync starts the sync anew.
+            Assert.True(Coordinator.IsSyncing);
+            Menu.SetActive(false);
+            Menu.SetActive(true);
             Assert.True(Stubs.Player.RunUntil(() => Coordinator.LocalAttempts.Count == 1 && Coordinator.LocalAttempts[0].syncState == EvrenoExamSyncState.Synced, 5));
             var file = Path.Combine(DataDir, "evreno-exam-history.json");
             Assert.Equal(new[] { file }, Directory.GetFiles(DataDir, "evreno-exam-history*"));

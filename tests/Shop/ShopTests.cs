@@ -53,9 +53,15 @@ namespace Tests.Shop
             Assert.Equal(5, Directory.GetFiles(Path.Combine(DataDir, "WebImageCache"), "*.png").Length);
             backend.Dispose();
             var again = Fetcher("Again", root.transform);
+            var twin = Fetcher("Twin", root.transform);
             again.LoadImage(url + "product/images/1-2.png");
-            Assert.True(Stubs.Player.RunUntil(() => Loaded(again), 5));
+            twin.LoadImage(url + "product/images/1-2.png");
+            Assert.True(Stubs.Player.RunUntil(() => Loaded(again) && Loaded(twin), 5));
             Assert.Equal(6, again.GetComponent<Image>().sprite.texture.width);
+            // Both loaded it in the same frame, yet each owns its image: destroying one leaves the other's.
+            UnityEngine.Object.Destroy(twin.gameObject);
+            Stubs.Player.Run(0.1f);
+            Assert.True(again.GetComponent<Image>().sprite.texture != null);
 
             // Chinese asks the zh list; the grid is rebuilt, not stacked.
             var zh = new Backend(DataDir);
@@ -106,6 +112,7 @@ namespace Tests.Shop
             three.defaultSprite = Sprites(1)[0];
             three.LoadImage(url + "9-0.png");
             Assert.True(Stubs.Player.RunUntil(() => three.GetComponent<Image>().sprite == three.defaultSprite, 10));
+            Assert.False(three.LoadObject.activeSelf);
             Assert.Contains(Stubs.Log.Of(LogType.Warning), e => e.message.StartsWith("下载失败"));
             NoExceptions();
         }
