@@ -112,8 +112,8 @@ namespace JALSALOR.Foundation {
                     var jToken = obj.GetValue(fieldInfo.Name);
                     if (jToken != null) {
                         // JToken.ToObject uses a default serializer here, not GetSettings.
-                        var target1 = jToken.ToObject(fieldInfo.FieldType);
-                        fieldInfo.SetValue(null, target1);
+                        var fieldValue = jToken.ToObject(fieldInfo.FieldType);
+                        fieldInfo.SetValue(null, fieldValue);
                     }
                 }
                 catch (Exception e) {
