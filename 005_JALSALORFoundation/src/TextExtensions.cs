@@ -22,15 +22,15 @@ namespace JALSALOR.Foundation
         {
             var rectTransform = label.transform as RectTransform;
             var size = rectTransform.rect.size;
-            int num = label.CharacterCountVisible(text, size);
+            int visibleCount = label.CharacterCountVisible(text, size);
             
             // Only text longer than the visible count is cut.
-            if (text.Length > num)
+            if (text.Length > visibleCount)
             {
                 string ellipsis = "...";
-                // Keeps num - 3 leading characters plus "...". Example: num 10 on 20 characters
-                // gives the first 7 and "...". If num is 3 or less, only "..." remains.
-                text = text.ClampWithEllipsis(num - ellipsis.Length, 0);
+                // Keeps visibleCount - 3 leading characters plus "...". Example: visibleCount 10 on 20 characters
+                // gives the first 7 and "...". If visibleCount is 3 or less, only "..." remains.
+                text = text.ClampWithEllipsis(visibleCount - ellipsis.Length, 0);
             }
             
             label.text = text;
