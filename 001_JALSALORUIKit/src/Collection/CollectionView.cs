@@ -296,11 +296,11 @@ namespace JALSALOR.UIKit.Collection
       {
         foreach ( KeyValuePair<string, List<CollectionViewCell>> item in _reusableCells )
         {
-          foreach ( CollectionViewCell item2 in item.Value )
+          foreach ( CollectionViewCell cell in item.Value )
           {
-            if ( item2 != null )
+            if ( cell != null )
             {
-              GameObject.Destroy( item2.gameObject );
+              GameObject.Destroy( cell.gameObject );
             }
           }
         }
