@@ -210,9 +210,9 @@ namespace JALSALOR.UIKit.MultiTableView
                 // New cells are parented to the content, so the anchored positions set in layout
                 // are relative to it. The prefab must carry a MultiTableViewCell. Returns null
                 // when the identifier is neither pooled nor registered.
-                var obj = GameObject.Instantiate (prefab, _contentTransform);
-                obj.name = identifier;
-                var cell = obj.GetComponent<MultiTableViewCell> ();
+                var cellObject = GameObject.Instantiate (prefab, _contentTransform);
+                cellObject.name = identifier;
+                var cell = cellObject.GetComponent<MultiTableViewCell> ();
                 cell.identifier = identifier;
 
                 return cell;
