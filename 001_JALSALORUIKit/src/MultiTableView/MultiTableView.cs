@@ -975,13 +975,13 @@ namespace JALSALOR.UIKit.MultiTableView
         /// </summary>
         public void SetScrollOffset (Vector2 offset)
         {
-            var scrollRectWidth = Mathf.Max (0, _contentTransform.rect.width - this._scrollRectTransform.rect.width);
+            var maxScrollX = Mathf.Max (0, _contentTransform.rect.width - this._scrollRectTransform.rect.width);
 
-            offset.x = Mathf.Clamp (offset.x, -scrollRectWidth, 0);
+            offset.x = Mathf.Clamp (offset.x, -maxScrollX, 0);
 
-            var scrollRectHeight = Mathf.Max (0, _contentTransform.rect.height - this._scrollRectTransform.rect.height);
+            var maxScrollY = Mathf.Max (0, _contentTransform.rect.height - this._scrollRectTransform.rect.height);
 
-            offset.y = Mathf.Clamp (offset.y, 0, scrollRectHeight);
+            offset.y = Mathf.Clamp (offset.y, 0, maxScrollY);
 
             _contentTransform.anchoredPosition = offset;
         }
