@@ -28,8 +28,8 @@ namespace JALSALOR.Foundation
         /// <param name="time">按钮操作的间隔时间</param>
         public static void AddListenerWithCD(this Button btn, UnityAction action, float time = 1)
         {
-            var args = btn.GetAction();
-            args.SetCDListener(action, time);
+            var clickEvent = btn.GetAction();
+            clickEvent.SetCDListener(action, time);
         }
 
         /// <summary>
@@ -37,9 +37,9 @@ namespace JALSALOR.Foundation
         /// </summary>
         public static void ReSetClick(this Button btn, System.Action action)
         {
-            var args = btn.GetAction();
+            var clickEvent = btn.GetAction();
             // The lambda lets a null action be passed.
-            args.SetClick(() => { action?.Invoke(); });
+            clickEvent.SetClick(() => { action?.Invoke(); });
         }
 
         /// <summary>
@@ -47,14 +47,14 @@ namespace JALSALOR.Foundation
         /// </summary>
         public static void ReSetUnityClick(this Button btn, UnityAction action)
         {
-            var args = btn.GetAction();
-            args.SetClick(action);
+            var clickEvent = btn.GetAction();
+            clickEvent.SetClick(action);
         }
 
         public static void AddNormalListener(this Button btn, UnityAction action)
         {
-            var args = btn.GetAction();
-            args.AddNormalListener(action);
+            var clickEvent = btn.GetAction();
+            clickEvent.AddNormalListener(action);
         }
 
         /// <summary>
@@ -62,8 +62,8 @@ namespace JALSALOR.Foundation
         /// </summary>
         public static void SetOtherListener(this Button btn, UnityAction action)
         {
-            var args = btn.GetAction();
-            args.SetOtherListener(action);
+            var clickEvent = btn.GetAction();
+            clickEvent.SetOtherListener(action);
         }
 
         /// <summary>
@@ -71,8 +71,8 @@ namespace JALSALOR.Foundation
         /// </summary>
         public static void AddOtherListener(this Button btn, UnityAction action)
         {
-            var args = btn.GetAction();
-            args.AddOtherListener(action);
+            var clickEvent = btn.GetAction();
+            clickEvent.AddOtherListener(action);
         }
 
         /// <summary>
