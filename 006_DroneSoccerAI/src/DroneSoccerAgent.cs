@@ -89,9 +89,9 @@ namespace DroneSoccerAI
         /// The radius and the 0.2 s hold must match UpdateHomeStability. Example: arrivalRadius 0.3
         /// gives 0.6.
         /// </summary>
-        public bool IsHomeStable => (UnityEngine.Object)this.spawnPoint != (UnityEngine.Object)null && (UnityEngine.Object)this.navigation != (UnityEngine.Object)null && (double)Vector3.Distance(this.transform.position, this.spawnPoint.position) <= (double)Mathf.Max(0.5f, (UnityEngine.Object)this.config != (UnityEngine.Object)null ? this.config.arrivalRadius * 2f : 0.5f) && (double)this.homeStableTime >= 0.2000000029802322;
+        public bool IsHomeStable => this.spawnPoint != null && this.navigation != null && (double)Vector3.Distance(this.transform.position, this.spawnPoint.position) <= (double)Mathf.Max(0.5f, this.config != null ? this.config.arrivalRadius * 2f : 0.5f) && (double)this.homeStableTime >= 0.2000000029802322;
         public DroneNavigationAgent Navigation => this.navigation;
-        public Vector3 NavigationTarget => !((UnityEngine.Object)this.navigation != (UnityEngine.Object)null) ? this.transform.position : this.navigation.CurrentTarget;
+        public Vector3 NavigationTarget => !(this.navigation != null) ? this.transform.position : this.navigation.CurrentTarget;
         public int StrategyAttempt => this.strategyAttempt;
         public string LastTransitionReason { get; private set; } = "Not initialized";
         public int DefenderContactCount { get; private set; }
@@ -109,7 +109,7 @@ namespace DroneSoccerAI
         /// </summary>
         public bool HasOpenedGoalLane => this.role == DroneSoccerRole.Center
             && this.centerContactedDefender
-            && this.centerDefenderDisplacement >= Mathf.Max(0.1f, (UnityEngine.Object)this.config != (UnityEngine.Object)null ? this.config.agentCollisionRadius * 0.75f : 0.25f);
+            && this.centerDefenderDisplacement >= Mathf.Max(0.1f, this.config != null ? this.config.agentCollisionRadius * 0.75f : 0.25f);
 
         public void Configure(
         DroneSoccerRole assignedRole,
@@ -125,7 +125,7 @@ namespace DroneSoccerAI
             {
                 for (int index = 0; index < behavioursToDisable.Length; ++index)
                 {
-                    if ((UnityEngine.Object)behavioursToDisable[index] != (UnityEngine.Object)null)
+                    if (behavioursToDisable[index] != null)
                         behavioursToDisable[index].enabled = this.isHumanControlled;
                 }
             }
@@ -137,7 +137,7 @@ namespace DroneSoccerAI
             this.team = assignedTeam;
             this.role = assignedRole;
             this.spawnPoint = home;
-            if ((UnityEngine.Object)this.navigation == (UnityEngine.Object)null)
+            if (this.navigation == null)
                 this.navigation = this.GetComponent<DroneNavigationAgent>();
             this.UpdateRoleMarker();
         }
@@ -145,9 +145,9 @@ namespace DroneSoccerAI
         public void SetHumanControlled(bool humanControlled)
         {
             this.isHumanControlled = humanControlled;
-            if ((UnityEngine.Object)this.navigation == (UnityEngine.Object)null)
+            if (this.navigation == null)
                 this.navigation = this.GetComponent<DroneNavigationAgent>();
-            if ((UnityEngine.Object)this.navigation != (UnityEngine.Object)null)
+            if (this.navigation != null)
             {
                 this.navigation.ClearGoal();
                 this.navigation.enabled = !humanControlled;
@@ -158,7 +158,7 @@ namespace DroneSoccerAI
                 for (int index = 0; index < this.disableWhileAIControls.Length; ++index)
                 {
                     Behaviour controlledBehaviour = this.disableWhileAIControls[index];
-                    if ((UnityEngine.Object)controlledBehaviour != (UnityEngine.Object)null)
+                    if (controlledBehaviour != null)
                         controlledBehaviour.enabled = humanControlled;
                 }
             }
@@ -228,18 +228,18 @@ namespace DroneSoccerAI
             this.primaryOther = firstOther;
             this.secondaryOther = secondOther;
             hasDefenderObservation = false;
-            if ((UnityEngine.Object)this.navigation == (UnityEngine.Object)null)
+            if (this.navigation == null)
                 this.navigation = this.GetComponent<DroneNavigationAgent>();
             this.EnsureAgentCollisionCollider(aiConfig);
             Rigidbody component = this.GetComponent<Rigidbody>();
-            if ((UnityEngine.Object)component != (UnityEngine.Object)null)
+            if (component != null)
             {
                 // Interpolation is set only for AI drones. A human-controlled body keeps its own
                 // setting.
                 if (!this.isHumanControlled)
                     component.interpolation = RigidbodyInterpolation.Interpolate;
                 DroneSoccerCollisionResponse soccerCollisionResponse = this.GetComponent<DroneSoccerCollisionResponse>();
-                if ((UnityEngine.Object)soccerCollisionResponse == (UnityEngine.Object)null)
+                if (soccerCollisionResponse == null)
                     soccerCollisionResponse = this.gameObject.AddComponent<DroneSoccerCollisionResponse>();
                 soccerCollisionResponse.Configure(aiConfig);
             }
@@ -249,9 +249,9 @@ namespace DroneSoccerAI
             }
             else
             {
-                if ((UnityEngine.Object)this.navigation == (UnityEngine.Object)null)
+                if (this.navigation == null)
                 {
-                    Debug.LogError((object)"DroneSoccerAgent AI initialization requires DroneNavigationAgent.", (UnityEngine.Object)this);
+                    Debug.LogError("DroneSoccerAgent AI initialization requires DroneNavigationAgent.", this);
                     this.TransitionTo(DroneSoccerAgentStateId.Disabled, "AI Navigation missing");
                 }
                 else
@@ -349,7 +349,7 @@ namespace DroneSoccerAI
         private void StopNavigationForPhaseTransition()
         {
             this.navigation?.ClearGoal();
-            if ((UnityEngine.Object)this.navigation?.Body == (UnityEngine.Object)null)
+            if (this.navigation?.Body == null)
                 return;
             this.navigation.Body.velocity = Vector3.zero;
             this.navigation.Body.angularVelocity = Vector3.zero;
@@ -359,12 +359,12 @@ namespace DroneSoccerAI
 
         public void Tick(float deltaTime)
         {
-            if (isHumanControlled || (UnityEngine.Object)this.navigation == (UnityEngine.Object)null || (UnityEngine.Object)this.config == (UnityEngine.Object)null)
+            if (isHumanControlled || this.navigation == null || this.config == null)
                 return;
             // movementReleaseFrame is the frame after the Playing phase began. This holds movement
             // for the rest of that frame, right after velocities were zeroed. Outside play mode it
             // is -1 and never holds.
-            if (Application.isPlaying && (UnityEngine.Object)this.match != (UnityEngine.Object)null && this.match.Phase == DroneSoccerMatchPhase.Playing && Time.frameCount < movementReleaseFrame)
+            if (Application.isPlaying && this.match != null && this.match.Phase == DroneSoccerMatchPhase.Playing && Time.frameCount < movementReleaseFrame)
                 return;
             // A negative deltaTime is treated as zero, so timers never run backwards.
             this.stateTime += Mathf.Max(0.0f, deltaTime);
@@ -407,7 +407,7 @@ namespace DroneSoccerAI
                 if (this.navigation.RequiresSafeReset)
                 {
                     this.navigation.SafeReset(this.spawnPoint);
-                    this.TransitionTo((UnityEngine.Object)this.match != (UnityEngine.Object)null && this.match.Phase == DroneSoccerMatchPhase.Playing ? this.GetOpeningState() : DroneSoccerAgentStateId.Ready, "Recovery limit reached; safely reset home");
+                    this.TransitionTo(this.match != null && this.match.Phase == DroneSoccerMatchPhase.Playing ? this.GetOpeningState() : DroneSoccerAgentStateId.Ready, "Recovery limit reached; safely reset home");
                     return;
                 }
                 this.navigation.AcknowledgeStuck();
@@ -436,7 +436,7 @@ namespace DroneSoccerAI
                         NavigateHome();
                         // Only ReturnHome during play restarts an attempt. Ready simply holds at
                         // home until the phase changes.
-                        if (State == DroneSoccerAgentStateId.ReturnHome && (UnityEngine.Object)match != (UnityEngine.Object)null && match.Phase == DroneSoccerMatchPhase.Playing && IsHomeStable)
+                        if (State == DroneSoccerAgentStateId.ReturnHome && match != null && match.Phase == DroneSoccerMatchPhase.Playing && IsHomeStable)
                             TransitionTo(GetOpeningState(), "Returned home; retry started");
                         break;
                     case DroneSoccerAgentStateId.Recover:
@@ -561,24 +561,24 @@ namespace DroneSoccerAI
             {
                 if (this.strikeWanderTargetActive && !this.navigation.HasArrived(this.config.arrivalRadius * 1.5f) && (double)this.stateTime < (double)this.strikeWanderNextChangeTime)
                     return;
-                Vector3 vector3_1 = (UnityEngine.Object)this.goalAnchor != (UnityEngine.Object)null ? this.goalAnchor.position - this.goalAnchor.forward * this.config.approachDistance : this.transform.position;
+                Vector3 vector3_1 = this.goalAnchor != null ? this.goalAnchor.position - this.goalAnchor.forward * this.config.approachDistance : this.transform.position;
                 if ((double)this.selectedLaneOffset.sqrMagnitude > 1.0 / 1000.0)
                     vector3_1 += this.selectedLaneOffset;
                 Vector3 vector3_2 = UnityEngine.Random.insideUnitSphere * this.config.strikePreAttackWanderRadius;
                 if ((double)vector3_2.sqrMagnitude < (double)this.config.arrivalRadius * (double)this.config.arrivalRadius)
                     vector3_2 = UnityEngine.Random.onUnitSphere * this.config.strikePreAttackWanderRadius;
                 Vector3 vector3_3 = vector3_1 + vector3_2;
-                if ((UnityEngine.Object)this.goalAnchor != (UnityEngine.Object)null && (UnityEngine.Object)this.flightVolume != (UnityEngine.Object)null)
+                if (this.goalAnchor != null && this.flightVolume != null)
                     vector3_3 = this.flightVolume.ConstrainToAttackHalf(vector3_3, this.goalAnchor, Mathf.Max(this.config.boundaryBuffer * 0.25f, this.config.droneClearanceRadius));
-                if ((UnityEngine.Object)this.flightVolume != (UnityEngine.Object)null)
+                if (this.flightVolume != null)
                     vector3_3 = this.flightVolume.Constrain(vector3_3, this.config.boundaryBuffer * 0.25f);
                 if ((double)Vector3.Distance(vector3_3, this.transform.position) <= (double)this.config.arrivalRadius * 1.25)
                 {
-                    Vector3 vector3_4 = (UnityEngine.Object)this.goalAnchor != (UnityEngine.Object)null ? this.goalAnchor.right * this.config.strikePreAttackWanderRadius : this.transform.right * this.config.strikePreAttackWanderRadius;
+                    Vector3 vector3_4 = this.goalAnchor != null ? this.goalAnchor.right * this.config.strikePreAttackWanderRadius : this.transform.right * this.config.strikePreAttackWanderRadius;
                     vector3_3 = vector3_1 + vector3_4;
-                    if ((UnityEngine.Object)this.goalAnchor != (UnityEngine.Object)null && (UnityEngine.Object)this.flightVolume != (UnityEngine.Object)null)
+                    if (this.goalAnchor != null && this.flightVolume != null)
                         vector3_3 = this.flightVolume.ConstrainToAttackHalf(vector3_3, this.goalAnchor, Mathf.Max(this.config.boundaryBuffer * 0.25f, this.config.droneClearanceRadius));
-                    if ((UnityEngine.Object)this.flightVolume != (UnityEngine.Object)null)
+                    if (this.flightVolume != null)
                         vector3_3 = this.flightVolume.Constrain(vector3_3, this.config.boundaryBuffer * 0.25f);
                 }
                 this.strikeWanderTarget = vector3_3;
@@ -591,10 +591,10 @@ namespace DroneSoccerAI
         private void UpdateCenter()
         {
             DroneSoccerAgent defender = this.secondaryOther;
-            if ((UnityEngine.Object)defender == (UnityEngine.Object)null)
+            if (defender == null)
                 return;
             Rigidbody defenderBody = DroneSoccerAgent.GetAgentBody(defender);
-            if ((UnityEngine.Object)defenderBody == (UnityEngine.Object)null)
+            if (defenderBody == null)
                 return;
 
             if (centerContactedDefender)
@@ -741,7 +741,7 @@ namespace DroneSoccerAI
                 this.strikeContactedDefender = true;
                 return;
             }
-            if (this.role != DroneSoccerRole.Center || (UnityEngine.Object)defenderBody == (UnityEngine.Object)null || this.State != DroneSoccerAgentStateId.InterceptDefender && this.State != DroneSoccerAgentStateId.Dislodge)
+            if (this.role != DroneSoccerRole.Center || defenderBody == null || this.State != DroneSoccerAgentStateId.InterceptDefender && this.State != DroneSoccerAgentStateId.Dislodge)
                 return;
             // Each entry into InterceptDefender counts at most one center contact. The contact
             // position anchors the displacement measure.
@@ -767,7 +767,7 @@ namespace DroneSoccerAI
         private void UpdateDefender()
         {
             DroneSoccerAgent primaryStriker = this.primaryOther;
-            if ((UnityEngine.Object)primaryStriker == (UnityEngine.Object)null)
+            if (primaryStriker == null)
                 return;
             Rigidbody strikerBody = DroneSoccerAgent.GetAgentBody(primaryStriker);
             // Observations refresh only every reaction interval. Between refreshes the defender
@@ -775,10 +775,10 @@ namespace DroneSoccerAI
             if (!hasDefenderObservation
             || defenderObservationAge >= config.GetAIReactionInterval(team))
             {
-                observedStrikePosition = (UnityEngine.Object)strikerBody != (UnityEngine.Object)null
+                observedStrikePosition = strikerBody != null
                 ? strikerBody.position
                 : primaryStriker.transform.position;
-                observedStrikeVelocity = (UnityEngine.Object)strikerBody != (UnityEngine.Object)null
+                observedStrikeVelocity = strikerBody != null
                 ? strikerBody.velocity
                 : Vector3.zero;
                 defenderObservationAge = 0f;
@@ -865,7 +865,7 @@ namespace DroneSoccerAI
 
         private void NavigateHome()
         {
-            if ((UnityEngine.Object)this.spawnPoint == (UnityEngine.Object)null)
+            if (this.spawnPoint == null)
                 return;
             // The attack-front target is used only once any bypass stage has finished. While a
             // bypass is running, the switch below steers first. The last stage falls back to
@@ -930,7 +930,7 @@ namespace DroneSoccerAI
             this.homeExteriorDepth = this.GetGoalExteriorDepth();
             // If the drone is already more than crossingConfirmationDistance on the approach side,
             // it flies straight home with no bypass.
-            if ((UnityEngine.Object)this.goalAnchor == (UnityEngine.Object)null || (UnityEngine.Object)this.config == (UnityEngine.Object)null || (double)this.SignedGoalDistance() < -(double)this.config.crossingConfirmationDistance)
+            if (this.goalAnchor == null || this.config == null || (double)this.SignedGoalDistance() < -(double)this.config.crossingConfirmationDistance)
                 return;
             // This is the bypass radius measured in the goal plane. It must clear the ring plus
             // the drone. Example: goalRadius 1, clearance 0.3, arrival 0.2 (raised to 0.25),
@@ -1012,7 +1012,7 @@ namespace DroneSoccerAI
             }
             // The new route starts from rest, so momentum from the old goal cannot carry the drone
             // through the ring.
-            if ((UnityEngine.Object)this.navigation == (UnityEngine.Object)null || (UnityEngine.Object)this.navigation.Body == (UnityEngine.Object)null)
+            if (this.navigation == null || this.navigation.Body == null)
                 return;
             this.navigation.Body.velocity = Vector3.zero;
             this.navigation.Body.angularVelocity = Vector3.zero;
@@ -1023,13 +1023,13 @@ namespace DroneSoccerAI
             this.navigation.SafeReset(this.spawnPoint);
             returnToAttackFront = false;
             attackFrontReady = false;
-            this.TransitionTo((UnityEngine.Object)this.match != (UnityEngine.Object)null && this.match.Phase == DroneSoccerMatchPhase.Playing ? this.GetOpeningState() : DroneSoccerAgentStateId.Ready, "Return route recovery limit; safely reset home");
+            this.TransitionTo(this.match != null && this.match.Phase == DroneSoccerMatchPhase.Playing ? this.GetOpeningState() : DroneSoccerAgentStateId.Ready, "Return route recovery limit; safely reset home");
         }
 
         private float GetGoalExteriorDepth()
         {
             float preferredExteriorDepth = this.config.clearDistance;
-            if ((UnityEngine.Object)this.goalAnchor == (UnityEngine.Object)null || (UnityEngine.Object)this.navigation == (UnityEngine.Object)null || (UnityEngine.Object)this.navigation.Body == (UnityEngine.Object)null)
+            if (this.goalAnchor == null || this.navigation == null || this.navigation.Body == null)
                 return preferredExteriorDepth;
             float startDepth = Mathf.Min(this.config.crossingConfirmationDistance, preferredExteriorDepth);
             float maxDistance = preferredExteriorDepth - startDepth;
@@ -1042,7 +1042,7 @@ namespace DroneSoccerAI
             float num1 = float.PositiveInfinity;
             foreach (RaycastHit raycastHit in hits)
             {
-                if (!((UnityEngine.Object)raycastHit.collider == (UnityEngine.Object)null) && !((UnityEngine.Object)raycastHit.rigidbody == (UnityEngine.Object)this.navigation.Body) && !((UnityEngine.Object)raycastHit.rigidbody != (UnityEngine.Object)null))
+                if (!(raycastHit.collider == null) && !(raycastHit.rigidbody == this.navigation.Body) && !(raycastHit.rigidbody != null))
                     num1 = Mathf.Min(num1, raycastHit.distance);
             }
             if (float.IsPositiveInfinity(num1))
@@ -1125,7 +1125,7 @@ namespace DroneSoccerAI
 
         private bool PrepareStrikeChargeRetreat()
         {
-            if (this.strikeChargeRetreatCompleted || (UnityEngine.Object)this.goalAnchor == (UnityEngine.Object)null || (UnityEngine.Object)this.config == (UnityEngine.Object)null)
+            if (this.strikeChargeRetreatCompleted || this.goalAnchor == null || this.config == null)
                 return false;
 
             if (this.strikeChargeRetreatActive)
@@ -1142,7 +1142,7 @@ namespace DroneSoccerAI
                 return true;
             }
 
-            if ((UnityEngine.Object)this.secondaryOther == (UnityEngine.Object)null)
+            if (this.secondaryOther == null)
                 return false;
             Vector3 defenderPlaneOffset = this.secondaryOther.transform.position - this.goalAnchor.position;
             float defenderPlaneDistance = Vector3.Dot(defenderPlaneOffset, this.goalAnchor.forward);
@@ -1191,7 +1191,7 @@ namespace DroneSoccerAI
 
         private bool IsStrikeLaneBlockedByDefender()
         {
-            if ((UnityEngine.Object)this.secondaryOther == (UnityEngine.Object)null || (UnityEngine.Object)this.goalAnchor == (UnityEngine.Object)null)
+            if (this.secondaryOther == null || this.goalAnchor == null)
                 return false;
 
             Vector3 relativePosition = this.secondaryOther.transform.position - this.goalAnchor.position;
@@ -1228,10 +1228,10 @@ namespace DroneSoccerAI
         private bool ShouldPreventReverseGoalIngress()
         {
             if (this.role != DroneSoccerRole.Strike
-            || (UnityEngine.Object)this.goalAnchor == (UnityEngine.Object)null
-            || (UnityEngine.Object)this.navigation == (UnityEngine.Object)null
-            || (UnityEngine.Object)this.navigation.Body == (UnityEngine.Object)null
-            || (UnityEngine.Object)this.config == (UnityEngine.Object)null
+            || this.goalAnchor == null
+            || this.navigation == null
+            || this.navigation.Body == null
+            || this.config == null
             || this.State != DroneSoccerAgentStateId.DashThrough
             && this.State != DroneSoccerAgentStateId.ClearRing
             && this.State != DroneSoccerAgentStateId.ReturnHome)
@@ -1282,7 +1282,7 @@ namespace DroneSoccerAI
             this.config.clearDistance,
             this.config.crossingConfirmationDistance + this.config.droneClearanceRadius);
             Vector3 attackSideExterior = this.goalAnchor.position + this.goalAnchor.forward * attackSideDepth;
-            if ((UnityEngine.Object)this.flightVolume != (UnityEngine.Object)null)
+            if (this.flightVolume != null)
                 attackSideExterior = this.flightVolume.Constrain(
                 attackSideExterior,
                 this.config.boundaryBuffer * 0.25f);
@@ -1319,7 +1319,7 @@ namespace DroneSoccerAI
 
         private Vector3 GetStrikeRetryRetreatOffset()
         {
-            if ((UnityEngine.Object)goalAnchor == (UnityEngine.Object)null || (UnityEngine.Object)config == (UnityEngine.Object)null)
+            if (goalAnchor == null || config == null)
                 return Vector3.zero;
 
             Vector3 retreatAxis;
@@ -1343,7 +1343,7 @@ namespace DroneSoccerAI
 
         private bool IsDashLaneValid()
         {
-            if ((UnityEngine.Object)this.goalAnchor == (UnityEngine.Object)null)
+            if (this.goalAnchor == null)
                 return false;
             Vector3 vector = this.transform.position - this.goalAnchor.position;
             float num = Vector3.Dot(vector, this.goalAnchor.forward);
@@ -1472,7 +1472,7 @@ namespace DroneSoccerAI
         }
         private Vector3 CalculateCenterPushAwayDirection(Vector3 defenderPosition)
         {
-            if (this.goalAnchor == (UnityEngine.Object)null)
+            if (this.goalAnchor == null)
                 return this.transform.right;
 
             // These fallbacks build two unit axes in the goal plane even when the goal's right or
@@ -1518,7 +1518,7 @@ namespace DroneSoccerAI
         private void UpdateHomeStability(float deltaTime)
         {
             float homeRadius = Mathf.Max(0.5f, this.config.arrivalRadius * 2f);
-            if ((UnityEngine.Object)this.spawnPoint != (UnityEngine.Object)null && (double)Vector3.Distance(this.transform.position, this.spawnPoint.position) <= (double)homeRadius)
+            if (this.spawnPoint != null && (double)Vector3.Distance(this.transform.position, this.spawnPoint.position) <= (double)homeRadius)
                 this.homeStableTime += deltaTime;
             else
                 this.homeStableTime = 0.0f;
@@ -1568,19 +1568,19 @@ namespace DroneSoccerAI
             this.State = next;
             this.stateTime = 0.0f;
             this.LastTransitionReason = reason;
-            if (next == DroneSoccerAgentStateId.Recover && (UnityEngine.Object)this.navigation != (UnityEngine.Object)null && (UnityEngine.Object)this.config != (UnityEngine.Object)null)
+            if (next == DroneSoccerAgentStateId.Recover && this.navigation != null && this.config != null)
                 this.recoveryTarget = this.navigation.GetRecoveryPoint(this.config.recoveryHeightOffset);
             if (next == DroneSoccerAgentStateId.AcquireDefender
             && this.role == DroneSoccerRole.Center
-            && (UnityEngine.Object)this.config != (UnityEngine.Object)null
-            && (UnityEngine.Object)this.navigation != (UnityEngine.Object)null
-            && (UnityEngine.Object)this.secondaryOther != (UnityEngine.Object)null)
+            && this.config != null
+            && this.navigation != null
+            && this.secondaryOther != null)
             {
                 this.SetLockedCenterChargeGoal(this.secondaryOther.transform.position);
             }
             // goalAttemptActive stays true through every strike attack state during play. Outside
             // play, ClearRing keeps its previous value and every other state clears it.
-            if ((UnityEngine.Object)this.match != (UnityEngine.Object)null && this.match.Phase == DroneSoccerMatchPhase.Playing && this.role == DroneSoccerRole.Strike && (next == DroneSoccerAgentStateId.ChooseLane || next == DroneSoccerAgentStateId.ApproachGoal || next == DroneSoccerAgentStateId.AlignWithRing || next == DroneSoccerAgentStateId.DashThrough || next == DroneSoccerAgentStateId.ClearRing))
+            if (this.match != null && this.match.Phase == DroneSoccerMatchPhase.Playing && this.role == DroneSoccerRole.Strike && (next == DroneSoccerAgentStateId.ChooseLane || next == DroneSoccerAgentStateId.ApproachGoal || next == DroneSoccerAgentStateId.AlignWithRing || next == DroneSoccerAgentStateId.DashThrough || next == DroneSoccerAgentStateId.ClearRing))
                 this.goalAttemptActive = true;
             else if (next != DroneSoccerAgentStateId.ClearRing)
                 this.goalAttemptActive = false;
@@ -1599,12 +1599,12 @@ namespace DroneSoccerAI
         /// </summary>
         private static Rigidbody GetAgentBody(DroneSoccerAgent agent)
         {
-            if ((UnityEngine.Object)agent == (UnityEngine.Object)null)
+            if (agent == null)
                 return null;
-            if ((UnityEngine.Object)agent.navigation != (UnityEngine.Object)null && (UnityEngine.Object)agent.navigation.Body != (UnityEngine.Object)null)
+            if (agent.navigation != null && agent.navigation.Body != null)
                 return agent.navigation.Body;
             Rigidbody componentRigidbody = agent.GetComponent<Rigidbody>();
-            return (UnityEngine.Object)componentRigidbody != (UnityEngine.Object)null ? componentRigidbody : agent.GetComponentInChildren<Rigidbody>();
+            return componentRigidbody != null ? componentRigidbody : agent.GetComponentInChildren<Rigidbody>();
         }
 
         /// <summary>
@@ -1618,7 +1618,7 @@ namespace DroneSoccerAI
 
         private Vector3 GetRetryLateralOffset(float magnitude)
         {
-            if (this.strategyAttempt <= 0 || (UnityEngine.Object)this.goalAnchor == (UnityEngine.Object)null)
+            if (this.strategyAttempt <= 0 || this.goalAnchor == null)
                 return Vector3.zero;
             int num = this.strategyAttempt % 2 == 1 ? 1 : -1;
             float f = 1f + 0.25f * (float)Mathf.Min((this.strategyAttempt - 1) / 2, 3);
@@ -1627,7 +1627,7 @@ namespace DroneSoccerAI
 
         private Vector3 GetStrikeAttackLaneOffset(DroneSoccerAgent defender)
         {
-            if ((UnityEngine.Object)this.goalAnchor == (UnityEngine.Object)null || (UnityEngine.Object)this.config == (UnityEngine.Object)null)
+            if (this.goalAnchor == null || this.config == null)
                 return Vector3.zero;
 
             // The lane radius is the smaller of the configured ratio (capped at 0.9) of the goal
@@ -1664,7 +1664,7 @@ namespace DroneSoccerAI
             // The score starts at twice the goal radius. With no defenders, every lane scores the
             // same apart from the small pull toward the striker's current lateral position.
             float minimumObstacleDistance = this.config.goalRadius * 2f;
-            DroneSoccerAgent[] defenders = (UnityEngine.Object)this.match != (UnityEngine.Object)null ? this.match.Defenders : null;
+            DroneSoccerAgent[] defenders = this.match != null ? this.match.Defenders : null;
             int defenderCount = defenders != null && defenders.Length != 0 ? defenders.Length : 1;
             // Defenders are projected forward by the striker's time to reach the goal at dash
             // speed, capped by predictionTime. Example: 6 away, maxSpeed 5, dash 1.5 gives 0.8 s.
@@ -1676,14 +1676,14 @@ namespace DroneSoccerAI
             for (int index = 0; index < defenderCount; index++)
             {
                 DroneSoccerAgent defender = defenders != null && defenders.Length != 0 ? defenders[index] : fallbackDefender;
-                if ((UnityEngine.Object)defender == (UnityEngine.Object)null || !defender.isActiveAndEnabled)
+                if (defender == null || !defender.isActiveAndEnabled)
                     continue;
 
                 Rigidbody defenderBody = DroneSoccerAgent.GetAgentBody(defender);
-                Vector3 defenderPosition = (UnityEngine.Object)defenderBody != (UnityEngine.Object)null
+                Vector3 defenderPosition = defenderBody != null
                 ? defenderBody.position
                 : defender.transform.position;
-                Vector3 defenderVelocity = (UnityEngine.Object)defenderBody != (UnityEngine.Object)null
+                Vector3 defenderVelocity = defenderBody != null
                 ? defenderBody.velocity
                 : Vector3.zero;
                 Vector3 predictedLateralPosition = Vector3.ProjectOnPlane(
@@ -1703,7 +1703,7 @@ namespace DroneSoccerAI
         }
         private Vector3 GetPartnerAttackLaneOffset()
         {
-            if ((UnityEngine.Object)this.primaryOther == (UnityEngine.Object)null)
+            if (this.primaryOther == null)
                 return Vector3.zero;
             // An AI striker shares its chosen lane. A human striker's lane is estimated from its
             // lateral position up to 0.25 s ahead, clamped to the scoring radius.
@@ -1712,7 +1712,7 @@ namespace DroneSoccerAI
 
             Rigidbody partnerBody = DroneSoccerAgent.GetAgentBody(this.primaryOther);
             Vector3 predictedPartnerPosition = this.primaryOther.transform.position;
-            if ((UnityEngine.Object)partnerBody != (UnityEngine.Object)null)
+            if (partnerBody != null)
                 predictedPartnerPosition += partnerBody.velocity
                 * Mathf.Min(0.25f, this.config.predictionTime);
             Vector3 partnerRelativePosition = predictedPartnerPosition
