@@ -231,13 +231,13 @@ namespace DroneSoccerAI
             if (this.navigation == null)
                 this.navigation = this.GetComponent<DroneNavigationAgent>();
             this.EnsureAgentCollisionCollider(aiConfig);
-            Rigidbody component = this.GetComponent<Rigidbody>();
-            if (component != null)
+            Rigidbody body = this.GetComponent<Rigidbody>();
+            if (body != null)
             {
                 // Interpolation is set only for AI drones. A human-controlled body keeps its own
                 // setting.
                 if (!this.isHumanControlled)
-                    component.interpolation = RigidbodyInterpolation.Interpolate;
+                    body.interpolation = RigidbodyInterpolation.Interpolate;
                 DroneSoccerCollisionResponse soccerCollisionResponse = this.GetComponent<DroneSoccerCollisionResponse>();
                 if (soccerCollisionResponse == null)
                     soccerCollisionResponse = this.gameObject.AddComponent<DroneSoccerCollisionResponse>();
@@ -561,27 +561,27 @@ namespace DroneSoccerAI
             {
                 if (this.strikeWanderTargetActive && !this.navigation.HasArrived(this.config.arrivalRadius * 1.5f) && (double)this.stateTime < (double)this.strikeWanderNextChangeTime)
                     return;
-                Vector3 vector3_1 = this.goalAnchor != null ? this.goalAnchor.position - this.goalAnchor.forward * this.config.approachDistance : this.transform.position;
+                Vector3 wanderCenter = this.goalAnchor != null ? this.goalAnchor.position - this.goalAnchor.forward * this.config.approachDistance : this.transform.position;
                 if ((double)this.selectedLaneOffset.sqrMagnitude > 1.0 / 1000.0)
-                    vector3_1 += this.selectedLaneOffset;
-                Vector3 vector3_2 = UnityEngine.Random.insideUnitSphere * this.config.strikePreAttackWanderRadius;
-                if ((double)vector3_2.sqrMagnitude < (double)this.config.arrivalRadius * (double)this.config.arrivalRadius)
-                    vector3_2 = UnityEngine.Random.onUnitSphere * this.config.strikePreAttackWanderRadius;
-                Vector3 vector3_3 = vector3_1 + vector3_2;
+                    wanderCenter += this.selectedLaneOffset;
+                Vector3 wanderOffset = UnityEngine.Random.insideUnitSphere * this.config.strikePreAttackWanderRadius;
+                if ((double)wanderOffset.sqrMagnitude < (double)this.config.arrivalRadius * (double)this.config.arrivalRadius)
+                    wanderOffset = UnityEngine.Random.onUnitSphere * this.config.strikePreAttackWanderRadius;
+                Vector3 wanderTarget = wanderCenter + wanderOffset;
                 if (this.goalAnchor != null && this.flightVolume != null)
-                    vector3_3 = this.flightVolume.ConstrainToAttackHalf(vector3_3, this.goalAnchor, Mathf.Max(this.config.boundaryBuffer * 0.25f, this.config.droneClearanceRadius));
+                    wanderTarget = this.flightVolume.ConstrainToAttackHalf(wanderTarget, this.goalAnchor, Mathf.Max(this.config.boundaryBuffer * 0.25f, this.config.droneClearanceRadius));
                 if (this.flightVolume != null)
-                    vector3_3 = this.flightVolume.Constrain(vector3_3, this.config.boundaryBuffer * 0.25f);
-                if ((double)Vector3.Distance(vector3_3, this.transform.position) <= (double)this.config.arrivalRadius * 1.25)
+                    wanderTarget = this.flightVolume.Constrain(wanderTarget, this.config.boundaryBuffer * 0.25f);
+                if ((double)Vector3.Distance(wanderTarget, this.transform.position) <= (double)this.config.arrivalRadius * 1.25)
                 {
-                    Vector3 vector3_4 = this.goalAnchor != null ? this.goalAnchor.right * this.config.strikePreAttackWanderRadius : this.transform.right * this.config.strikePreAttackWanderRadius;
-                    vector3_3 = vector3_1 + vector3_4;
+                    Vector3 sideOffset = this.goalAnchor != null ? this.goalAnchor.right * this.config.strikePreAttackWanderRadius : this.transform.right * this.config.strikePreAttackWanderRadius;
+                    wanderTarget = wanderCenter + sideOffset;
                     if (this.goalAnchor != null && this.flightVolume != null)
-                        vector3_3 = this.flightVolume.ConstrainToAttackHalf(vector3_3, this.goalAnchor, Mathf.Max(this.config.boundaryBuffer * 0.25f, this.config.droneClearanceRadius));
+                        wanderTarget = this.flightVolume.ConstrainToAttackHalf(wanderTarget, this.goalAnchor, Mathf.Max(this.config.boundaryBuffer * 0.25f, this.config.droneClearanceRadius));
                     if (this.flightVolume != null)
-                        vector3_3 = this.flightVolume.Constrain(vector3_3, this.config.boundaryBuffer * 0.25f);
+                        wanderTarget = this.flightVolume.Constrain(wanderTarget, this.config.boundaryBuffer * 0.25f);
                 }
-                this.strikeWanderTarget = vector3_3;
+                this.strikeWanderTarget = wanderTarget;
                 this.strikeWanderTargetActive = true;
                 this.strikeWanderNextChangeTime = this.stateTime + Mathf.Max(0.1f, this.config.strikePreAttackWanderInterval);
                 this.navigation.SetGoal(DroneNavigationGoal.At(this.strikeWanderTarget, this.config.arrivalRadius, this.config.strikePreAttackWanderSpeedMultiplier, true, true, 1f));
@@ -826,12 +826,12 @@ namespace DroneSoccerAI
                     // Example: guard at -2, striker at -6, approach speed 2 gives 2 s before the
                     // cap.
                     float predictedTime = (double)approachSpeed > 0.00999999977648258 && (double)interceptAhead > 0.0 ? UnityEngine.Mathf.Min(interceptAhead / approachSpeed, this.config.predictionTime * config.GetDefenderPredictionMultiplier(team)) : 0.0f;
-                    Vector3 vector3 = strikeBallPosition + ballVelocity * predictedTime - this.goalAnchor.position;
+                    Vector3 predictedOffset = strikeBallPosition + ballVelocity * predictedTime - this.goalAnchor.position;
                     // Only the in-plane part of the prediction is kept, clamped to the scoring
                     // radius. The defender therefore stays at guard depth and inside the ring.
-                    vector3 -= this.goalAnchor.forward * UnityEngine.Vector3.Dot(vector3, this.goalAnchor.forward);
-                    vector3 = UnityEngine.Vector3.ClampMagnitude(vector3, this.config.EffectiveScoringRadius);
-                    this.SetDefenderGoal(guardPosition + vector3, defenderSpeed);
+                    predictedOffset -= this.goalAnchor.forward * UnityEngine.Vector3.Dot(predictedOffset, this.goalAnchor.forward);
+                    predictedOffset = UnityEngine.Vector3.ClampMagnitude(predictedOffset, this.config.EffectiveScoringRadius);
+                    this.SetDefenderGoal(guardPosition + predictedOffset, defenderSpeed);
                     if ((double)guardDistanceNow > (double)this.config.guardDistance * 2.5)
                     {
                         this.TransitionTo(DroneSoccerAgentStateId.RecoverToRing, "Displaced from guard zone");
@@ -935,41 +935,41 @@ namespace DroneSoccerAI
             // This is the bypass radius measured in the goal plane. It must clear the ring plus
             // the drone. Example: goalRadius 1, clearance 0.3, arrival 0.2 (raised to 0.25),
             // padding 0.2 gives 1.75.
-            float num1 = this.config.goalRadius + this.config.droneClearanceRadius + Mathf.Max(this.config.arrivalRadius, 0.25f) + this.config.homeBypassPadding;
+            float bypassRadius = this.config.goalRadius + this.config.droneClearanceRadius + Mathf.Max(this.config.arrivalRadius, 0.25f) + this.config.homeBypassPadding;
             // This picks one of four bypass directions and never repeats the previous one. A draw
             // at or above the last index is bumped by one. For example, with last = 1, draws 0, 1,
             // 2 map to 0, 2, 3. On the first pick (last = -1) only indices 0 to 2 can occur.
-            int num2 = UnityEngine.Random.Range(0, 3);
-            if (this.lastHomeBypassDirection >= 0 && num2 >= this.lastHomeBypassDirection)
-                ++num2;
-            this.lastHomeBypassDirection = num2;
-            Vector3 vector3;
-            switch (num2)
+            int bypassDirection = UnityEngine.Random.Range(0, 3);
+            if (this.lastHomeBypassDirection >= 0 && bypassDirection >= this.lastHomeBypassDirection)
+                ++bypassDirection;
+            this.lastHomeBypassDirection = bypassDirection;
+            Vector3 bypassAxis;
+            switch (bypassDirection)
             {
                 case 0:
-                    vector3 = this.goalAnchor.right;
+                    bypassAxis = this.goalAnchor.right;
                     break;
                 case 1:
-                    vector3 = this.goalAnchor.up;
+                    bypassAxis = this.goalAnchor.up;
                     break;
                 case 2:
-                    vector3 = -this.goalAnchor.right;
+                    bypassAxis = -this.goalAnchor.right;
                     break;
                 default:
-                    vector3 = -this.goalAnchor.up;
+                    bypassAxis = -this.goalAnchor.up;
                     break;
             }
-            this.homeBypassOffset = vector3 * num1;
-            Vector3 vector = this.transform.position - this.goalAnchor.position;
-            float a = Vector3.Dot(vector, this.goalAnchor.forward);
-            Vector3 aperturePlaneOffset = vector - this.goalAnchor.forward * a;
-            this.homeExteriorDepth = Mathf.Max(0.5f, a);
+            this.homeBypassOffset = bypassAxis * bypassRadius;
+            Vector3 relativePosition = this.transform.position - this.goalAnchor.position;
+            float planeDistance = Vector3.Dot(relativePosition, this.goalAnchor.forward);
+            Vector3 aperturePlaneOffset = relativePosition - this.goalAnchor.forward * planeDistance;
+            this.homeExteriorDepth = Mathf.Max(0.5f, planeDistance);
             // For an attack-front return, a drone still on the approach side goes straight to the
             // front. Otherwise it first reaches at least the exterior depth, then steps sideways
             // outside the ring.
             if (returnToAttackFront)
             {
-                if (a <= 0f)
+                if (planeDistance <= 0f)
                 {
                     homeReturnStage = HomeReturnStage.Direct;
                     if (navigation != null && navigation.Body != null)
@@ -980,8 +980,8 @@ namespace DroneSoccerAI
                     return;
                 }
 
-                homeExteriorDepth = Mathf.Max(GetGoalExteriorDepth(), a);
-                homeReturnStage = a >= homeExteriorDepth - config.arrivalRadius
+                homeExteriorDepth = Mathf.Max(GetGoalExteriorDepth(), planeDistance);
+                homeReturnStage = planeDistance >= homeExteriorDepth - config.arrivalRadius
                 ? HomeReturnStage.MoveOutsideAperture
                 : HomeReturnStage.ClearGoalExterior;
                 if (navigation != null && navigation.Body != null)
@@ -993,7 +993,7 @@ namespace DroneSoccerAI
             }
             // The drone is already outside the ring radius, so it can cross back to the approach
             // side directly.
-            if ((double)aperturePlaneOffset.magnitude >= (double)num1 - (double)this.config.arrivalRadius)
+            if ((double)aperturePlaneOffset.magnitude >= (double)bypassRadius - (double)this.config.arrivalRadius)
             {
                 this.homeReturnStage = HomeReturnStage.CrossOutsideAperture;
             }
@@ -1002,7 +1002,7 @@ namespace DroneSoccerAI
                 // The drone is deep on the exterior side, so it first settles on the lane at the
                 // cast exterior depth before stepping sideways. Otherwise it steps sideways at its
                 // current depth, which is at least 0.5.
-                if ((double)a >= (double)this.config.clearDistance - (double)this.config.arrivalRadius * 0.25)
+                if ((double)planeDistance >= (double)this.config.clearDistance - (double)this.config.arrivalRadius * 0.25)
                 {
                     this.homeExteriorDepth = this.GetGoalExteriorDepth();
                     this.homeReturnStage = HomeReturnStage.ClearGoalExterior;
@@ -1039,19 +1039,19 @@ namespace DroneSoccerAI
             // lane. Only colliders without a rigidbody count, so drones and other moving bodies
             // never shorten the depth.
             RaycastHit[] hits = Physics.SphereCastAll(this.goalAnchor.position + this.selectedLaneOffset + this.goalAnchor.forward * startDepth, this.config.droneClearanceRadius, this.goalAnchor.forward, maxDistance, (int)this.config.obstacleMask, QueryTriggerInteraction.Ignore);
-            float num1 = float.PositiveInfinity;
+            float nearestHitDistance = float.PositiveInfinity;
             foreach (RaycastHit raycastHit in hits)
             {
                 if (!(raycastHit.collider == null) && !(raycastHit.rigidbody == this.navigation.Body) && !(raycastHit.rigidbody != null))
-                    num1 = Mathf.Min(num1, raycastHit.distance);
+                    nearestHitDistance = Mathf.Min(nearestHitDistance, raycastHit.distance);
             }
-            if (float.IsPositiveInfinity(num1))
+            if (float.IsPositiveInfinity(nearestHitDistance))
                 return preferredExteriorDepth;
-            float num2 = Mathf.Max(this.config.arrivalRadius, this.config.droneClearanceRadius);
+            float stopMargin = Mathf.Max(this.config.arrivalRadius, this.config.droneClearanceRadius);
             // This stops a margin short of the first static hit, clamped to at least just past the
             // crossing distance and at most clearDistance. Example: clear 3, crossing 0.5,
             // clearance 0.3, arrival 0.2, hit at 1.5 gives 0.5 + (1.5 - 0.3) = 1.7.
-            return Mathf.Clamp(startDepth + Mathf.Max(0.0f, num1 - num2), this.config.crossingConfirmationDistance + this.config.droneClearanceRadius, preferredExteriorDepth);
+            return Mathf.Clamp(startDepth + Mathf.Max(0.0f, nearestHitDistance - stopMargin), this.config.crossingConfirmationDistance + this.config.droneClearanceRadius, preferredExteriorDepth);
         }
 
         private void SetPositionGoal(Vector3 position, float speed = 1f, bool constrainToFlightVolume = true, bool avoidObstacles = true)
@@ -1345,12 +1345,12 @@ namespace DroneSoccerAI
         {
             if (this.goalAnchor == null)
                 return false;
-            Vector3 vector = this.transform.position - this.goalAnchor.position;
-            float num = Vector3.Dot(vector, this.goalAnchor.forward);
-            Vector3 vector3 = vector - this.goalAnchor.forward * num;
+            Vector3 relativePosition = this.transform.position - this.goalAnchor.position;
+            float planeDistance = Vector3.Dot(relativePosition, this.goalAnchor.forward);
+            Vector3 planeOffset = relativePosition - this.goalAnchor.forward * planeDistance;
             float scoringRadius = this.config.EffectiveScoringRadius;
             // A goal that is not set counts as invalid, so ClearRing treats the attempt as ended.
-            return (double)vector3.sqrMagnitude <= (double)scoringRadius * (double)scoringRadius;
+            return (double)planeOffset.sqrMagnitude <= (double)scoringRadius * (double)scoringRadius;
         }
 
         private Vector3 GetLockedCenterPushDirection(Vector3 defenderPosition)
@@ -1620,9 +1620,9 @@ namespace DroneSoccerAI
         {
             if (this.strategyAttempt <= 0 || this.goalAnchor == null)
                 return Vector3.zero;
-            int num = this.strategyAttempt % 2 == 1 ? 1 : -1;
-            float f = 1f + 0.25f * (float)Mathf.Min((this.strategyAttempt - 1) / 2, 3);
-            return this.goalAnchor.right * ((float)num * magnitude * f);
+            int side = this.strategyAttempt % 2 == 1 ? 1 : -1;
+            float spreadScale = 1f + 0.25f * (float)Mathf.Min((this.strategyAttempt - 1) / 2, 3);
+            return this.goalAnchor.right * ((float)side * magnitude * spreadScale);
         }
 
         private Vector3 GetStrikeAttackLaneOffset(DroneSoccerAgent defender)
