@@ -1461,10 +1461,10 @@ namespace DroneSoccerAI
             {
                 // The dislodge target is locked per attempt: the predicted meeting point, pushed
                 // through by centerPushThroughDistance.
-                Vector3 predictedSeparation = defenderBody != null
+                Vector3 predictedMeetingPoint = defenderBody != null
                 ? DroneSoccerNavigationMath.PredictIntercept(defenderBody.position, defenderBody.velocity, transform.position, config.maxSpeed * config.centerDislodgeSpeedMultiplier, config.predictionTime)
                 : transform.position;
-                centerDislodgeTarget = predictedSeparation + pushDirection * config.centerPushThroughDistance;
+                centerDislodgeTarget = predictedMeetingPoint + pushDirection * config.centerPushThroughDistance;
                 centerDislodgeTargetAttempt = strategyAttempt;
             }
 
