@@ -89,7 +89,7 @@ namespace DroneSoccerAI
         /// The radius and the 0.2 s hold must match UpdateHomeStability. Example: arrivalRadius 0.3
         /// gives 0.6.
         /// </summary>
-        public bool IsHomeStable => this.spawnPoint != null && this.navigation != null && (double)Vector3.Distance(this.transform.position, this.spawnPoint.position) <= (double)Mathf.Max(0.5f, this.config != null ? this.config.arrivalRadius * 2f : 0.5f) && (double)this.homeStableTime >= 0.2000000029802322;
+        public bool IsHomeStable => this.spawnPoint != null && this.navigation != null && Vector3.Distance(this.transform.position, this.spawnPoint.position) <= Mathf.Max(0.5f, this.config != null ? this.config.arrivalRadius * 2f : 0.5f) && this.homeStableTime >= 0.2000000029802322;
         public DroneNavigationAgent Navigation => this.navigation;
         public Vector3 NavigationTarget => !(this.navigation != null) ? this.transform.position : this.navigation.CurrentTarget;
         public int StrategyAttempt => this.strategyAttempt;
@@ -418,7 +418,7 @@ namespace DroneSoccerAI
             && State == DroneSoccerAgentStateId.AcquireDefender;
             // The timeout skips states that end by their own conditions: center acquisition,
             // defender lane blocking, the strike dash and an active charge retreat.
-            if ((double)this.stateTime > (double)this.config.stateTimeout && IsTacticalState(State)
+            if (this.stateTime > this.config.stateTimeout && IsTacticalState(State)
             && !isCenterAcquisition
             && (this.role != DroneSoccerRole.Defender || this.State != DroneSoccerAgentStateId.BlockLane)
             && (this.role != DroneSoccerRole.Strike
@@ -524,7 +524,7 @@ namespace DroneSoccerAI
                     SetStrikeDashGoal(goalAnchor.position + goalAnchor.forward * GetGoalExteriorDepth() + selectedLaneOffset, config.dashSpeedMultiplier, false, false);
                     // The dash aims past the ring without flight-volume limits or obstacle
                     // avoidance. Contact is allowed only with the defender.
-                    if (SignedGoalDistance() > (double)this.config.crossingConfirmationDistance)
+                    if (SignedGoalDistance() > this.config.crossingConfirmationDistance)
                     {
                         this.TransitionTo(DroneSoccerAgentStateId.ClearRing, "Crossed goal plane");
                         break;
@@ -553,16 +553,16 @@ namespace DroneSoccerAI
         }
         private void UpdateStrikePreAttackWander()
         {
-            if ((double)this.config.strikePreAttackWanderRadius <= 0.00999999977648258)
+            if (this.config.strikePreAttackWanderRadius <= 0.00999999977648258)
             {
                 this.navigation.ClearGoal();
             }
             else
             {
-                if (this.strikeWanderTargetActive && !this.navigation.HasArrived(this.config.arrivalRadius * 1.5f) && (double)this.stateTime < (double)this.strikeWanderNextChangeTime)
+                if (this.strikeWanderTargetActive && !this.navigation.HasArrived(this.config.arrivalRadius * 1.5f) && this.stateTime < this.strikeWanderNextChangeTime)
                     return;
                 Vector3 wanderCenter = this.goalAnchor != null ? this.goalAnchor.position - this.goalAnchor.forward * this.config.approachDistance : this.transform.position;
-                if ((double)this.selectedLaneOffset.sqrMagnitude > 1.0 / 1000.0)
+                if (this.selectedLaneOffset.sqrMagnitude > 1.0 / 1000.0)
                     wanderCenter += this.selectedLaneOffset;
                 Vector3 wanderOffset = UnityEngine.Random.insideUnitSphere * this.config.strikePreAttackWanderRadius;
                 if ((double)wanderOffset.sqrMagnitude < (double)this.config.arrivalRadius * (double)this.config.arrivalRadius)
@@ -572,7 +572,7 @@ namespace DroneSoccerAI
                     wanderTarget = this.flightVolume.ConstrainToAttackHalf(wanderTarget, this.goalAnchor, Mathf.Max(this.config.boundaryBuffer * 0.25f, this.config.droneClearanceRadius));
                 if (this.flightVolume != null)
                     wanderTarget = this.flightVolume.Constrain(wanderTarget, this.config.boundaryBuffer * 0.25f);
-                if ((double)Vector3.Distance(wanderTarget, this.transform.position) <= (double)this.config.arrivalRadius * 1.25)
+                if (Vector3.Distance(wanderTarget, this.transform.position) <= this.config.arrivalRadius * 1.25)
                 {
                     Vector3 sideOffset = this.goalAnchor != null ? this.goalAnchor.right * this.config.strikePreAttackWanderRadius : this.transform.right * this.config.strikePreAttackWanderRadius;
                     wanderTarget = wanderCenter + sideOffset;
@@ -696,7 +696,7 @@ namespace DroneSoccerAI
                         this.AdvanceStrategyAttempt();
                         this.TransitionTo(DroneSoccerAgentStateId.AcquireDefender, "Dislodge passed Defender without contact; rebuilding charge distance");
                     }
-                    else if ((double)this.stateTime >= (double)this.config.dislodgeDuration)
+                    else if (this.stateTime >= this.config.dislodgeDuration)
                     {
                         this.AdvanceStrategyAttempt();
                         this.TransitionTo(DroneSoccerAgentStateId.AcquireDefender, "Dislodge missed; rebuilding charge distance");
@@ -712,7 +712,7 @@ namespace DroneSoccerAI
                     float minimumSeparation = Mathf.Max(this.config.separationRadius, this.config.agentCollisionRadius * 2f + this.config.arrivalRadius);
                     Vector3 screenPosition = this.goalAnchor.position - this.goalAnchor.forward * this.config.guardDistance + attackLaneOffset + partnerLateralDirection.normalized * minimumSeparation;
                     this.SetPositionGoal(screenPosition, 1f, true, true);
-                    if ((double)this.stateTime >= (double)this.config.screenDuration)
+                    if (this.stateTime >= this.config.screenDuration)
                     {
                         this.AdvanceStrategyAttempt();
                         this.TransitionTo(DroneSoccerAgentStateId.AcquireDefender, "Screen window ended");
@@ -796,13 +796,13 @@ namespace DroneSoccerAI
             * config.GetDefenderThreatRangeMultiplier(team);
             // This is a threat only while the striker is not past the crossing depth and is
             // actively attacking. A human striker always counts as attacking.
-            bool ballThreat = (double)UnityEngine.Vector3.Dot(strikeBallPosition - goalAnchor.position, goalAnchor.forward) <= (double)this.config.crossingConfirmationDistance
+            bool ballThreat = UnityEngine.Vector3.Dot(strikeBallPosition - goalAnchor.position, goalAnchor.forward) <= this.config.crossingConfirmationDistance
                 && (primaryStriker.IsHumanControlled || primaryStriker.State != DroneSoccerAgentStateId.ReturnHome && primaryStriker.State != DroneSoccerAgentStateId.Ready && primaryStriker.State != DroneSoccerAgentStateId.Disabled);
             switch (State)
             {
                 case DroneSoccerAgentStateId.GuardRing:
                     SetDefenderGoal(guardPosition, defenderSpeed);
-                    if (ballThreat && (double)UnityEngine.Vector3.Distance(strikeBallPosition, goalAnchor.position) <= (double)threatRange)
+                    if (ballThreat && UnityEngine.Vector3.Distance(strikeBallPosition, goalAnchor.position) <= threatRange)
                         this.TransitionTo(DroneSoccerAgentStateId.PredictStrike, "Strike entered threat range");
                     break;
                 case DroneSoccerAgentStateId.PredictStrike:
@@ -813,7 +813,7 @@ namespace DroneSoccerAI
                 case DroneSoccerAgentStateId.BlockLane:
                     // Leaving BlockLane needs 1.25 times the entry range, so a striker near the
                     // edge does not make the defender toggle every tick.
-                    if (!ballThreat || (double)UnityEngine.Vector3.Distance(strikeBallPosition, this.goalAnchor.position) > (double)threatRange * 1.25)
+                    if (!ballThreat || UnityEngine.Vector3.Distance(strikeBallPosition, this.goalAnchor.position) > threatRange * 1.25)
                     {
                         this.SetDefenderGoal(guardPosition, defenderSpeed);
                         this.TransitionTo(DroneSoccerAgentStateId.GuardRing, "Threat cleared");
@@ -825,14 +825,14 @@ namespace DroneSoccerAI
                     // moves goalward from further out. It is capped by the scaled prediction time.
                     // Example: guard at -2, striker at -6, approach speed 2 gives 2 s before the
                     // cap.
-                    float predictedTime = (double)approachSpeed > 0.00999999977648258 && (double)interceptAhead > 0.0 ? UnityEngine.Mathf.Min(interceptAhead / approachSpeed, this.config.predictionTime * config.GetDefenderPredictionMultiplier(team)) : 0.0f;
+                    float predictedTime = approachSpeed > 0.00999999977648258 && interceptAhead > 0.0 ? UnityEngine.Mathf.Min(interceptAhead / approachSpeed, this.config.predictionTime * config.GetDefenderPredictionMultiplier(team)) : 0.0f;
                     Vector3 predictedOffset = strikeBallPosition + ballVelocity * predictedTime - this.goalAnchor.position;
                     // Only the in-plane part of the prediction is kept, clamped to the scoring
                     // radius. The defender therefore stays at guard depth and inside the ring.
                     predictedOffset -= this.goalAnchor.forward * UnityEngine.Vector3.Dot(predictedOffset, this.goalAnchor.forward);
                     predictedOffset = UnityEngine.Vector3.ClampMagnitude(predictedOffset, this.config.EffectiveScoringRadius);
                     this.SetDefenderGoal(guardPosition + predictedOffset, defenderSpeed);
-                    if ((double)guardDistanceNow > (double)this.config.guardDistance * 2.5)
+                    if (guardDistanceNow > this.config.guardDistance * 2.5)
                     {
                         this.TransitionTo(DroneSoccerAgentStateId.RecoverToRing, "Displaced from guard zone");
                         break;
@@ -859,7 +859,7 @@ namespace DroneSoccerAI
                 this.navigation.CompleteRecovery();
                 this.TransitionTo(this.GetOpeningState(), "Recovery completed");
             }
-            else if ((double)this.stateTime >= (double)Mathf.Min(2f, this.config.stateTimeout))
+            else if (this.stateTime >= Mathf.Min(2f, this.config.stateTimeout))
                 this.TransitionTo(this.GetOpeningState(), "Recovery waypoint timed out");
         }
 
@@ -930,7 +930,7 @@ namespace DroneSoccerAI
             this.homeExteriorDepth = this.GetGoalExteriorDepth();
             // If the drone is already more than crossingConfirmationDistance on the approach side,
             // it flies straight home with no bypass.
-            if (this.goalAnchor == null || this.config == null || (double)this.SignedGoalDistance() < -(double)this.config.crossingConfirmationDistance)
+            if (this.goalAnchor == null || this.config == null || this.SignedGoalDistance() < -this.config.crossingConfirmationDistance)
                 return;
             // This is the bypass radius measured in the goal plane. It must clear the ring plus
             // the drone. Example: goalRadius 1, clearance 0.3, arrival 0.2 (raised to 0.25),
@@ -1002,7 +1002,7 @@ namespace DroneSoccerAI
                 // The drone is deep on the exterior side, so it first settles on the lane at the
                 // cast exterior depth before stepping sideways. Otherwise it steps sideways at its
                 // current depth, which is at least 0.5.
-                if ((double)planeDistance >= (double)this.config.clearDistance - (double)this.config.arrivalRadius * 0.25)
+                if (planeDistance >= this.config.clearDistance - this.config.arrivalRadius * 0.25)
                 {
                     this.homeExteriorDepth = this.GetGoalExteriorDepth();
                     this.homeReturnStage = HomeReturnStage.ClearGoalExterior;
@@ -1033,12 +1033,12 @@ namespace DroneSoccerAI
                 return preferredExteriorDepth;
             float startDepth = Mathf.Min(this.config.crossingConfirmationDistance, preferredExteriorDepth);
             float maxDistance = preferredExteriorDepth - startDepth;
-            if ((double)maxDistance <= 0.0)
+            if (maxDistance <= 0.0)
                 return preferredExteriorDepth;
             // The sweep starts crossingConfirmationDistance past the plane, along the selected
             // lane. Only colliders without a rigidbody count, so drones and other moving bodies
             // never shorten the depth.
-            RaycastHit[] hits = Physics.SphereCastAll(this.goalAnchor.position + this.selectedLaneOffset + this.goalAnchor.forward * startDepth, this.config.droneClearanceRadius, this.goalAnchor.forward, maxDistance, (int)this.config.obstacleMask, QueryTriggerInteraction.Ignore);
+            RaycastHit[] hits = Physics.SphereCastAll(this.goalAnchor.position + this.selectedLaneOffset + this.goalAnchor.forward * startDepth, this.config.droneClearanceRadius, this.goalAnchor.forward, maxDistance, this.config.obstacleMask, QueryTriggerInteraction.Ignore);
             float nearestHitDistance = float.PositiveInfinity;
             foreach (RaycastHit raycastHit in hits)
             {
@@ -1113,14 +1113,14 @@ namespace DroneSoccerAI
             float planeDistance = Vector3.Dot(relativePosition, this.goalAnchor.forward);
             // Alignment needs the drone to be more than crossingConfirmationDistance on the
             // approach side, on its lane, and near the alignment depth.
-            if ((double)planeDistance >= -(double)this.config.crossingConfirmationDistance)
+            if (planeDistance >= -this.config.crossingConfirmationDistance)
                 return false;
 
             Vector3 planeOffset = relativePosition - this.goalAnchor.forward * planeDistance;
             float assignedLaneTolerance = Mathf.Max(this.config.arrivalRadius * 1.5f, this.config.droneClearanceRadius);
             float alignmentTolerance = Mathf.Max(this.config.arrivalRadius * 2f, this.config.separationRadius * 0.5f);
-            return (double)Vector3.Distance(planeOffset, this.selectedLaneOffset) <= assignedLaneTolerance
-            && (double)Mathf.Abs(-planeDistance - alignmentDistance) <= alignmentTolerance;
+            return Vector3.Distance(planeOffset, this.selectedLaneOffset) <= assignedLaneTolerance
+            && Mathf.Abs(-planeDistance - alignmentDistance) <= alignmentTolerance;
         }
 
         private bool PrepareStrikeChargeRetreat()
@@ -1150,7 +1150,7 @@ namespace DroneSoccerAI
             // A charge retreat is needed only when the defender sits on the approach side, roughly
             // level with the striker in depth. It may be no more than one collision radius behind
             // the striker and at most contactApproachRadius ahead of it.
-            if ((double)defenderPlaneDistance >= (double)this.config.crossingConfirmationDistance
+            if (defenderPlaneDistance >= this.config.crossingConfirmationDistance
             || (double)defenderPlaneDistance < (double)strikerPlaneDistance - (double)this.config.agentCollisionRadius)
                 return false;
 
@@ -1163,8 +1163,8 @@ namespace DroneSoccerAI
             this.config.arrivalRadius * 1.5f);
             float leadingDistance = defenderPlaneDistance - strikerPlaneDistance;
             float contactApproachRadius = Mathf.Max(0.1f, this.config.arrivalRadius * 0.75f);
-            if ((double)lateralError > (double)contactCorridorRadius
-            || (double)leadingDistance > (double)contactApproachRadius)
+            if (lateralError > contactCorridorRadius
+            || leadingDistance > contactApproachRadius)
                 return false;
 
             float retreatDistance = Mathf.Max(
@@ -1199,8 +1199,8 @@ namespace DroneSoccerAI
             float strikerPlaneDistance = this.SignedGoalDistance();
             // The defender counts as blocking only when it lies between the striker (by more than
             // half a collision radius) and the crossing point, inside the lane corridor.
-            if ((double)planeDistance <= (double)strikerPlaneDistance + (double)this.config.agentCollisionRadius * 0.5
-            || (double)planeDistance >= (double)this.config.crossingConfirmationDistance)
+            if (planeDistance <= strikerPlaneDistance + this.config.agentCollisionRadius * 0.5
+            || planeDistance >= this.config.crossingConfirmationDistance)
                 return false;
 
             Vector3 planeOffset = relativePosition - this.goalAnchor.forward * planeDistance;
@@ -1208,7 +1208,7 @@ namespace DroneSoccerAI
             float contactCorridorRadius = Mathf.Max(
             this.config.agentCollisionRadius * 2.25f,
             this.config.arrivalRadius * 1.5f);
-            return (double)lateralError <= (double)contactCorridorRadius;
+            return lateralError <= contactCorridorRadius;
         }
 
         private bool IsStrikeFullyBlockedByDefender()
@@ -1253,8 +1253,8 @@ namespace DroneSoccerAI
             // compared. While outside the aperture, samples are still recorded, so the first tick
             // inside already has a valid previous depth.
             bool crossedIt = this.hasPreviousStrikeGoalSignedDistance
-            && (double)this.previousStrikeGoalSignedDistance > 0.0
-            && (double)planeDistance <= 0.0;
+            && this.previousStrikeGoalSignedDistance > 0.0
+            && planeDistance <= 0.0;
             bool actuallyMovingReverse = Vector3.Dot(
             this.navigation.Body.velocity,
             this.goalAnchor.forward)
@@ -1271,7 +1271,7 @@ namespace DroneSoccerAI
             // ring or its goal lies behind it. The -0.01 cut-offs ignore velocity jitter and
             // nearly flat targets.
             bool postContactSafetyMargin = planeDistance > 0.0
-            && (double)planeDistance <= (double)this.config.crossingConfirmationDistance;
+            && planeDistance <= this.config.crossingConfirmationDistance;
             return crossedIt
             || (postContactSafetyMargin && (actuallyMovingReverse || seeksReverseTarget));
         }
@@ -1357,7 +1357,7 @@ namespace DroneSoccerAI
         {
             // The push axis is fixed for a whole attempt. It is rebuilt only after
             // AdvanceStrategyAttempt or if it was never set.
-            if (this.centerPushDirectionAttempt != strategyAttempt || (double)this.centerPushDirection.sqrMagnitude < 0.00999999977648258)
+            if (this.centerPushDirectionAttempt != strategyAttempt || this.centerPushDirection.sqrMagnitude < 0.00999999977648258)
             {
                 centerPushDirection = CalculateCenterPushAwayDirection(defenderPosition);
                 centerPushDirectionAttempt = strategyAttempt;
@@ -1518,7 +1518,7 @@ namespace DroneSoccerAI
         private void UpdateHomeStability(float deltaTime)
         {
             float homeRadius = Mathf.Max(0.5f, this.config.arrivalRadius * 2f);
-            if (this.spawnPoint != null && (double)Vector3.Distance(this.transform.position, this.spawnPoint.position) <= (double)homeRadius)
+            if (this.spawnPoint != null && Vector3.Distance(this.transform.position, this.spawnPoint.position) <= homeRadius)
                 this.homeStableTime += deltaTime;
             else
                 this.homeStableTime = 0.0f;
@@ -1621,8 +1621,8 @@ namespace DroneSoccerAI
             if (this.strategyAttempt <= 0 || this.goalAnchor == null)
                 return Vector3.zero;
             int side = this.strategyAttempt % 2 == 1 ? 1 : -1;
-            float spreadScale = 1f + 0.25f * (float)Mathf.Min((this.strategyAttempt - 1) / 2, 3);
-            return this.goalAnchor.right * ((float)side * magnitude * spreadScale);
+            float spreadScale = 1f + 0.25f * Mathf.Min((this.strategyAttempt - 1) / 2, 3);
+            return this.goalAnchor.right * (side * magnitude * spreadScale);
         }
 
         private Vector3 GetStrikeAttackLaneOffset(DroneSoccerAgent defender)
