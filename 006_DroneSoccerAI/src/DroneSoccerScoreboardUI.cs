@@ -208,13 +208,13 @@ namespace DroneSoccerAI
             DroneSoccerHudFrameGraphic frame;
             if (existing == null)
             {
-                GameObject object3D = new GameObject(
+                GameObject childObject = new GameObject(
                     "HudFrame",
                     typeof(RectTransform),
                     typeof(CanvasRenderer),
                     typeof(DroneSoccerHudFrameGraphic));
-                object3D.transform.SetParent(transform, false);
-                frame = object3D.GetComponent<DroneSoccerHudFrameGraphic>();
+                childObject.transform.SetParent(transform, false);
+                frame = childObject.GetComponent<DroneSoccerHudFrameGraphic>();
             }
             else
             {
@@ -245,13 +245,13 @@ namespace DroneSoccerAI
             Image image;
             if (existing == null)
             {
-                GameObject object3D = new GameObject(
+                GameObject childObject = new GameObject(
                     name,
                     typeof(RectTransform),
                     typeof(CanvasRenderer),
                     typeof(Image));
-                object3D.transform.SetParent(transform, false);
-                image = object3D.GetComponent<Image>();
+                childObject.transform.SetParent(transform, false);
+                image = childObject.GetComponent<Image>();
             }
             else
             {
@@ -279,13 +279,13 @@ namespace DroneSoccerAI
             Text text;
             if (existing == null)
             {
-                GameObject object3D = new GameObject(
+                GameObject childObject = new GameObject(
                     name,
                     typeof(RectTransform),
                     typeof(CanvasRenderer),
                     typeof(Text));
-                object3D.transform.SetParent(transform, false);
-                text = object3D.GetComponent<Text>();
+                childObject.transform.SetParent(transform, false);
+                text = childObject.GetComponent<Text>();
             }
             else
             {
