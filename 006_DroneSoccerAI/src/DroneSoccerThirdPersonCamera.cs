@@ -62,12 +62,12 @@ namespace DroneSoccerAI
             {
                 // The new camera is tagged MainCamera so later Camera.main lookups find it. It
                 // also gets an AudioListener.
-                GameObject object3D = new GameObject("Main Camera")
+                GameObject cameraObject = new GameObject("Main Camera")
                 {
                     tag = "MainCamera",
                 };
-                camera = object3D.AddComponent<Camera>();
-                object3D.AddComponent<AudioListener>();
+                camera = cameraObject.AddComponent<Camera>();
+                cameraObject.AddComponent<AudioListener>();
             }
 
             DroneSoccerThirdPersonCamera followCamera =
