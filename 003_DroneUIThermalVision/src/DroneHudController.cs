@@ -1897,10 +1897,10 @@ namespace DroneUI.ThermalVision
             // The orthographic size equals the view radius, so the full image width spans twice
             // the radius. For example, with an 18 m radius and a 200 px wide image, a target 9 m
             // east sits 9 / 36 × 200 = 50 px right of centre.
-            float effectiveHalfExtent = Mathf.Max(0.01f, miniMapViewRadiusMeters * 2f);
+            float viewDiameter = Mathf.Max(0.01f, miniMapViewRadiusMeters * 2f);
             Vector2 anchored = new Vector2(
-                relative.x / effectiveHalfExtent * rect.width,
-                relative.z / effectiveHalfExtent * rect.height);
+                relative.x / viewDiameter * rect.width,
+                relative.z / viewDiameter * rect.height);
             float markerRadius = Mathf.Max(
                 miniMapTargetMarker.rectTransform.rect.width,
                 miniMapTargetMarker.rectTransform.rect.height) * 0.5f;
