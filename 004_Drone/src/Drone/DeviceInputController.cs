@@ -295,7 +295,7 @@ namespace Drone
                     // throwing. Out-of-range entries read 0.
                     if (idx >= 0 && idx < controls.Count)
                     {
-                        customControlValues[i] = ((OneAxisInputControl)controls[idx]).RawValue;
+                        customControlValues[i] = controls[idx].RawValue;
                     }
                     else
                     {
