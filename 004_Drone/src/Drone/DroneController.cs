@@ -735,7 +735,7 @@ namespace Drone
         public void SpawnSparkPrefab(Vector3 position)
         {
             // spawn spark prefab on position
-            GameObject sparkObject = Instantiate(sparkPrefab, position, Quaternion.identity) as GameObject;
+            GameObject sparkObject = Instantiate(sparkPrefab, position, Quaternion.identity);
             ParticleSystem.MainModule sparkMain = sparkObject.GetComponent<ParticleSystem>().main;
             // The object lives for the duration plus the longest particle lifetime, so the last
             // particles finish.
