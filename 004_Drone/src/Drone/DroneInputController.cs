@@ -488,29 +488,29 @@ namespace Drone
             {
                 return;
             }
-            float leftX = _deviceInput.LeftJoystickY;
-            float leftY = _deviceInput.LeftJoystickX;
-            float rightX = _deviceInput.RightJoystickY;
-            float rightY = _deviceInput.RightJoystickX;
+            float leftY = _deviceInput.LeftJoystickY;
+            float leftX = _deviceInput.LeftJoystickX;
+            float rightY = _deviceInput.RightJoystickY;
+            float rightX = _deviceInput.RightJoystickX;
             if (CacheManager.GetTransmitterMode() == 0)
             {
-                leftX = _deviceInput.RightJoystickY;
-                rightX = _deviceInput.LeftJoystickY;
+                leftY = _deviceInput.RightJoystickY;
+                rightY = _deviceInput.LeftJoystickY;
             }
             else if (CacheManager.GetTransmitterMode() == 2)
             {
-                leftX = _deviceInput.RightJoystickY;
-                leftY = _deviceInput.RightJoystickX;
-                rightX = _deviceInput.LeftJoystickY;
-                rightY = _deviceInput.LeftJoystickX;
+                leftY = _deviceInput.RightJoystickY;
+                leftX = _deviceInput.RightJoystickX;
+                rightY = _deviceInput.LeftJoystickY;
+                rightX = _deviceInput.LeftJoystickX;
             }
-            // The unlock gesture needs leftX ≤ -0.5 with leftY ≥ 0.5, and rightX ≤ -0.5 with
-            // rightY ≤ -0.5, after the transmitter mode remap above.
-            if (leftX > -0.5f || leftY < 0.5f)
+            // The unlock gesture needs leftY ≤ -0.5 with leftX ≥ 0.5, and rightY ≤ -0.5 with
+            // rightX ≤ -0.5, after the transmitter mode remap above.
+            if (leftY > -0.5f || leftX < 0.5f)
             {
                 return;
             }
-            if (rightX > -0.5f || rightY > -0.5f)
+            if (rightY > -0.5f || rightX > -0.5f)
             {
                 return;
             }
@@ -524,12 +524,12 @@ namespace Drone
             // Arming waits until the sticks leave the gesture, polling every 200 ms, so the drone
             // does not arm while the sticks are still held in it. The loop re-reads the X axes
             // with the same transmitter mode remap as above.
-            while (!IsMotorOn && (leftY > 0.1f && rightY < -0.1f))
+            while (!IsMotorOn && (leftX > 0.1f && rightX < -0.1f))
             {
                 await Task.Delay(200);
                 bool swapX = CacheManager.GetTransmitterMode() == 2;
-                leftY = swapX ? _deviceInput.RightJoystickX : _deviceInput.LeftJoystickX;
-                rightY = swapX ? _deviceInput.LeftJoystickX : _deviceInput.RightJoystickX;
+                leftX = swapX ? _deviceInput.RightJoystickX : _deviceInput.LeftJoystickX;
+                rightX = swapX ? _deviceInput.LeftJoystickX : _deviceInput.RightJoystickX;
             }
             if (!IsMotorOn)
             {
