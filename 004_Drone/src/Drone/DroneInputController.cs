@@ -130,28 +130,28 @@ namespace Drone
             // 直接传输
             else if (_droneController != null)
             {
-                float left = _deviceInput.LeftJoystickY;
-                float right = _deviceInput.RightJoystickY;
+                float lift = _deviceInput.LeftJoystickY;
+                float drive = _deviceInput.RightJoystickY;
                 //油门
                 if (CacheManager.GetTransmitterMode() == 0 || CacheManager.GetTransmitterMode() == 2)
                 {
-                    left = _deviceInput.RightJoystickY;
-                    right = _deviceInput.LeftJoystickY;
+                    lift = _deviceInput.RightJoystickY;
+                    drive = _deviceInput.LeftJoystickY;
                 }
 
-                float left2 = _deviceInput.LeftJoystickX;
-                float right2 = _deviceInput.RightJoystickX;
+                float turn = _deviceInput.LeftJoystickX;
+                float strafe = _deviceInput.RightJoystickX;
                 if (CacheManager.GetTransmitterMode() == 2 || CacheManager.GetTransmitterMode() == 3)
                 {
-                    left2 = _deviceInput.RightJoystickX;
-                    right2 = _deviceInput.LeftJoystickX;
+                    turn = _deviceInput.RightJoystickX;
+                    strafe = _deviceInput.LeftJoystickX;
                 }
 
                 
-                _droneController.LiftInput(left);
-                _droneController.TurnInput(left2);
-                _droneController.DriveInput(right);
-                _droneController.StrafeInput(right2);
+                _droneController.LiftInput(lift);
+                _droneController.TurnInput(turn);
+                _droneController.DriveInput(drive);
+                _droneController.StrafeInput(strafe);
             }
         }
 
