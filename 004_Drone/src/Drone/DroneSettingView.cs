@@ -324,13 +324,13 @@ namespace Drone
             IsShow = isShow;
             var topY = 200;
             var duration = 0.3f;
-            var pos1 = topTrans.anchoredPosition;
-            var pos2 = bottomTrans.anchoredPosition;
+            var topPos = topTrans.anchoredPosition;
+            var bottomPos = bottomTrans.anchoredPosition;
             if (isShow)
             {
                 operativeDifficultyDropdown.gameObject.SetActive(configDropdown.value == 1);
-                topTrans.DOAnchorPosY(pos1.y - topY, duration).SetUpdate(true);
-                bottomTrans.DOAnchorPosY(pos2.y + topY, duration).SetUpdate(true);
+                topTrans.DOAnchorPosY(topPos.y - topY, duration).SetUpdate(true);
+                bottomTrans.DOAnchorPosY(bottomPos.y + topY, duration).SetUpdate(true);
                 canvasGroup.DOFade(1, 0.3f).SetUpdate(true)
                     .OnComplete(() => canvasGroup.Show());
 
@@ -340,8 +340,8 @@ namespace Drone
             }
             else
             {
-                topTrans.DOAnchorPosY(pos1.y + topY, duration).SetUpdate(true);
-                bottomTrans.DOAnchorPosY(pos2.y - topY, duration).SetUpdate(true);
+                topTrans.DOAnchorPosY(topPos.y + topY, duration).SetUpdate(true);
+                bottomTrans.DOAnchorPosY(bottomPos.y - topY, duration).SetUpdate(true);
                 canvasGroup.DOFade(0, 0.3f).SetUpdate(true)
                     .OnComplete(() => canvasGroup.Show(false));
             }
