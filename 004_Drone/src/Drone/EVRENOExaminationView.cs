@@ -265,11 +265,11 @@ namespace Drone
             UpdateTaskState();
         }
 
-        private void OnTaskFail(SubExamination arg0)
+        private void OnTaskFail(SubExamination task)
         {
             
             UpdateInfo();
-            RecordAttempt(arg0,  false);
+            RecordAttempt(task,  false);
             // A count of zero or less means no attempts are left. The exam ends here as a fail and
             // time stays paused until OnRestart calls ForceResumeAll.
             if (_taskManager.currentTaskFail <= 0)
