@@ -312,13 +312,13 @@ namespace Drone
             capture = screenshotCapture.CaptureScreenshot();
             
             // 获取评分和误差
-            var subview = task.TaskScoreManager;
+            var scoreManager = task.TaskScoreManager;
             // An attempt without a score manager is not added to attemptList, so it never appears
             // in the results or the saved batch. The screenshot above is taken first either way.
-            if (subview == null) return;
-            var scores = subview.GetAllScores();
-            var maxErrors = subview.GetMaxErrors();
-            var avgErrors = subview.GetAvgErrors();
+            if (scoreManager == null) return;
+            var scores = scoreManager.GetAllScores();
+            var maxErrors = scoreManager.GetMaxErrors();
+            var avgErrors = scoreManager.GetAvgErrors();
 
             attemptList.Add(new AttemptData
             {
