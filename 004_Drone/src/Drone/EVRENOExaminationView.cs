@@ -385,15 +385,14 @@ namespace Drone
                 recordIndex++;
 
                 // 构造 ItemData
-                var d = new UIFlightDataView.ItemData
+                list.Add(new UIFlightDataView.ItemData
                 {
                     title = a.task.Title,
                     capture = a.capture,
                     captureBase64 = capBase64,
                     itemsData = itemsData,
                     replayRecord = rec,
-                };
-                list.Add(d);
+                });
             }
 
             // Saving happens only when the manager's isSaveData is set. The result screen is shown
