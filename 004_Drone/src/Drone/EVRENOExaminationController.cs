@@ -298,10 +298,10 @@ namespace Drone
             // The trail marker stays at a fixed height and turns only with the drone's yaw.
             p.y = 2.0f;
             droneTrail.position = p;
-            Vector3 up = _player.transform.forward;
-            up.y = 0;
-            up = up.normalized;
-            droneTrail.transform.rotation = Quaternion.LookRotation(up);
+            Vector3 forward = _player.transform.forward;
+            forward.y = 0;
+            forward = forward.normalized;
+            droneTrail.transform.rotation = Quaternion.LookRotation(forward);
         }
 
         void FixedUpdate()
