@@ -88,13 +88,13 @@ namespace Drone
             var moveDistance = 200;
             var duration = 0.3f;
 
-            var originalStartPos = startBtn.transform as RectTransform;
+            var startBtnTrans = startBtn.transform as RectTransform;
             var originalContentPos = contentTrans.anchoredPosition;
-            var startbtnOriginalPos = originalStartPos.anchoredPosition;
+            var startbtnOriginalPos = startBtnTrans.anchoredPosition;
 
             if (isShow)
             {
-                originalStartPos.DOAnchorPosY(startbtnOriginalPos.y + moveDistance, duration);
+                startBtnTrans.DOAnchorPosY(startbtnOriginalPos.y + moveDistance, duration);
                 contentTrans.DOAnchorPosY(originalContentPos.y - moveDistance, duration);
                 canvasGroup.DOFade(1, duration).OnComplete(() =>
                 {
@@ -103,7 +103,7 @@ namespace Drone
             }
             else
             {
-                originalStartPos.DOAnchorPosY(startbtnOriginalPos.y - moveDistance, duration);
+                startBtnTrans.DOAnchorPosY(startbtnOriginalPos.y - moveDistance, duration);
                 contentTrans.DOAnchorPosY(originalContentPos.y + moveDistance, duration);
                 canvasGroup.DOFade(0, duration).OnComplete(() =>
                 {
