@@ -320,9 +320,9 @@ namespace Drone
             }
             // Two controls per row, each row 50 high with 15 between rows. Example: 21 controls
             // gives 11 rows, so 11*50 + 10*15 = 700.
-            var columns = Mathf.CeilToInt(inputControls.Count * 0.5f);
-            var v = columns * 50 + (columns - 1) * 15;
-            rawInputContainer.SetSizeWithCurrentAnchors(RectTransform.Axis.Vertical, v);
+            var rows = Mathf.CeilToInt(inputControls.Count * 0.5f);
+            var height = rows * 50 + (rows - 1) * 15;
+            rawInputContainer.SetSizeWithCurrentAnchors(RectTransform.Axis.Vertical, height);
 
             UpdateItems();
         }
