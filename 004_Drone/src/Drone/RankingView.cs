@@ -117,13 +117,13 @@ namespace Drone
 
             for (int i = 0; i < totalSlots; i++)
             {
-                RankingItem item1 = UnityEngine.Object.Instantiate(itemPrefab, container);
-                item1.gameObject.SetActive(true);
+                RankingItem item = UnityEngine.Object.Instantiate(itemPrefab, container);
+                item.gameObject.SetActive(true);
 
                 if (i < count)
                 {
                     var data = scores[i];
-                    item1.rankingLabel.text = $"{data.no}";
+                    item.rankingLabel.text = $"{data.no}";
 
                     // 脱敏昵称
                     if (data.username.Length >= 9)
@@ -134,15 +134,15 @@ namespace Drone
                         // 3, masking starts at 0 and covers everything before it.
                         if (data.username.Contains("@"))
                         {
-                            int d1 = StringUtility.FindFirstCharIndex(data.username, '@');
-                            item1.usernameLabel.text = 
-                                StringUtility.ReplaceFromPosition(data.username, d1 < 4 ? 0 : d1 - 4, d1 < 4 ? d1 : 4, '*');
+                            int atIndex = StringUtility.FindFirstCharIndex(data.username, '@');
+                            item.usernameLabel.text = 
+                                StringUtility.ReplaceFromPosition(data.username, atIndex < 4 ? 0 : atIndex - 4, atIndex < 4 ? atIndex : 4, '*');
                         }
                         else
                         {
                             // Without an '@', 4 characters are masked from the middle: a
                             // 10-character name starts at 10 / 2 - 1 = 4.
-                            item1.usernameLabel.text = 
+                            item.usernameLabel.text = 
                                 StringUtility.ReplaceFromPosition(
                                     data.username, 
                                     data.username.Count() / 2 - 1, 4, '*');
@@ -150,11 +150,11 @@ namespace Drone
                     }
                     else
                     {
-                        item1.usernameLabel.text = data.username;
+                        item.usernameLabel.text = data.username;
                     }
 
-                    item1.scoreLabel.text = TimeUtil.ConvertTime(data.score);
-                    item1.regionLabel.text = data.region;
+                    item.scoreLabel.text = TimeUtil.ConvertTime(data.score);
+                    item.regionLabel.text = data.region;
 
                     // 如果是自己，则高亮
                     if (data.username == Singleton<UserCenter>.Instance.UserInfo.name)
@@ -165,20 +165,20 @@ namespace Drone
                         // Rows are fresh prefab copies on every fetch, so the 1.4 scale never
                         // compounds. The result is truncated, e.g. size 20 becomes 28 and 15
                         // becomes 21.
-                        item1.rankingLabel.fontSize     = (int)(item1.rankingLabel.fontSize   * 1.4f);
-                        item1.scoreLabel.fontSize       = (int)(item1.scoreLabel.fontSize     * 1.4f);
-                        item1.usernameLabel.fontSize    = (int)(item1.usernameLabel.fontSize  * 1.4f);
-                        item1.regionLabel.fontSize      = (int)(item1.regionLabel.fontSize    * 1.4f);
-                        item1.showImage.gameObject.SetActive(true);
+                        item.rankingLabel.fontSize     = (int)(item.rankingLabel.fontSize   * 1.4f);
+                        item.scoreLabel.fontSize       = (int)(item.scoreLabel.fontSize     * 1.4f);
+                        item.usernameLabel.fontSize    = (int)(item.usernameLabel.fontSize  * 1.4f);
+                        item.regionLabel.fontSize      = (int)(item.regionLabel.fontSize    * 1.4f);
+                        item.showImage.gameObject.SetActive(true);
                     }
                 }
                 else
                 {
                     // 凑数的占位
-                    item1.rankingLabel.text = "";
-                    item1.usernameLabel.text = "";
-                    item1.scoreLabel.text = "";
-                    item1.regionLabel.text = "";
+                    item.rankingLabel.text = "";
+                    item.usernameLabel.text = "";
+                    item.scoreLabel.text = "";
+                    item.regionLabel.text = "";
                 }
 
                 // 设置背景
@@ -188,12 +188,12 @@ namespace Drone
                     // row uses sprite 3. A sprite list that is too short leaves the prefab's own
                     // sprite.
                     if (rankSprites != null && rankSprites.Count > 0)
-                        item1.bgImage.sprite = rankSprites[0];
+                        item.bgImage.sprite = rankSprites[0];
                 }
                 else if (i == totalSlots - 1)
                 {
                     if (rankSprites != null && rankSprites.Count > 3)
-                        item1.bgImage.sprite = rankSprites[3];
+                        item.bgImage.sprite = rankSprites[3];
                 }
                 else
                 {
@@ -201,10 +201,10 @@ namespace Drone
                     // 2, 1, 2, 1, 2 and row 9 uses 3.
                     int spriteIndex = (i - 3) % 2 == 0 ? 1 : 2;
                     if (rankSprites != null && rankSprites.Count > spriteIndex)
-                        item1.bgImage.sprite = rankSprites[spriteIndex];
+                        item.bgImage.sprite = rankSprites[spriteIndex];
                 }
 
-                _items.Add(item1);
+                _items.Add(item);
             }
 
             if (myRank != -1)
