@@ -112,7 +112,7 @@ namespace Drone
       {
         // The language index is the current language's position in the full language list, e.g. 1
         // for the second language.
-        EquipmentRequest.GetShowcaseData((int)I2.Loc.LocalizationManager.GetAllLanguages().IndexOf(I2.Loc.LocalizationManager.CurrentLanguage), data =>
+        EquipmentRequest.GetShowcaseData(I2.Loc.LocalizationManager.GetAllLanguages().IndexOf(I2.Loc.LocalizationManager.CurrentLanguage), data =>
         {
           webEquipmentShowcaseData = data.data;
           UpdateEquipUi();
