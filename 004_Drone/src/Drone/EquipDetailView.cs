@@ -196,11 +196,11 @@ namespace Drone
             var duration = 0.3f;
 
             var originalTopPos = topTrans.anchoredPosition;
-            var temp1 = bottomTrans.anchoredPosition;
+            var originalBottomPos = bottomTrans.anchoredPosition;
             if (isShow)
             {
                 topTrans.DOAnchorPosY(originalTopPos.y - moveDistance, duration).SetUpdate(true); 
-                bottomTrans.DOAnchorPosY(temp1.y + moveDistance, duration).SetUpdate(true);
+                bottomTrans.DOAnchorPosY(originalBottomPos.y + moveDistance, duration).SetUpdate(true);
                 canvasGroup.DOFade(1, 0.3f).SetUpdate(true).OnComplete(() =>
                 {
                     canvasGroup.Show();
@@ -212,7 +212,7 @@ namespace Drone
             else
             {
                 topTrans.DOAnchorPosY(originalTopPos.y + moveDistance, duration).SetUpdate(true);
-                bottomTrans.DOAnchorPosY(temp1.y - moveDistance, duration).SetUpdate(true);
+                bottomTrans.DOAnchorPosY(originalBottomPos.y - moveDistance, duration).SetUpdate(true);
                 canvasGroup.DOFade(0, 0.3f).SetUpdate(true).OnComplete(() =>
                 {
                     canvasGroup.Show(false);
