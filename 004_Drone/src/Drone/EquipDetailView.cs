@@ -65,8 +65,7 @@ namespace Drone
             var options = new List<Dropdown.OptionData>();
             foreach (var languageName in languageCodes)
             {
-                Dropdown.OptionData texts = new Dropdown.OptionData(languageName);
-                options.Add(texts);
+                options.Add(new Dropdown.OptionData(languageName));
             }
 
             buyBtn.onClick.AddListener(OpenURL);
