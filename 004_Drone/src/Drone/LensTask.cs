@@ -25,15 +25,15 @@ namespace Drone
             {
                 _cameraInputController = FindObjectOfType<CameraInputController>();
             }
-            _cameraInputController.ChangeFPSAngleEventx -= OnRestartAction;
-            _cameraInputController.ChangeFPSAngleEventx += OnRestartAction;
+            _cameraInputController.ChangeFPSAngleEventx -= OnFPSAngleChanged;
+            _cameraInputController.ChangeFPSAngleEventx += OnFPSAngleChanged;
         }
 
         void OnDestroy()
         {
             if (_cameraInputController)
             {
-                _cameraInputController.ChangeFPSAngleEventx -= OnRestartAction;
+                _cameraInputController.ChangeFPSAngleEventx -= OnFPSAngleChanged;
             }
         }
 
@@ -46,7 +46,7 @@ namespace Drone
         /// Completes on an FPS angle change when the camera offset is at least -20, e.g. -20 or 0
         /// passes and -25 does not.
         /// </summary>
-        private void OnRestartAction(float angle)
+        private void OnFPSAngleChanged(float angle)
         {
             if (!IsOn || IsCompleted)
                 return;
