@@ -131,9 +131,8 @@ namespace Drone
                 // 计算：传入时间的 CM值
                 float distanceTime = smoothPath.StandardizeUnit(lineTime, CinemachinePathBase.PositionUnits.Normalized);
                 // 通过折线路对象 获取传入参数值【时间】返回当前 Hermite Splint Interpolation】 点的坐标
-                Vector3 p = smoothPath.EvaluatePositionAtUnit(distanceTime,
+                lrPos[i] = smoothPath.EvaluatePositionAtUnit(distanceTime,
                     CinemachinePathBase.PositionUnits.Normalized);
-                lrPos[i] = p;
             }
 
             // 给 LineRenderer 设置相关属性
