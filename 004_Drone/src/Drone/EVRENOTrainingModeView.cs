@@ -95,15 +95,15 @@ namespace Drone
                 ? segmentedExaminationDropdown.value
                 : 0;
 
-            var temData = loadSceneNameList.Find(v => v.Value1 == sceneDropdown.value);
+            var sceneNameEntry = loadSceneNameList.Find(v => v.Value1 == sceneDropdown.value);
 
-            if (temData == null || string.IsNullOrEmpty(temData.Value2))
+            if (sceneNameEntry == null || string.IsNullOrEmpty(sceneNameEntry.Value2))
             {
                 Debug.LogError($"{sceneDropdown.value}");
                 return;
             }
 
-            SceneLoader.Load(temData.Value2, loadingView, 0f);
+            SceneLoader.Load(sceneNameEntry.Value2, loadingView, 0f);
         }
 
 
