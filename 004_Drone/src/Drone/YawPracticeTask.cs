@@ -18,10 +18,10 @@ namespace Drone
         [SerializeField] private float requiredDuration = 2f;
 
         private YeInputModule inputModule;
-        private bool hasPositive;
-        private bool hasNegative;
-        private float positiveTimer;
-        private float negativeTimer;
+        private bool hasLeft;
+        private bool hasRight;
+        private float leftTimer;
+        private float rightTimer;
 
         private void Start()
         {
@@ -60,10 +60,10 @@ namespace Drone
 
         private void ResetState()
         {
-            hasPositive = false;
-            hasNegative = false;
-            positiveTimer = 0f;
-            negativeTimer = 0f;
+            hasLeft = false;
+            hasRight = false;
+            leftTimer = 0f;
+            rightTimer = 0f;
         }
 
         public override bool CheckCompleted()
@@ -77,69 +77,69 @@ namespace Drone
             // 负方向持续检测
             if (rawYaw <= -0.1f)
             {
-                // Here hasPositive and positiveTimer track the left (negative) hold, and
-                // hasNegative and negativeTimer track the right hold.
-                if (!hasPositive)
+                // Here hasLeft and leftTimer track the left (negative) hold, and
+                // hasRight and rightTimer track the right hold.
+                if (!hasLeft)
                 {
-                    positiveTimer += Time.deltaTime;
-                    if (positiveTimer >= requiredDuration)
+                    leftTimer += Time.deltaTime;
+                    if (leftTimer >= requiredDuration)
                     {
                         // Clamping keeps the countdown at 0.0 rather than letting it go negative.
-                        positiveTimer = requiredDuration;
-                        hasPositive = true;
+                        leftTimer = requiredDuration;
+                        hasLeft = true;
                     }
                 }
             }
             else
             {
                 // Any frame above -0.1 restarts the left count, so the hold must be unbroken.
-                positiveTimer = 0f;
+                leftTimer = 0f;
             }
 
             // 正方向持续检测（仅在负方向完成后开始）
-            if (hasPositive && !hasNegative)
+            if (hasLeft && !hasRight)
             {
                 if (rawYaw >= 0.1f)
                 {
-                    negativeTimer += Time.deltaTime;
-                    if (negativeTimer >= requiredDuration)
+                    rightTimer += Time.deltaTime;
+                    if (rightTimer >= requiredDuration)
                     {
-                        negativeTimer = requiredDuration;
-                        hasNegative = true;
+                        rightTimer = requiredDuration;
+                        hasRight = true;
                     }
                 }
                 else
                 {
-                    negativeTimer = 0f;
+                    rightTimer = 0f;
                 }
             }
             else
             {
                 // The right timer stays at zero until the left hold is done, so turning right
                 // early earns nothing.
-                negativeTimer = 0f;
+                rightTimer = 0f;
             }
 
-            if (!hasPositive)
+            if (!hasLeft)
             {
                 GameManager.onAlertInfo?.Invoke(LocalizationManager.GetTranslation("操控偏航杆向左"), AlertInfoType.General);
                 // With requiredDuration 2 and 0.7 s held, this shows "1.3s". The empty Warning
                 // clears it while the stick is idle.
-                if (positiveTimer > 0f)
-                    GameManager.onAlertInfo?.Invoke(LocalizationManager.GetTranslation("倒计时") + ": " + (requiredDuration - positiveTimer).ToString("0.0") + "s", AlertInfoType.Warning);
+                if (leftTimer > 0f)
+                    GameManager.onAlertInfo?.Invoke(LocalizationManager.GetTranslation("倒计时") + ": " + (requiredDuration - leftTimer).ToString("0.0") + "s", AlertInfoType.Warning);
                 else
                     GameManager.onAlertInfo?.Invoke("", AlertInfoType.Warning);
             }
             else
             {
                 GameManager.onAlertInfo?.Invoke(LocalizationManager.GetTranslation("操控偏航杆向右"), AlertInfoType.General);
-                if (negativeTimer > 0f)
-                    GameManager.onAlertInfo?.Invoke(LocalizationManager.GetTranslation("倒计时") + ": " + (requiredDuration - negativeTimer).ToString("0.0") + "s", AlertInfoType.Warning);
+                if (rightTimer > 0f)
+                    GameManager.onAlertInfo?.Invoke(LocalizationManager.GetTranslation("倒计时") + ": " + (requiredDuration - rightTimer).ToString("0.0") + "s", AlertInfoType.Warning);
                 else
                     GameManager.onAlertInfo?.Invoke("", AlertInfoType.Warning);
             }
             // SubTask.Update calls FinishTask once both holds are done.
-            return hasPositive && hasNegative;
+            return hasLeft && hasRight;
         }
     }
 
