@@ -383,20 +383,20 @@ namespace Drone
         {
             IsShow = isShow;
 
-            int bottomMove = 400;
-            int leftMove = 200;
+            int leftMove = 400;
+            int bottomMove = 200;
             float duration = 0.5f;
 
             if (isShow)
             {
-                fpsTrans.DOAnchorPosX(fpsTrans.anchoredPosition.x - bottomMove, duration);
-                bottomTrans.DOAnchorPosY(bottomTrans.anchoredPosition.y + leftMove, duration);
+                fpsTrans.DOAnchorPosX(fpsTrans.anchoredPosition.x - leftMove, duration);
+                bottomTrans.DOAnchorPosY(bottomTrans.anchoredPosition.y + bottomMove, duration);
                 canvasGroup.DOFade(1, duration);
             }
             else
             {
-                fpsTrans.DOAnchorPosX(fpsTrans.anchoredPosition.x + bottomMove, duration);
-                bottomTrans.DOAnchorPosY(bottomTrans.anchoredPosition.y - leftMove, duration);
+                fpsTrans.DOAnchorPosX(fpsTrans.anchoredPosition.x + leftMove, duration);
+                bottomTrans.DOAnchorPosY(bottomTrans.anchoredPosition.y - bottomMove, duration);
                 canvasGroup.DOFade(0, duration);
             }
         }
