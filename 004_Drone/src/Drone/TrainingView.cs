@@ -354,8 +354,8 @@ namespace Drone
             var distance = Vector3.Distance(passPoint, camera.transform.position);
             alertPointView.label.text = $"{Mathf.RoundToInt(distance)}";
 
-            var worldPoint = camera.WorldToScreenPoint(passPoint);
-            var point = rectTrans.InverseTransformPoint(worldPoint);
+            var screenPoint = camera.WorldToScreenPoint(passPoint);
+            var point = rectTrans.InverseTransformPoint(screenPoint);
 
             Vector2 halfSizeDelta = rectTrans.rect.size * 0.5f;
 
