@@ -55,9 +55,8 @@ namespace Drone
             // Height is ignored here. The drone must be within startHorizontal metres of the
             // target on the ground plane and face within startAngle degrees of its forward, e.g.
             // 0.5 and 20 accept 0.4 m off and 15° off.
-            var isCheckStart = Vector3.Distance(new Vector3(targetTrans.position.x, 0, targetTrans.position.z), new Vector3(playerTrans.position.x, 0, playerTrans.position.z)) < startHorizontal
+            isStart = Vector3.Distance(new Vector3(targetTrans.position.x, 0, targetTrans.position.z), new Vector3(playerTrans.position.x, 0, playerTrans.position.z)) < startHorizontal
             && Vector3.Angle(playerTrans.forward, targetTrans.forward) < startAngle;
-            isStart = isCheckStart;
 
             return isStart;
         }
@@ -241,9 +240,8 @@ namespace Drone
         {
             GameManager.onAlertInfo?.Invoke(I2.Loc.LocalizationManager.GetTranslation("请飞到雪糕筒上方开始考核"), AlertInfoType.General);
 
-            var isCheckStart = Vector3.Distance(new Vector3(targetTrans.position.x, 0, targetTrans.position.z), new Vector3(playerTrans.position.x, 0, playerTrans.position.z)) < startHorizontal
+            isStart = Vector3.Distance(new Vector3(targetTrans.position.x, 0, targetTrans.position.z), new Vector3(playerTrans.position.x, 0, playerTrans.position.z)) < startHorizontal
             && Vector3.Angle(playerTrans.forward, targetTrans.forward) < startAngle;
-            isStart = isCheckStart;
 
             return isStart;
         }

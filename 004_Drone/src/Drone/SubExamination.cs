@@ -263,9 +263,8 @@ namespace Drone
             {
                 GameManager.onAlertInfo?.Invoke(I2.Loc.LocalizationManager.GetTranslation("请飞到雪糕筒上方开始考核"), AlertInfoType.General);
 
-                var isCheckStart = Vector3.Distance(new Vector3(targetTrans.position.x, 0, targetTrans.position.z), new Vector3(playerTrans.position.x, 0, playerTrans.position.z)) < startHorizontal
+                isStart = Vector3.Distance(new Vector3(targetTrans.position.x, 0, targetTrans.position.z), new Vector3(playerTrans.position.x, 0, playerTrans.position.z)) < startHorizontal
                 && Vector3.Angle(playerTrans.forward, targetTrans.forward) < startAngle;
-                isStart = isCheckStart;
             }
             else
             {
