@@ -43,7 +43,7 @@ namespace Drone
             sceneDropdown.onValueChanged.AddListener(OnSceneChange);
             // Restores the last selection without firing the listeners, so the background is set
             // later in Show.
-            sceneDropdown.SetValueWithoutNotify((int)GameManager.Instance.sceneIndex);
+            sceneDropdown.SetValueWithoutNotify(GameManager.Instance.sceneIndex);
             modeDropdown.SetValueWithoutNotify((int)GameManager.Instance.flightStyle);
         }
         

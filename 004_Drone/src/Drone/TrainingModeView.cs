@@ -37,7 +37,7 @@ namespace Drone
             startBtn.onClick += OnStartClick;
 
             // Restores the last training mode without notify, so the background is set in Show.
-            modeDropdown.SetValueWithoutNotify((int)GameManager.Instance.trainingSceneIndex);
+            modeDropdown.SetValueWithoutNotify(GameManager.Instance.trainingSceneIndex);
         }
 
         private void ChangeBGImage(int sceneIndex)
