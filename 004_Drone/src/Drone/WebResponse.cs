@@ -27,10 +27,10 @@ namespace Drone
             {
                 try
                 {
-                    var obj = JObject.Parse(text);
-                    code = obj.Value<int?>("code") ?? -1;
-                    message = obj.Value<string>("message") ?? message;
-                    var token = obj["data"];
+                    var json = JObject.Parse(text);
+                    code = json.Value<int?>("code") ?? -1;
+                    message = json.Value<string>("message") ?? message;
+                    var token = json["data"];
                     if (token != null && token.Type != JTokenType.Null)
                     {
                         data = token.ToObject<T>(JsonSerializer.Create(JsonExtensions.GetSettings()));
