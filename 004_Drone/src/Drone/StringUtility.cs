@@ -111,14 +111,14 @@ public static class StringUtility
         }
 
         // 统一大小写（如果需要忽略）
-        char targetChars = ignoreCase ? char.ToLower(targetChar) : targetChar;
+        char searchChar = ignoreCase ? char.ToLower(targetChar) : targetChar;
         // Both the character and the string are lowered with the current culture before comparing.
         string searchStr = ignoreCase ? inputStr.ToLower() : inputStr;
 
         // 遍历查找第一个匹配的字母
         for (int i = 0; i < searchStr.Length; i++)
         {
-            if (searchStr[i] == targetChars)
+            if (searchStr[i] == searchChar)
             {
                 return i; // 找到第一个就直接返回
             }
