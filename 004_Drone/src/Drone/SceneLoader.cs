@@ -290,7 +290,6 @@ namespace Drone
             string opInfo = op == null ? "<null>" : $"progress={op.progress:F3}, isDone={op.isDone}, allowSceneActivation={op.allowSceneActivation}";
 
             bool targetLoadable = !string.IsNullOrEmpty(loadingSceneName) && Application.CanStreamedLevelBeLoaded(loadingSceneName);
-            string targetLoadableText = targetLoadable.ToString();
 
             return $"  · 目标场景：{(string.IsNullOrEmpty(loadingSceneName) ? "<无>" : loadingSceneName)}\n" +
                    $"  · 转场中：{isLoading}，已持续 {(isLoading ? Time.realtimeSinceStartup - loadingStartRealtime : 0f):F1}s\n" +
@@ -302,7 +301,7 @@ namespace Drone
                    $"  · 当前活动场景：{active.name}（buildIndex={active.buildIndex}, isLoaded={active.isLoaded}, isValid={active.IsValid()}）\n" +
                    $"  · Build Settings 场景数 sceneCountInBuildSettings：{SceneManager.sceneCountInBuildSettings}，" +
                    $"backgroundLoadingPriority：{Application.backgroundLoadingPriority}，runInBackground：{Application.runInBackground}\n" +
-                   $"  · 目标场景能否被加载：{targetLoadableText}（注意：Editor 内该 API 恒为 false，只有真机日志里的值才有意义）\n" +
+                   $"  · 目标场景能否被加载：{targetLoadable}（注意：Editor 内该 API 恒为 false，只有真机日志里的值才有意义）\n" +
                    BuildLoadedSceneList();
         }
 
