@@ -157,13 +157,13 @@ namespace DroneUI.QuestionBank
                 return "题库尚未通过发布校验";
             }
 
-            if (candidate.SchemaVersion != 1)
+            if (candidate.SchemaVersion != QuestionBankAsset.CurrentSchemaVersion)
             {
                 return "题库数据版本不兼容";
             }
 
             // Any chapter count other than 19 is rejected, whether more or fewer.
-            if (candidate.Chapters.Count != 19)
+            if (candidate.Chapters.Count != QuestionBankAsset.RequiredChapterCount)
             {
                 return "题库章节数量不完整";
             }
