@@ -9,7 +9,7 @@ namespace DroneUI.QuestionBank
     public sealed class EvrenoExamHistoryFile
     {
         /// <summary>本地考核记录 JSON 结构版本。</summary>
-        public int schemaVersion = 1;
+        public int schemaVersion = EvrenoExamHistoryRepository.CurrentSchemaVersion;
         /// <summary>已保存的考核记录列表。</summary>
         public System.Collections.Generic.List<EvrenoExamAttemptRecord> attempts =
             new System.Collections.Generic.List<EvrenoExamAttemptRecord>();
