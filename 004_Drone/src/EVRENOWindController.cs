@@ -86,9 +86,9 @@ public class EVRENOWindController : MonoSingleton<EVRENOWindController>
     {
         // Int Random.Range excludes 8, so the step is 0 to 7 and the angle 0 to 315 in 45 degree
         // steps. Listeners receive the step index, not degrees.
-        var newWindLevel = Random.Range(0,8);
-        AngleDegrees = newWindLevel * 45;
-        OnWindAngleChanged?.Invoke(newWindLevel);
+        var angleStep = Random.Range(0,8);
+        AngleDegrees = angleStep * 45;
+        OnWindAngleChanged?.Invoke(angleStep);
     }
     /// <summary>
     /// 设置风向 同时改变风速
