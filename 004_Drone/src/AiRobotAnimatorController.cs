@@ -52,13 +52,13 @@ public class AiRobotAnimatorController : MonoBehaviour
     void PlayRandomAnimation()
     {
         // Leaving out the current state stops the same animation from playing twice in a row.
-        var temp = animationStates.FindAll(v =>
+        var otherStates = animationStates.FindAll(v =>
         {
             return v != currentStateName;
         });
         
-        int randomIndex = Random.Range(0, temp.Count);
-        string newState = temp[randomIndex];
+        int randomIndex = Random.Range(0, otherStates.Count);
+        string newState = otherStates[randomIndex];
         currentStateName = newState;
         
         // 播放新动画
