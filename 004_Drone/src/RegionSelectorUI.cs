@@ -202,8 +202,7 @@ public class RegionSelectorUI : MonoBehaviour
             {
                 matchedProvince = province;
                 // 提取城市部分：去掉省份部分和分隔符
-                string remaining = combined.Substring(province.Length).Trim().TrimStart(',').Trim();
-                city = remaining;
+                city = combined.Substring(province.Length).Trim().TrimStart(',').Trim();
                 break;
             }
         }
