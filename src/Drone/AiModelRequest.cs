@@ -113,19 +113,11 @@ namespace Drone
                         var lines = text.Substring(0, text.LastIndexOf('\n') + 1).Split('\n').Where(line => line != "").ToArray();
                         if (lines.Length > dataList.Count)//如果有新数据
                         {
-                            dataList.Clear();
-                            foreach (var line in lines)
+                            if (ParseStreamLines(lines, dataList))
                             {
-                                var json = line.Replace("data: ", "");
-                                if (json.Contains("[DONE]"))
-                                {
-                                    callback?.Invoke(dataList);
-                                    onComplete?.Invoke(dataList);
-                                    yield break;
-                                }
-
-                                var data = JsonUtility.FromJson<AiModel.AiModelReplyData>(json);
-                                dataList.Add(data);
+                                callback?.Invoke(dataList);
+                                onComplete?.Invoke(dataList);
+                                yield break;
                             }
                         }
                         callback?.Invoke(dataList);
@@ -149,7 +141,10 @@ namespace Drone
         }
 
 
-        private static void ParseStreamLines(string[] lines, List<AiModel.AiModelReplyData> dataList)
+        /// <summary>
+        /// Rebuilds the list from every "data: " line and tells whether a [DONE] line ended it.
+        /// </summary>
+        private static bool ParseStreamLines(string[] lines, List<AiModel.AiModelReplyData> dataList)
         {
             dataList.Clear();
             foreach (var line in lines)
@@ -157,10 +152,11 @@ namespace Drone
                 var json = line.Replace("data: ", "");
                 if (json.Contains("[DONE]"))
                 {
-                    break;
+                    return true;
                 }
                 dataList.Add(JsonUtility.FromJson<AiModel.AiModelReplyData>(json));
             }
+            return false;
         }
 
         /// <summary>
