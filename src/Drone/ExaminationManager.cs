@@ -192,9 +192,10 @@ namespace Drone
         private void OnTaskCompleted(SubExamination task)
         {
             GameManager.onAlertInfo?.Invoke($"{task.Title} {I2.Loc.LocalizationManager.GetTranslation("及格")}", AlertInfoType.Warning);
-            // On the last task CurrIndex is not advanced, and no further task is run.
+            // On the last task CurrIndex is not advanced, no further task is run and the exam ends.
             if (CurrIndex == Tasks.Length - 1)
             {
+                isRun = false; // 考核结束
                 GameManager.onAlertInfo?.Invoke(I2.Loc.LocalizationManager.GetTranslation("考核通过"), AlertInfoType.Warning);
                 onTaskCompleted?.Invoke(task);
                 PlayAudio("恭喜你 已完成所有的考核");

@@ -190,6 +190,26 @@ namespace Tests.Evreno
         }
 
         [Fact]
+        public void APassedExamStaysPassedWhenTheLastTasksTimeRunsOutAndTheDroneLands()
+        {
+            Manager(EVRENOMode.SegmentedExamination, EVRENOExaminationMode.POS, 1);
+            LoadScene();
+            var view = View;
+            TakeOff(view);
+            Assert.True(ToCone(BothWays));
+            Assert.True(RealtimeUntil(() => BothWays.isRun));
+            Assert.True(Spinning(1, () => BothWays.isCWCompleted));
+            Assert.True(Spinning(-1, () => view.failUI.activeSelf));
+            Stubs.Player.Run(BothWays.taskTimer + 5); // hovering past the finished task's limit
+            Assert.True(ClimbTo(0.05f));
+
+            Assert.Equal("考核通过", view.failLabel.text);
+            Assert.False(BothWays.isFail);
+            Assert.DoesNotContain(Said, s => s.Contains("不及格"));
+            NoExceptions();
+        }
+
+        [Fact]
         public void TheStartWantsTheDroneOverTheConeFacingItsWayAndTurningBackIsTakenOffTheSpin()
         {
             Manager(EVRENOMode.Examination);
