@@ -126,8 +126,8 @@ namespace Drone
 
         /// <summary>
         /// For each of the three modes exactly one virtual camera is active. The start marker is
-        /// looked up on every call, and the fixed camera returns to 1.8 m above it whatever
-        /// fixedHeight holds.
+        /// looked up on every call, and the fixed camera returns to fixedHeight above it (1.8 m
+        /// until a height is chosen).
         /// </summary>
         public void OnReset()
         {
@@ -137,7 +137,7 @@ namespace Drone
             tpvCamera.gameObject.SetActive(cameraMode == DroneCameraMode.ThirdPerson);
 
             startTrans = GameObject.FindGameObjectWithTag("StartPosition").transform;
-            Vector3 startPos = startTrans.position - startTrans.forward * 1f + Vector3.up * 1.8f;
+            Vector3 startPos = startTrans.position - startTrans.forward * 1f + Vector3.up * fixedHeight;
             fixedCamera.transform.position = startPos;
         }
 

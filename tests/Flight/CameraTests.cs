@@ -91,6 +91,8 @@ namespace Tests.Flight
 
             Stubs.Devices.Tap(KeyCode.Q);
             Assert.Equal(new[] { false, true, false }, Live());
+            Stubs.Devices.Tap(KeyCode.Q);
+            Assert.Equal(new Vector3(0, 3f, -6), cameras.fixedCamera.transform.position); // back to the fixed view at the chosen height
             NoExceptions();
         }
     }
