@@ -223,7 +223,7 @@ namespace Drone
 
         /// <summary>
         /// Speech-to-text: uploads the audio as a multipart form with "model" and "file", and
-        /// callback gets the "text" field of the JSON reply.
+        /// callback gets the "text" field of the JSON reply, or null when the request fails.
         /// </summary>
         public static void GetAiModelAudioToTestStreamData(string url, string key, AiModel.AiAudioToTextlSendData aiModelSendData, UnityAction<string> callback)
         {
@@ -265,9 +265,10 @@ namespace Drone
             }
             else
             {
-                // On failure it only logs, and callback is not called.
+                // On failure it logs, and callback gets no text.
                 Debug.LogError($"Error: {request.error}, HTTP Code: {request.responseCode}");
                 Debug.LogError(request.downloadHandler.text);
+                callback?.Invoke(null);
             }
         }
     }

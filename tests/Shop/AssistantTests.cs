@@ -119,6 +119,23 @@ namespace Tests.Shop
         }
 
         [Fact]
+        public void WhenTheSpeechServiceCannotBeReachedTheMicrophoneComesBack()
+        {
+            var gone = new Backend(DataDir);
+            var service = gone.Server.Url;
+            gone.Dispose();
+            var v = Assistant(service);
+            Stubs.UI.Type(v.userInputField, "问：", false);
+            Stubs.UI.Click(v.microphoneTog);
+            Stubs.Player.Run(1.5f);
+            Stubs.UI.Click(v.microphoneTog);
+            Assert.False(v.microphoneTog.interactable);
+            Assert.True(Stubs.Player.RunUntil(() => v.microphoneTog.interactable, 5));
+            Assert.Equal("问：", v.userInputField.text);
+            NoExceptions();
+        }
+
+        [Fact]
         public void TheMicrophoneRecordsAWavAndItsTextIsAppendedToTheQuestion()
         {
             using var backend = new Backend(DataDir);
