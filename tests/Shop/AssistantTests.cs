@@ -51,6 +51,13 @@ namespace Tests.Shop
             return v;
         }
 
+        /// <summary>The address of a service that has stopped.</summary>
+        private string Unreachable()
+        {
+            using var gone = new Backend(DataDir);
+            return gone.Server.Url;
+        }
+
         private static List<AiDialogUI> Bubbles(AiQuestionView v) =>
             Enumerable.Range(0, v.dialogParentRectTransform.childCount).Select(i => v.dialogParentRectTransform.GetChild(i).GetComponent<AiDialogUI>()).ToList();
 
@@ -105,10 +112,7 @@ namespace Tests.Shop
         [Fact]
         public void WhenTheChatServiceCannotBeReachedTheSendButtonComesBack()
         {
-            var gone = new Backend(DataDir);
-            var service = gone.Server.Url;
-            gone.Dispose();
-            var v = Assistant(service);
+            var v = Assistant(Unreachable());
             Stubs.UI.Type(v.userInputField, "你好", false);
             Stubs.UI.Click(v.sendBtn);
             Assert.True(Stubs.Player.RunUntil(() => v.sendBtn.interactable, 5));
@@ -121,10 +125,7 @@ namespace Tests.Shop
         [Fact]
         public void WhenTheSpeechServiceCannotBeReachedTheMicrophoneComesBack()
         {
-            var gone = new Backend(DataDir);
-            var service = gone.Server.Url;
-            gone.Dispose();
-            var v = Assistant(service);
+            var v = Assistant(Unreachable());
             Stubs.UI.Type(v.userInputField, "问：", false);
             Stubs.UI.Click(v.microphoneTog);
             Stubs.Player.Run(1.5f);
