@@ -349,11 +349,17 @@ namespace Drone
         }
         
         /// <summary>
-        /// Runs without the IsShow check. Every call refetches and shifts the panel another 200
-        /// units, so calls must alternate show and hide.
+        /// Every show refetches; the panel slides 200 units and fades only when the shown state
+        /// changes, as in Show.
         /// </summary>
         public void ShowIndex(bool isShow = true, int sceneIndex = 0, UnityAction finished = null)
         {
+            if (IsShow == isShow)
+            {
+                if (isShow) OnSceneChangeIndex(sceneIndex);
+                return;
+            }
+
             IsShow = isShow;
             float moveOffset = 200;
             float duration = 0.3f;

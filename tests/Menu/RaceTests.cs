@@ -136,6 +136,25 @@ namespace Tests.Menu
         }
 
         [Fact]
+        public void ChoosingMoreMapsKeepsTheLeaderboardWhereTheFirstShowPutItAndFollowsTheLastMap()
+        {
+            _backend.Server.SeedAccount("bob", "pw", true);
+            _backend.Server.SeedScore("bob", 12, 45f);
+            LogIn("bob");
+            var (race, normal, _) = Build();
+            race.Show(true);
+            var panel = normal.rankingView.menuTrans;
+            Stubs.Player.Run(1f);
+            Assert.Equal(-200f, panel.anchoredPosition.y, 2);
+
+            Stubs.UI.ChooseOption(normal.sceneDropdown, 1);
+            Stubs.UI.ChooseOption(normal.raceDropdown, 1);
+            Stubs.Player.Run(1f);
+            Assert.Equal(-200f, panel.anchoredPosition.y, 2);
+            Assert.Equal("bob", normal.rankingView.container.GetComponentInChildren<RankingItem>().usernameLabel.text);
+        }
+
+        [Fact]
         public void RaceViewsInitWithNoRaceMapsAndShowAnEmptyRaceList()
         {
             _backend.Server.SeedAccount("pilot", "pw", true);
