@@ -13,6 +13,13 @@ namespace Tests.QuestionBank
 
         private Text Details => ExamEntry.GetComponentsInChildren<Text>(true).First(t => t.name == "LicenseSelectionDetails");
 
+        private void StartVisualLineExam()
+        {
+            OpenExam();
+            Stubs.UI.Click(Licence(2));
+            Stubs.UI.Click(ExamStart);
+        }
+
         [Fact]
         public void LicenceSetsTheProfileAndTheClockRunsOutOnUnscaledTime()
         {
@@ -63,9 +70,7 @@ namespace Tests.QuestionBank
         [Fact]
         public void TheStatusLineCountsTheExamDownThenShowsTheNextLicencesSummary()
         {
-            OpenExam();
-            Stubs.UI.Click(Licence(2));
-            Stubs.UI.Click(ExamStart);
+            StartVisualLineExam();
             Stubs.Player.Run(5.5f);
             Assert.Equal(("视距内驾驶员　剩余时间 01:59:55", true, Color.white), (Status.text, Status.gameObject.activeSelf, Status.color));
             Stubs.Player.Run(60f);
@@ -80,11 +85,38 @@ namespace Tests.QuestionBank
         }
 
         [Fact]
-        public void TheLastAnswerEndsTheExamThenEachQuestionOpensReadOnly()
+        public void AnExamLeftWithBackDoesNotRunOnInStudy()
+        {
+            StartVisualLineExam();
+            Stubs.Player.Run(5f);
+            Stubs.UI.Click(Back);
+            Assert.True(Entry.activeSelf);
+            Stubs.UI.Click(StudyEntry);
+            Stubs.Player.Run(5f);
+            Assert.False(Status.gameObject.activeSelf);
+            Assert.Null(Bank.Session);
+        }
+
+        [Fact]
+        public void AnAnswerJustBeforeTheTimeOutSavesTheExamOnce()
         {
             OpenExam();
-            Stubs.UI.Click(Licence(2));
             Stubs.UI.Click(ExamStart);
+            Stubs.Player.Step();
+            Stubs.Player.FrameTime = 1f;
+            Stubs.Player.Run(3599f);
+            Stubs.Player.FrameTime = 1f / 60f;
+            Assert.True(Stubs.Player.RunUntil(() => Get<float>(Bank, "assessmentRemainingSeconds") < 0.2f, 2f));
+            Answer(true);
+            Assert.True(Stubs.Player.RunUntil(() => ResultPage.activeSelf, 1f));
+            Stubs.Player.Run(1f);
+            Assert.Single(Coordinator.LocalAttempts);
+        }
+
+        [Fact]
+        public void TheLastAnswerEndsTheExamThenEachQuestionOpensReadOnly()
+        {
+            StartVisualLineExam();
             Stubs.Player.Step();
             int multiple = 0, free = 0;
             for (int i = 1; i <= 100; i++)

@@ -5,6 +5,7 @@ using System.Net.Sockets;
 using DroneUI.QuestionBank;
 using DroneUI.QuestionBank.UI;
 using Newtonsoft.Json.Linq;
+using UnityEngine;
 using Xunit;
 
 namespace Tests.QuestionBank
@@ -64,6 +65,17 @@ namespace Tests.QuestionBank
             Assert.False(HistoryPanel.activeSelf);
             Assert.True(ExamEntry.activeSelf);
             NoExceptions();
+        }
+
+        [Fact]
+        public void ANewDevicesHistoryShowsTheSyncThenTheEmptyListText()
+        {
+            OpenExam();
+            Stubs.UI.Click(ExamHistory);
+            Assert.Equal(("正在同步考核历史...", true, Color.white), (HistoryStatus.text, HistoryStatus.gameObject.activeSelf, HistoryStatus.color));
+            Assert.True(Stubs.Player.RunUntil(() => !Coordinator.IsSyncing, 5));
+            Stubs.Player.Step();
+            Assert.Equal(("暂无考核历史", true), (HistoryStatus.text, HistoryStatus.gameObject.activeSelf));
         }
 
         [Fact]

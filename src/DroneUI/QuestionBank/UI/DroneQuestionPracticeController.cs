@@ -349,6 +349,7 @@ namespace DroneUI.QuestionBank.UI
                 SetStatus("考试时间到，已自动交卷", true);
                 // Time-out hands in through the same path as the hand-in button. ShowResult then
                 // stops the timer and saves the attempt.
+                CancelPendingAssessmentAdvance();
                 ShowResult(session.Complete());
                 return;
             }
@@ -2506,6 +2507,11 @@ namespace DroneUI.QuestionBank.UI
 
         private void ShowChapterSelection()
         {
+            // As on the exam entry page, any session in progress is discarded with its timer.
+            StopAssessmentTimer();
+            CancelPendingAssessmentAdvance();
+            session?.Abandon();
+            session = null;
             SelectMode(PracticeMode.Study);
             ResetPracticeView();
             SetActive(chapterSelectionPanel, true);

@@ -270,9 +270,11 @@ namespace DroneUI.QuestionBank.UI
                 return;
             }
 
-            var visible = error && !string.IsNullOrWhiteSpace(message);
+            // Any non-blank message is shown, errors in the error colour and the rest (loading,
+            // empty list) in white. A blank message clears and hides the label.
+            var visible = !string.IsNullOrWhiteSpace(message);
             statusLabel.text = visible ? message : string.Empty;
-            statusLabel.color = new Color(1f, 0.45f, 0.35f);
+            statusLabel.color = error ? new Color(1f, 0.45f, 0.35f) : Color.white;
             statusLabel.gameObject.SetActive(visible);
         }
 
