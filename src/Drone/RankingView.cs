@@ -354,11 +354,11 @@ namespace Drone
         /// </summary>
         public void ShowIndex(bool isShow = true, int sceneIndex = 0, UnityAction finished = null)
         {
+            // 显示时先加载排行榜
+            if (isShow)
+                OnSceneChangeIndex(sceneIndex);
             if (IsShow == isShow)
-            {
-                if (isShow) OnSceneChangeIndex(sceneIndex);
                 return;
-            }
 
             IsShow = isShow;
             float moveOffset = 200;
@@ -367,8 +367,6 @@ namespace Drone
 
             if (isShow)
             {
-                // 显示时先加载排行榜
-                OnSceneChangeIndex(sceneIndex);
                 // 面板向上动画
                 menuTrans.DOAnchorPosY(menuPos.y - moveOffset, duration).SetUpdate(true);
                 canvasGroup.DOFade(1, duration).SetUpdate(true).OnComplete(() =>
