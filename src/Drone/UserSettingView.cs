@@ -138,13 +138,13 @@ namespace Drone
             int completed = 0;
             bool hasError = false;
 
-            OnClose();
             UnityAction onAllSingleSuccess = () =>
             {
                 completed++;
                 if (completed >= 2 && !hasError)
                 {
                     isSaving = false;
+                    OnClose();
                 }
             };
 

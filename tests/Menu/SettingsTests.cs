@@ -151,6 +151,7 @@ namespace Tests.Menu
             Stubs.UI.Click(view.saveBtn);
             Assert.Equal(new[] { "Ace" }, saved);
             Assert.True(Stubs.Player.RunUntil(() => UserCenter.Instance.UserInfo.name == "Ace" && UserCenter.Instance.UserInfo.region == "浙江省杭州市", 5));
+            Assert.True(Stubs.Player.RunUntil(() => !view.IsShow, 1));
 
             view.ShowView();
             Stubs.Player.Run(0.5f);
@@ -159,6 +160,8 @@ namespace Tests.Menu
             Stubs.UI.Click(view.saveBtn);
             Assert.True(Stubs.Player.RunUntil(() => error.gameObject.activeSelf, 5));
             Assert.Equal("浙江省杭州市", UserCenter.Instance.UserInfo.region);
+            Stubs.Player.Run(0.5f);
+            Assert.Equal((true, 1f), (view.IsShow, view.canvasGroup.alpha));
         }
 
         [Fact]
