@@ -77,9 +77,14 @@ namespace Tests.Library
             Assert.Equal(1f, fg.canvasScaler.matchWidthOrHeight);
             Assert.Null(UIManager.Load<TestPanel>("Missing", main.transform));
 
+            var states = new List<bool>();
+            fg.onStateChange.AddListener(states.Add);
+            fg.Show();
+            Assert.True(fg.IsShow);
             fg.Show(false);
             Assert.Equal(0f, fg.canvasGroup.alpha);
             Assert.False(fg.canvasGroup.blocksRaycasts);
+            Assert.Equal(new[] { true, false }, states);
         }
 
         [Fact]

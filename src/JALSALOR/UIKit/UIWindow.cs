@@ -95,6 +95,7 @@ namespace JALSALOR.UIKit
         {
             // Hiding leaves the object active. Alpha 0 with raycasts off makes it invisible and
             // lets clicks pass through. There is no animation, so finished runs at once.
+            IsShow = isShow;
             canvasGroup.alpha = isShow ? 1 : 0;
             canvasGroup.interactable = isShow;
             canvasGroup.blocksRaycasts = isShow;
