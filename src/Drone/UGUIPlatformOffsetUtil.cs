@@ -89,9 +89,9 @@ public class UGUIPlatformOffsetUtil : MonoBehaviour
     /// </summary>
     public bool ShouldApply()
     {
-        // True only in the editor with the preview flag set, so Start applies nothing in a player;
-        // there, ApplyLayout must be called from elsewhere.
-        return applyOffsetInEditorPreview && Application.isEditor;
+        // True in the HarmonyOS player, and in the editor with the preview flag set; other players
+        // keep the prefab's layout.
+        return Application.platform == RuntimePlatform.OpenHarmony || applyOffsetInEditorPreview && Application.isEditor;
     }
 
     [ContextMenu("立即应用布局")]

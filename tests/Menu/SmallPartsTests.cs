@@ -49,6 +49,11 @@ namespace Tests.Menu
             offset.ApplyLayout(false);
             Assert.Equal(new Vector2(-40, 20), rt.anchoredPosition);
             Assert.Equal(1, applied);
+            Stubs.Devices.Platform(RuntimePlatform.OpenHarmony);
+            var harmony = Ui("HarmonyBadge", parent.transform).AddComponent<UGUIPlatformOffsetUtil>();
+            harmony.harmonyOffset = new Vector3(-20, 10, 0);
+            Stubs.Player.Step();
+            Assert.Equal((new Vector2(1, 0), new Vector2(-20, 10)), (((RectTransform)harmony.transform).anchorMin, ((RectTransform)harmony.transform).anchoredPosition));
 
             var popup = Ui("Popup");
             popup.SetActive(false);
