@@ -88,6 +88,7 @@ namespace Drone
                 canvasGroup.DOFade(1, duration).SetUpdate(true).OnComplete(() =>
                 {
                     canvasGroup.Show(true);
+                    finished?.Invoke();
                 });
             }
             else
@@ -95,6 +96,7 @@ namespace Drone
                 canvasGroup.DOFade(0, duration).SetUpdate(true).OnComplete(() =>
                 {
                     canvasGroup.Show(false);
+                    finished?.Invoke();
                 });
             }
         }

@@ -104,6 +104,9 @@ namespace Tests.Evreno
             Stubs.Player.Step();
             Assert.True(stats.IsShow);
             Assert.Equal(("连贯考核", "3", "2", "1", "66.7%"), Rows().Last());
+            bool hidden = false;
+            stats.Show(false, () => hidden = true);
+            Assert.True(Stubs.Player.RunUntil(() => hidden, 1));
             NoExceptions();
         }
     }
